@@ -1,0 +1,10 @@
+namespace Netrunner.Protocol
+{
+    public class AvailableActionsResponse : DecisionResponse
+    {
+        /// <summary>
+        /// The action the player picked from the ones offered.
+        /// </summary>
+        public AvailableActionModel ChosenAction;
+    }
+}

@@ -1,0 +1,10 @@
+namespace Netrunner.Protocol
+{
+    /// <summary>
+    /// The card name the player typed or chose.
+    /// </summary>
+    public class SelectCardNameResponse : DecisionResponse
+    {
+        public string Name;
+    }
+}
