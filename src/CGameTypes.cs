@@ -20,6 +20,7 @@ public enum MatchState
 public enum TurnState
 {
 	None,
+	PreGame,
 	CorpTurnInitialize,
 	CorpPreTurnBeginsWindow,
 	CorpTurnBeginsCheckpoint,
