@@ -98,9 +98,31 @@ namespace Netrunner.Engine
 	/// </summary>
 	public static class LegalActions
 	{
+		/// <summary>
+		/// Gives the action back as a model when the player can pay its costs, and nothing when not.
+		/// </summary>
 		public static IEnumerable<AvailableActionModel> ProcessProposedAction(PlayerSide player, AvailableAction action, CGameState gameState)
 		{
-			throw new NotImplementedException();
+			if (!gameState.CanPayCosts(action.Card1, gameState.GetActionCost(action), SpendingType.None, player))
+			{
+				yield break;
+			}
+			yield return new AvailableActionModel
+			{
+				Type = action.Type,
+				Card1Id = action.Card1?.InstanceID ?? -1,
+				Card2Id = action.Card2?.InstanceID ?? -1,
+				ServerId = action.Server?.InstanceID ?? -1,
+				AbilityId = action.Ability?.AbilityId ?? -1,
+				AbilityActivationSourceId = action.AbilityActivationSource?.AbilityActivationId ?? -1,
+				TriggerId = action.PendingTrigger?.AbilityActivationId ?? -1,
+				IgnoreAllCosts = action.IgnoreAllCosts,
+				IgnoreCreditCosts = action.IgnoreCreditCosts,
+				IgnoreInstallCosts = action.IgnoreInstallCosts,
+				IgnoreAdditionalCosts = action.IgnoreAdditionalCosts,
+				CreditCostModifier = action.CreditCostModifier,
+				DestinationIndex = action.DestinationIndex
+			};
 		}
 	}
 }
