@@ -72,6 +72,7 @@ namespace Netrunner.Engine
     public class AbilityUsedRecord : HistoricalRecord
     {
         public CardInstance Card;
+        public Ability AbilityUsed;
     }
 
     public class TrashRecord : HistoricalRecord

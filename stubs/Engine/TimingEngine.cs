@@ -384,7 +384,7 @@ namespace Netrunner.Engine
 
         private void Trash(CardInstance card, TrashReason reason)
         {
-            bool faceUp = card.CanBeSeenByPlayer(PlayerSide.Runner);
+            bool faceUp = reason == TrashReason.EventOrOpFinished || card.CanBeSeenByPlayer(PlayerSide.Runner);
             mGameState.TurnHistory.Add(new TrashRecord { TrashedCard = card, Reason = reason });
             mGameState.MoveCard(card, card.Info.Side == PlayerSide.Corporation ? CardInstanceZoneType.Archives : CardInstanceZoneType.Heap, null, faceUp);
         }
@@ -601,6 +601,9 @@ namespace Netrunner.Engine
         {
             var card = mAccessedCard;
             mAccessedCard = null;
+            // A card accessed in Archives is turned face up.
+            if (card.Zone == CardInstanceZoneType.Archives)
+                card.mFaceUp = true;
             mAccessedCards.Add(card);
             var stream = mSession.AIKnowledgeEventStream;
             stream?.AccessEnded(card);

@@ -1,0 +1,168 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Netrunner.Engine;
+using Netrunner.Protocol;
+using Xunit;
+
+public class EngineTests
+{
+    private static CardInfo Card(PlayerSide side, CardType type, string title, int cost = 0)
+    {
+        return new CardInfo { Side = side, Type = type, Title = title, Cost = cost };
+    }
+
+    /// <summary>
+    /// Identities, then for each side the given cards, padded with filler to the given size.
+    /// </summary>
+    private static GameSession NewSession(List<CardInfo> corpCards, List<CardInfo> runnerCards, int deckSize = 20, int seed = 1)
+    {
+        var corp = new List<CardInfo> { Card(PlayerSide.Corporation, CardType.Identity, "Corp") }.Concat(corpCards).ToList();
+        var runner = new List<CardInfo> { Card(PlayerSide.Runner, CardType.Identity, "Runner") }.Concat(runnerCards).ToList();
+        while (corp.Count <= deckSize)
+            corp.Add(Card(PlayerSide.Corporation, CardType.Operation, "Op"));
+        while (runner.Count <= deckSize)
+            runner.Add(Card(PlayerSide.Runner, CardType.Event, "Event"));
+        return new GameSession(corp, runner, seed);
+    }
+
+    private static AvailableActionModel Offered(GameSession session, PlayerActionType type, Func<AvailableActionModel, bool> where = null)
+    {
+        var request = Assert.IsType<AvailableActionsRequest>(session.GetCurrentRequest());
+        return request.Actions.First(a => a.Type == type && (where == null || where(a)));
+    }
+
+    private static void Take(GameSession session, PlayerActionType type, Func<AvailableActionModel, bool> where = null)
+    {
+        session.SubmitResponse(new AvailableActionsResponse { ChosenAction = Offered(session, type, where) });
+    }
+
+    private static void EndTurn(GameSession session, PlayerSide side)
+    {
+        while (session.GetCurrentRequest().DecidingPlayer == side)
+        {
+            if (session.GetCurrentRequest() is ChooseCardsRequest discard)
+                session.SubmitResponse(new ChooseCardsResponse { ChosenCards = discard.OptionIds.Take(discard.MinToChoose).ToList() });
+            else
+                Take(session, PlayerActionType.ClickForCredit);
+        }
+    }
+
+    [Fact]
+    public void FirstTurnsPlayAnsweringTheFirstOfferedAction()
+    {
+        var session = NewSession(new List<CardInfo>(), new List<CardInfo>());
+        var gs = session.GameState;
+        Assert.Equal((6, 5, 5, 5), (gs.HQ.Hand.Count, gs.Grip.Count, gs.CorpCredits, gs.RunnerCredits));
+        Assert.Equal((1, 3, 14), (gs.TurnNumber, gs.GetRemainingClicks(PlayerSide.Corporation), gs.RnD.Deck.Count));
+
+        var seen = new List<string>();
+        for (int i = 0; i < 30; i++)
+        {
+            var request = session.GetCurrentRequest();
+            seen.Add($"{request.DecidingPlayer} {request.GetType().Name} {gs.CorpCredits} {gs.RunnerCredits}");
+            if (request is ChooseCardsRequest choose)
+                session.SubmitResponse(new ChooseCardsResponse { ChosenCards = choose.OptionIds.Take(choose.MinToChoose).ToList() });
+            else
+                session.SubmitResponse(new AvailableActionsResponse { ChosenAction = ((AvailableActionsRequest)request).Actions[0] });
+        }
+
+        Assert.Equal("Corporation AvailableActionsRequest 5 5", seen[0]);
+        Assert.Equal("Corporation ChooseCardsRequest 8 5", seen[3]);
+        Assert.Equal("Runner AvailableActionsRequest 8 5", seen[4]);
+        Assert.Equal("Corporation AvailableActionsRequest 8 9", seen[8]);
+        Assert.Equal(8, gs.TurnNumber);
+        Assert.Equal((17, 19), (gs.CorpCredits, gs.RunnerCredits));
+    }
+
+    [Fact]
+    public void CopyPlaysOnAloneAndRejectedResponsesChangeNothing()
+    {
+        var session = NewSession(new List<CardInfo>(), new List<CardInfo>());
+        var copy = session.CreateCopy();
+
+        EndTurn(copy, PlayerSide.Corporation);
+
+        Assert.Equal(PlayerSide.Runner, copy.GetCurrentRequest().DecidingPlayer);
+        Assert.Same(copy, copy.GameState.HACK_GetGameSession());
+        Assert.Same(copy.GameState, copy.GameState.HQ.Hand[0].GameState);
+        Assert.Equal((5, 3, 1), (session.GameState.CorpCredits, session.GameState.GetRemainingClicks(PlayerSide.Corporation), session.GameState.TurnNumber));
+        Assert.NotSame(session.GameState.RNG, copy.GameState.RNG);
+
+        var runnerAction = Offered(copy, PlayerActionType.Run);
+        Assert.Throws<InvalidOperationException>(() => session.SubmitResponse(new AvailableActionsResponse { ChosenAction = runnerAction }));
+        Assert.Equal(3, session.GameState.GetRemainingClicks(PlayerSide.Corporation));
+    }
+
+    [Fact]
+    public void RunEndsOnUnbrokenEndTheRunAndAnIcebreakerGetsThroughToSteal()
+    {
+        var ice = new CardInfo { Side = PlayerSide.Corporation, Type = CardType.ICE, Title = "Wall", Cost = 1, Strength = 1, SubTypes = { Subtype.Barrier }, Subroutines = { "End the run." } };
+        var agenda = new CardInfo { Side = PlayerSide.Corporation, Type = CardType.Agenda, Title = "Plan", AdvancementRequirement = 3, AgendaPoints = 2 };
+        var breaker = new CardInfo { Side = PlayerSide.Runner, Type = CardType.Program, Title = "Fracter", Cost = 1, MemoryCost = 1, Strength = 2, SubTypes = { Subtype.Icebreaker, Subtype.Fracter } };
+        var session = NewSession(new List<CardInfo> { ice, agenda, ice, agenda, ice, agenda, ice, agenda }, Enumerable.Repeat(breaker, 6).ToList(), deckSize: 8);
+        var gs = session.GameState;
+
+        Take(session, PlayerActionType.InstallCorp, a => gs.GetInstanceFromId(a.Card1Id).IsIce && a.ServerId == -1);
+        var install = Offered(session, PlayerActionType.InstallCorp, a => gs.GetInstanceFromId(a.Card1Id).Info.Type == CardType.Agenda && a.ServerId != -1);
+        Assert.Equal("InstallCorp Plan on Server 1", install.GetAvailableActionString(gs));
+        session.SubmitResponse(new AvailableActionsResponse { ChosenAction = install });
+        EndTurn(session, PlayerSide.Corporation);
+        var remote = gs.RemoteServers.Single();
+
+        Take(session, PlayerActionType.Run, a => a.ServerId == remote.InstanceID);
+        Take(session, PlayerActionType.Rez);
+        Assert.Equal(RunState.None, gs.RunState);
+        Assert.Equal(1, gs.TurnHistory.CountWhere<RezRecord>());
+
+        Take(session, PlayerActionType.InstallRunner);
+        Take(session, PlayerActionType.Run, a => a.ServerId == remote.InstanceID);
+        var breakRequest = Assert.IsType<SelectSubroutinesRequest>(session.GetCurrentRequest());
+        session.SubmitResponse(SelectSubroutinesResponse.FromRequestAndSubList(breakRequest, new List<int> { 0 }));
+        Assert.IsType<JackOutOrContinueDecisionRequest>(session.GetCurrentRequest());
+        session.SubmitResponse(new JackOutOrContinueDecisionResponse { Choice = JackOutDecision.Continue });
+        Take(session, PlayerActionType.StealAccessedCard);
+
+        Assert.Equal((2, 3), (gs.RunnerScore, gs.RunnerCredits));
+        Assert.True(gs.TurnHistory.SuccessfulRun());
+        Assert.Same(remote, gs.TurnHistory.GetMostRecentRunStart().InitialTarget);
+    }
+
+    [Fact]
+    public void RunnerWinsWhenTheCorpMustDrawFromAnEmptyRnD()
+    {
+        var session = NewSession(new List<CardInfo>(), new List<CardInfo>(), deckSize: 5);
+
+        Assert.Null(session.GetCurrentRequest());
+        Assert.Equal(MatchEndReason.RunnerWinViaDeck, session.GameState.MatchEndReason);
+        Assert.Equal(PlayerSide.Runner, session.TimingEngine.GetMatchWinner());
+    }
+
+    [Fact]
+    public void KnowledgeStreamLogsTheEventsTheSessionRaises()
+    {
+        var session = NewSession(new List<CardInfo>(), new List<CardInfo>());
+        session.AIKnowledgeEventStream = new TestAiKnowledgeEventStream();
+        var output = new StringWriter();
+        var console = Console.Out;
+        Console.SetOut(output);
+        try
+        {
+            Take(session, PlayerActionType.ClickToDraw);
+            EndTurn(session, PlayerSide.Corporation);
+            Take(session, PlayerActionType.Run, a => a.ServerId == session.GameState.HQ.InstanceID);
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+
+        var lines = output.ToString().Split(Environment.NewLine);
+        Assert.Contains(lines, l => l.StartsWith("CardMoved Op [") && l.EndsWith(" RnD HQ 0 R&D 6 HQ"));
+        Assert.Contains(lines, l => l.StartsWith("CardSeen Op [") && l.Contains(" HQ HQ "));
+        Assert.Contains(lines, l => l.StartsWith("AccessEnded Op ["));
+        Assert.Contains(lines, l => l.StartsWith("CardHidden Op ["));
+        Assert.Contains(lines, l => l.StartsWith("BreachEnded Op ["));
+    }
+}
