@@ -1,10 +1,5 @@
 using System.Collections.Generic;
 using Netrunner;
-using Netrunner.Cards;
-using Netrunner.Cards.Corp;
-using Netrunner.Cards.PU;
-using Netrunner.Cards.Runner;
-using Netrunner.Cards.SP;
 using UnityEngine;
 
 /// <summary>
