@@ -1,5 +1,6 @@
 // Stand-in for the game's rules engine and server: one match of the plain game (no card abilities), asked and answered one decision at a time.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -104,8 +105,7 @@ namespace Netrunner.Engine
             if (source == null)
                 return null;
             var type = source.GetType();
-            if (type.IsPrimitive || type.IsEnum || source is string || source is CardInfo || source is Delegate || source is Type
-                || source is IAIKnowledgeEventStream || (source is GameSession && source != root) || IsComparer(type))
+            if (sSharedTypes.GetOrAdd(type, IsShared) || (source is GameSession && source != root))
                 return source;
             if (!type.IsValueType && copies.TryGetValue(source, out var existing))
                 return existing;
@@ -113,7 +113,7 @@ namespace Netrunner.Engine
             {
                 var arrayCopy = (Array)array.Clone();
                 copies[source] = arrayCopy;
-                if (!type.GetElementType().IsPrimitive)
+                if (!sSharedTypes.GetOrAdd(type.GetElementType(), IsShared) || !type.GetElementType().IsSealed)
                 {
                     for (int i = 0; i < array.Length; i++)
                         arrayCopy.SetValue(CopyObject(array.GetValue(i), copies, root), i);
@@ -123,18 +123,28 @@ namespace Netrunner.Engine
             var copy = RuntimeHelpers.GetUninitializedObject(type);
             if (!type.IsValueType)
                 copies[source] = copy;
-            for (var t = type; t != null; t = t.BaseType)
-            {
-                foreach (var field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    field.SetValue(copy, CopyObject(field.GetValue(source), copies, root));
-            }
+            foreach (var field in sFields.GetOrAdd(type, GetAllFields))
+                field.SetValue(copy, CopyObject(field.GetValue(source), copies, root));
             return copy;
         }
 
-        private static bool IsComparer(Type type)
+        private static readonly ConcurrentDictionary<Type, bool> sSharedTypes = new ConcurrentDictionary<Type, bool>();
+        private static readonly ConcurrentDictionary<Type, FieldInfo[]> sFields = new ConcurrentDictionary<Type, FieldInfo[]>();
+
+        private static bool IsShared(Type type)
         {
-            return type.GetInterfaces().Any(i => i.IsGenericType
-                && (i.GetGenericTypeDefinition() == typeof(IEqualityComparer<>) || i.GetGenericTypeDefinition() == typeof(IComparer<>)));
+            return type.IsPrimitive || type.IsEnum || type == typeof(string) || typeof(CardInfo).IsAssignableFrom(type) || typeof(Delegate).IsAssignableFrom(type)
+                || typeof(Type).IsAssignableFrom(type) || typeof(IAIKnowledgeEventStream).IsAssignableFrom(type)
+                || type.GetInterfaces().Any(i => i.IsGenericType
+                    && (i.GetGenericTypeDefinition() == typeof(IEqualityComparer<>) || i.GetGenericTypeDefinition() == typeof(IComparer<>)));
+        }
+
+        private static FieldInfo[] GetAllFields(Type type)
+        {
+            var fields = new List<FieldInfo>();
+            for (var t = type; t != null; t = t.BaseType)
+                fields.AddRange(t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly));
+            return fields.ToArray();
         }
     }
 }
