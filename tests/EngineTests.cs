@@ -90,6 +90,10 @@ public class EngineTests
         Assert.Equal((5, 3, 1), (session.GameState.CorpCredits, session.GameState.GetRemainingClicks(PlayerSide.Corporation), session.GameState.TurnNumber));
         Assert.NotSame(session.GameState.RNG, copy.GameState.RNG);
 
+        Take(copy, PlayerActionType.ClickToDraw);
+        var copyOfCopy = copy.CreateCopy();
+        Assert.True(copyOfCopy.GameState.TurnHistory.Any((AbilityUsedRecord r) => r.AbilityUsed == copyOfCopy.GameState.BasicAction_RunnerDraw));
+
         var runnerAction = Offered(copy, PlayerActionType.Run);
         Assert.Throws<InvalidOperationException>(() => session.SubmitResponse(new AvailableActionsResponse { ChosenAction = runnerAction }));
         Assert.Equal(3, session.GameState.GetRemainingClicks(PlayerSide.Corporation));

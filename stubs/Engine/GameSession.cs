@@ -68,8 +68,8 @@ namespace Netrunner.Engine
         }
 
         /// <summary>
-        /// The session as it stood before the last submitted response, when StorePreviousSessions
-        /// was set then; otherwise null.
+        /// The session as it stood before the last response submitted while StorePreviousSessions
+        /// was set; null when there was none.
         /// </summary>
         public GameSession GetPreviousSession()
         {
@@ -97,8 +97,9 @@ namespace Netrunner.Engine
         }
 
         /// <summary>
-        /// Copies the object graph field by field, each object once. Card data, delegates,
-        /// comparers, knowledge streams and other sessions are shared, not copied.
+        /// Copies the object graph field by field, each object once. Card data, abilities (so a
+        /// record of an ability's use still names the game's own ability), delegates, comparers,
+        /// knowledge streams and other sessions are shared, not copied.
         /// </summary>
         private static object CopyObject(object source, Dictionary<object, object> copies, GameSession root)
         {
@@ -133,8 +134,9 @@ namespace Netrunner.Engine
 
         private static bool IsShared(Type type)
         {
-            return type.IsPrimitive || type.IsEnum || type == typeof(string) || typeof(CardInfo).IsAssignableFrom(type) || typeof(Delegate).IsAssignableFrom(type)
-                || typeof(Type).IsAssignableFrom(type) || typeof(IAIKnowledgeEventStream).IsAssignableFrom(type)
+            return type.IsPrimitive || type.IsEnum || type == typeof(string) || typeof(CardInfo).IsAssignableFrom(type)
+                || typeof(Ability).IsAssignableFrom(type) || typeof(Delegate).IsAssignableFrom(type) || typeof(Type).IsAssignableFrom(type)
+                || typeof(IAIKnowledgeEventStream).IsAssignableFrom(type)
                 || type.GetInterfaces().Any(i => i.IsGenericType
                     && (i.GetGenericTypeDefinition() == typeof(IEqualityComparer<>) || i.GetGenericTypeDefinition() == typeof(IComparer<>)));
         }

@@ -305,6 +305,8 @@ namespace Netrunner.Engine
                 case PlayerActionType.ClickToDraw:
                     SpendClick();
                     gs.Draw(mActivePlayer);
+                    if (!corp)
+                        gs.TurnHistory.Add(new AbilityUsedRecord { Card = gs.RunnerId, AbilityUsed = gs.BasicAction_RunnerDraw });
                     break;
                 case PlayerActionType.InstallCorp:
                     SpendClick();
