@@ -156,6 +156,7 @@ public class EngineTests
             Take(session, PlayerActionType.ClickToDraw);
             EndTurn(session, PlayerSide.Corporation);
             Take(session, PlayerActionType.Run, a => a.ServerId == session.GameState.HQ.InstanceID);
+            Take(session, PlayerActionType.ReturnAccessedCard);
         }
         finally
         {

@@ -530,7 +530,7 @@ namespace Netrunner.Engine
         private DecisionRequest BreachStep()
         {
             if (mAccessedCard != null)
-                return GetAccessRequestOrNull();
+                return GetAccessRequest();
             var request = new ChooseNextAccessRequest { DecidingPlayer = PlayerSide.Runner, KnownCardIds = mKnownAccesses.Select(c => c.InstanceID).ToList() };
             if (mHQAccessPending)
                 request.AvailableTypes.Add(NextAccessChoiceType.NextHQ);
@@ -575,10 +575,10 @@ namespace Netrunner.Engine
         }
 
         /// <summary>
-        /// An agenda is stolen; another card with a trash cost the runner can pay may be trashed.
-        /// Any other access ends at once.
+        /// An agenda is stolen; any other card is returned, or trashed if it has a trash cost the
+        /// runner can pay and is not in Archives already.
         /// </summary>
-        private DecisionRequest GetAccessRequestOrNull()
+        private DecisionRequest GetAccessRequest()
         {
             var card = mAccessedCard;
             var actions = new List<AvailableAction>();
@@ -586,15 +586,11 @@ namespace Netrunner.Engine
             {
                 actions.Add(new AvailableAction { Type = PlayerActionType.StealAccessedCard, Card1 = card });
             }
-            else if (card.Info.TrashCost != null && card.Zone != CardInstanceZoneType.Archives && card.Info.TrashCost <= mGameState.RunnerCredits)
+            else
             {
-                actions.Add(new AvailableAction { Type = PlayerActionType.BasicAccessTrash, Card1 = card });
+                if (card.Info.TrashCost != null && card.Zone != CardInstanceZoneType.Archives && card.Info.TrashCost <= mGameState.RunnerCredits)
+                    actions.Add(new AvailableAction { Type = PlayerActionType.BasicAccessTrash, Card1 = card });
                 actions.Add(new AvailableAction { Type = PlayerActionType.ReturnAccessedCard, Card1 = card });
-            }
-            if (actions.Count == 0)
-            {
-                EndAccess();
-                return null;
             }
             return new AvailableActionsRequest { DecidingPlayer = PlayerSide.Runner, Actions = actions.Select(ToModel).ToList() };
         }
