@@ -7,122 +7,117 @@ using Netrunner.Protocol;
 
 namespace Netrunner.Engine
 {
-	public class Ability
-	{
-		public int AbilityId { get; set; }
-		public string DescriptionString { get; set; }
-		public Costs ActivationCost { get; set; } = new Costs();
-		public List<Instruction> Instructions { get; set; } = new List<Instruction>();
+    public class Ability
+    {
+        public int AbilityId { get; set; }
+        public string DescriptionString { get; set; }
+        public Costs ActivationCost { get; set; } = new Costs();
+        public List<Instruction> Instructions { get; set; } = new List<Instruction>();
+    }
 
-		public override string ToString()
-		{
-			return DescriptionString;
-		}
-	}
+    /// <summary>
+    /// One step of an ability. ResolutionTimeActionsFunc gives the actions it offers
+    /// ResolutionTimeActionsPlayer when it resolves.
+    /// </summary>
+    public class Instruction
+    {
+        public NestedCost NestedCost { get; set; }
+        public PlayerSide ResolutionTimeActionsPlayer { get; set; }
+        public Func<AbilityInvocationData, IEnumerable<AvailableAction>> ResolutionTimeActionsFunc { get; set; } = data => Enumerable.Empty<AvailableAction>();
+    }
 
-	/// <summary>
-	/// One step of an ability. ResolutionTimeActionsFunc gives the actions it offers
-	/// ResolutionTimeActionsPlayer when it resolves.
-	/// </summary>
-	public class Instruction
-	{
-		public NestedCost NestedCost { get; set; }
-		public PlayerSide ResolutionTimeActionsPlayer { get; set; }
-		public Func<AbilityInvocationData, IEnumerable<AvailableAction>> ResolutionTimeActionsFunc { get; set; } = data => Enumerable.Empty<AvailableAction>();
-	}
+    /// <summary>
+    /// The game an ability is used in, and the card it comes from.
+    /// </summary>
+    public class AbilityInvocationData
+    {
+        public CGameState GameState { get; }
+        public TimingEngine TimingEngine { get; }
+        public CardInstance SourceCard { get; set; }
 
-	/// <summary>
-	/// The game an ability is used in, and the card it comes from.
-	/// </summary>
-	public class AbilityInvocationData
-	{
-		public CGameState GameState { get; }
-		public TimingEngine TimingEngine { get; }
-		public CardInstance SourceCard { get; set; }
+        public AbilityInvocationData(CGameState gameState, TimingEngine timingEngine)
+        {
+            GameState = gameState;
+            TimingEngine = timingEngine;
+        }
+    }
 
-		public AbilityInvocationData(CGameState gameState, TimingEngine timingEngine)
-		{
-			GameState = gameState;
-			TimingEngine = timingEngine;
-		}
-	}
+    /// <summary>
+    /// One use of an ability: a triggered instance waiting in a window, or one that is resolving.
+    /// </summary>
+    public class AbilityActivation
+    {
+        public int AbilityActivationId { get; }
+        public Ability Ability { get; }
+        public AbilityInvocationData Data { get; }
 
-	/// <summary>
-	/// One use of an ability: a triggered instance waiting in a window, or one that is resolving.
-	/// </summary>
-	public class AbilityActivation
-	{
-		public int AbilityActivationId { get; }
-		public Ability Ability { get; }
-		public AbilityInvocationData Data { get; }
+        public AbilityActivation(int abilityActivationId, Ability ability, AbilityInvocationData data)
+        {
+            AbilityActivationId = abilityActivationId;
+            Ability = ability;
+            Data = data;
+        }
+    }
 
-		public AbilityActivation(int abilityActivationId, Ability ability, AbilityInvocationData data)
-		{
-			AbilityActivationId = abilityActivationId;
-			Ability = ability;
-			Data = data;
-		}
-	}
+    /// <summary>
+    /// An ability that holds while its card is active, through its state effect.
+    /// </summary>
+    public class StaticAbility
+    {
+        public StateEffect StateEffect { get; set; }
+    }
 
-	/// <summary>
-	/// An ability that holds while its card is active, through its state effect.
-	/// </summary>
-	public class StaticAbility
-	{
-		public StateEffect StateEffect { get; set; }
-	}
+    /// <summary>
+    /// The abilities a card has by its rules.
+    /// </summary>
+    public class CardRules
+    {
+        internal readonly List<Ability> mPaidAbilities = new List<Ability>();
+        private readonly List<Ability> mPaidInterruptAbilities = new List<Ability>();
+        private readonly List<StaticAbility> mStaticAbilities = new List<StaticAbility>();
 
-	/// <summary>
-	/// The abilities a card has by its rules.
-	/// </summary>
-	public class CardRules
-	{
-		public List<Ability> PaidAbilities { get; } = new List<Ability>();
-		public List<Ability> PaidInterruptAbilities { get; } = new List<Ability>();
-		public List<StaticAbility> StaticAbilities { get; } = new List<StaticAbility>();
+        public List<Ability> GetPaidInterruptAbilities()
+        {
+            return mPaidInterruptAbilities;
+        }
 
-		public List<Ability> GetPaidInterruptAbilities()
-		{
-			return PaidInterruptAbilities;
-		}
+        public List<StaticAbility> GetStaticAbilities()
+        {
+            return mStaticAbilities;
+        }
+    }
 
-		public List<StaticAbility> GetStaticAbilities()
-		{
-			return StaticAbilities;
-		}
-	}
-
-	/// <summary>
-	/// Checks an action an ability proposes against the game and gives it as the player would be
-	/// offered it.
-	/// </summary>
-	public static class LegalActions
-	{
-		/// <summary>
-		/// Gives the action back as a model when the player can pay its costs, and nothing when not.
-		/// </summary>
-		public static IEnumerable<AvailableActionModel> ProcessProposedAction(PlayerSide player, AvailableAction action, CGameState gameState)
-		{
-			if (!gameState.CanPayCosts(action.Card1, gameState.GetActionCost(action), SpendingType.None, player))
-			{
-				yield break;
-			}
-			yield return new AvailableActionModel
-			{
-				Type = action.Type,
-				Card1Id = action.Card1?.InstanceID ?? -1,
-				Card2Id = action.Card2?.InstanceID ?? -1,
-				ServerId = action.Server?.InstanceID ?? -1,
-				AbilityId = action.Ability?.AbilityId ?? -1,
-				AbilityActivationSourceId = action.AbilityActivationSource?.AbilityActivationId ?? -1,
-				TriggerId = action.PendingTrigger?.AbilityActivationId ?? -1,
-				IgnoreAllCosts = action.IgnoreAllCosts,
-				IgnoreCreditCosts = action.IgnoreCreditCosts,
-				IgnoreInstallCosts = action.IgnoreInstallCosts,
-				IgnoreAdditionalCosts = action.IgnoreAdditionalCosts,
-				CreditCostModifier = action.CreditCostModifier,
-				DestinationIndex = action.DestinationIndex
-			};
-		}
-	}
+    /// <summary>
+    /// Checks an action an ability proposes against the game and gives it as the player would be
+    /// offered it.
+    /// </summary>
+    public static class LegalActions
+    {
+        /// <summary>
+        /// Gives the action back as a model when the player can pay its costs, and nothing when not.
+        /// </summary>
+        public static IEnumerable<AvailableActionModel> ProcessProposedAction(PlayerSide player, AvailableAction action, CGameState gameState)
+        {
+            if (!gameState.CanPayCosts(action.Card1, gameState.GetActionCost(action), SpendingType.None, player))
+            {
+                yield break;
+            }
+            yield return new AvailableActionModel
+            {
+                Type = action.Type,
+                Card1Id = action.Card1?.InstanceID ?? -1,
+                Card2Id = action.Card2?.InstanceID ?? -1,
+                ServerId = action.Server?.InstanceID ?? -1,
+                AbilityId = action.Ability?.AbilityId ?? -1,
+                AbilityActivationSourceId = action.AbilityActivationSource?.AbilityActivationId ?? -1,
+                TriggerId = action.PendingTrigger?.AbilityActivationId ?? -1,
+                IgnoreAllCosts = action.IgnoreAllCosts,
+                IgnoreCreditCosts = action.IgnoreCreditCosts,
+                IgnoreInstallCosts = action.IgnoreInstallCosts,
+                IgnoreAdditionalCosts = action.IgnoreAdditionalCosts,
+                CreditCostModifier = action.CreditCostModifier,
+                DestinationIndex = action.DestinationIndex
+            };
+        }
+    }
 }
