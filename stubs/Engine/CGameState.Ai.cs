@@ -9,13 +9,11 @@ namespace Netrunner.Engine
 {
     public partial class CGameState
     {
-        private static readonly Ability sBasicActionRunnerDraw = new Ability { AbilityId = -1, DescriptionString = "Draw 1 card", ActivationCost = Costs.ONE_CLICK };
-
         /// <summary>
-        /// The runner's basic draw action; one instance for every game and copy, so records of its
-        /// use compare equal to it.
+        /// The runner's basic draw action. A copy of the game copies it with the records of its use,
+        /// so they still compare equal to it.
         /// </summary>
-        public Ability BasicAction_RunnerDraw => sBasicActionRunnerDraw;
+        public Ability BasicAction_RunnerDraw { get; } = new Ability { AbilityId = -1, DescriptionString = "Draw 1 card", ActivationCost = Costs.ONE_CLICK };
 
         public int GetBaseCreditPoolForPlayer(PlayerSide side)
         {
