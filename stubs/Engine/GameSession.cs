@@ -97,9 +97,8 @@ namespace Netrunner.Engine
         }
 
         /// <summary>
-        /// Copies the object graph field by field, each object once. Card data, abilities (so a
-        /// record of an ability's use still names the game's own ability), delegates, comparers,
-        /// knowledge streams and other sessions are shared, not copied.
+        /// Copies the object graph field by field, each object once. Card data, delegates,
+        /// comparers, knowledge streams and other sessions are shared, not copied.
         /// </summary>
         private static object CopyObject(object source, Dictionary<object, object> copies, GameSession root)
         {
@@ -135,8 +134,7 @@ namespace Netrunner.Engine
         private static bool IsShared(Type type)
         {
             return type.IsPrimitive || type.IsEnum || type == typeof(string) || typeof(CardInfo).IsAssignableFrom(type)
-                || typeof(Ability).IsAssignableFrom(type) || typeof(Delegate).IsAssignableFrom(type) || typeof(Type).IsAssignableFrom(type)
-                || typeof(IAIKnowledgeEventStream).IsAssignableFrom(type)
+                || typeof(Delegate).IsAssignableFrom(type) || typeof(Type).IsAssignableFrom(type) || typeof(IAIKnowledgeEventStream).IsAssignableFrom(type)
                 || type.GetInterfaces().Any(i => i.IsGenericType
                     && (i.GetGenericTypeDefinition() == typeof(IEqualityComparer<>) || i.GetGenericTypeDefinition() == typeof(IComparer<>)));
         }
