@@ -79,7 +79,8 @@ public class Scene
 
     /// <summary>
     /// A GameObject named for the field, under parent, holding the component the field's type names
-    /// (a plain GameObject gets a MeshRenderer, as scene objects have); a list gets ListLength of them.
+    /// (a plain GameObject or Transform gets a MeshRenderer, as scene objects have); a list gets
+    /// ListLength of them.
     /// </summary>
     private object Make(Type type, string name, Transform parent)
     {
@@ -93,7 +94,8 @@ public class Scene
             return list;
         }
 
-        var gameObject = new GameObject(name, type == typeof(GameObject) ? typeof(MeshRenderer) : type);
+        bool plain = type == typeof(GameObject) || type == typeof(Transform);
+        var gameObject = new GameObject(name, plain ? typeof(MeshRenderer) : type);
         gameObject.transform.SetParent(parent);
         if (type == typeof(GameObject))
         {
