@@ -78,6 +78,6 @@ public class CardDatabaseTests
             .ToList();
 
         Assert.True(titles.Count > 100);
-        Assert.Empty(titles.Where(t => mDb.GetCardInfoFromName(t) == null));
+        Assert.DoesNotContain(titles, t => mDb.GetCardInfoFromName(t) == null);
     }
 }
