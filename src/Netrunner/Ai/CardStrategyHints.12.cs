@@ -41,7 +41,7 @@ namespace Netrunner.Ai
             return toReturn;
         }
 
-        private bool ActionSwitchesHostChildIfSwitchedToMidRun(ActionReplacementHintData data)
+        private bool IsTopanBetterThanInstall(ActionReplacementHintData data)
         {
             var installCost = data.GameState.GetInstallRunnerCardActionCost(data.OldAction).Credits;
             // True when every card worth keeping in hand is the old action's card, or the hand
@@ -62,7 +62,7 @@ namespace Netrunner.Ai
             return GetBestRunnerInstallOrPassPriority(data.GameState, data.AvailableActionModels, GetGripPriorities(data.GameState));
         }
 
-        private double ArchivesServerScoreHint(CardSpecificAvailableActionsServerHintData data)
+        private double MaintenanceAccessRunAssistance(CardSpecificAvailableActionsServerHintData data)
         {
             if(data.Server is Archives && IsServerProtectionKnown(data.GameState.Archives))
             {
@@ -78,7 +78,7 @@ namespace Netrunner.Ai
             return GetBestTrashChoice(data.GameState, data.CardInstances, PlayerSide.Runner, false, ChooseCardsRequestReason.None);
         }
 
-        private bool TargetCardHint(TargetCardHintData data)
+        private bool CharmOffensiveGivesReasonToTrash(TargetCardHintData data)
         {
             return data.GameState.Grip.Contains(data.SourceCard) && // Only when in the grip
             !GetKnownCardNamesInArchives(data.GameState).Contains(data.TargetCard.Info.Title) && // Only when there's nothing worth pulling in archives already
@@ -106,19 +106,19 @@ namespace Netrunner.Ai
             return options.Max();
         }
 
-        private bool CorpCardTargettingHint(CardSpecificHintData data)
+        private bool IsChromatophoresObsolete(CardSpecificHintData data)
         {
             // Targeting is skipped only when run potential is high and this card has at least one
             // virus counter.
             return !IsRunPotentialHigh() || data.ThisCard.VirusCounters < 1;
         }
 
-        private bool ActionSwitchesHostChildIfSwitchedToDirectRun(ActionReplacementHintData data)
+        private bool IsTransferOfWealthBetterThanRun(ActionReplacementHintData data)
         {
             return !IsRunPotentialHigh();
         }
 
-        private List<CardInstance> ChooseCardsFromArchivesForHQ_ProgACTdsi(CardChoiceForAbilityHintData data)
+        private List<CardInstance> ChooseEmpiricistCards(CardChoiceForAbilityHintData data)
         {
             var minToChoose = 0;
             // Used only when there is no current ChooseCardsRequest; a request's bounds replace
@@ -146,12 +146,12 @@ namespace Netrunner.Ai
             return toReturn;
         }
 
-        private List<AvailableActionModel> AvailableActionRunnerInstallHints_AUKUS(AvailableActionsHintData data)
+        private List<AvailableActionModel> ChooseBarryWongResolutionActions(AvailableActionsHintData data)
         {
             return GetBestRunnerInstallsAndOrPassPriority(data.GameState, data.AvailableActionModels, GetGripPriorities(data.GameState));
         }
 
-        private double ArchivesForPotentialCustBio(CardSpecificAvailableActionsServerHintData data)
+        private double CleanGetawayRunPotential(CardSpecificAvailableActionsServerHintData data)
         {
             if (IsServerProtectionKnown(RunPlanning.Server))
                 return 0.5;
@@ -172,13 +172,13 @@ namespace Netrunner.Ai
             return tagSafety || highTags;
         }
 
-        private bool AmbCardActionsAreAlwaysRelevant(AvailableActionsActionSpecificForPurposesHintData data)
+        private bool ShouldActivateTopan(AvailableActionsActionSpecificForPurposesHintData data)
         {
             return data.ForPurposes.Contains(For.AdditionalRunPotential) ||
                 !(GetAvailableMemory(data.GameState, data.ThisCard, null) > 2);
         }
 
-        private bool ActionsFromHostIceAreViable(AvailableActionsActionSpecificForPurposesHintData data)
+        private bool ShouldInstallDetente(AvailableActionsActionSpecificForPurposesHintData data)
         {
             float hostedAgendas = data.ThisCard.HostChildren.Count(c => c.Info.Type == CardType.Agenda);
             float agendasInHQ = 0f;
@@ -197,7 +197,7 @@ namespace Netrunner.Ai
             return agendaDensity >= 0.33 * sign;
         }
 
-        private List<CardInstance> ToKitteredCorpCardsHint(CardChoiceForAbilityHintData data)
+        private List<CardInstance> ChooseCacophonyCards(CardChoiceForAbilityHintData data)
         {
             if (data.GameState.GetActivePlayer() == PlayerSide.Corporation)
             {
@@ -228,13 +228,13 @@ namespace Netrunner.Ai
             }
         }
 
-        private bool ActionForPotentialCustBio(AvailableActionsActionSpecificForPurposesHintData data)
+        private bool ShouldPlayMaintenanceAccess(AvailableActionsActionSpecificForPurposesHintData data)
         {
             return IsCachedRunPossibleForServer(data.GameState, data.GameState.HQ) &&
                 CorpMayRezLikeWallOfThorn(data.GameState);
         }
 
-        private PlayerActionType ActionWhenCorpMayRezLikeWallOfThorn(CardSpecificAvailableActionsHintData data)
+        private PlayerActionType MaglectricRapidTriggerPriority(CardSpecificAvailableActionsHintData data)
         {
             if (CorpMayRezLikeWallOfThorn(data.GameState))
                 return PlayerActionType.SelectTrigger;
@@ -254,12 +254,12 @@ namespace Netrunner.Ai
             return validTrashableTargets != null;
         }
 
-        private bool ActionForPossibleAccess(AvailableActionsActionSpecificForPurposesHintData data)
+        private bool ShouldActivateRentRioters(AvailableActionsActionSpecificForPurposesHintData data)
         {
             return IsRunPotentialHigh() && !RunPlanning.IsRunToTax;
         }
 
-        private double ArchivesForPossibleAccessScoreHint(CardSpecificAvailableActionsServerHintData data)
+        private double IlluminationRunPotential(CardSpecificAvailableActionsServerHintData data)
         {
             if (!(data.Server is RnD) || !IsServerProtectionKnown(data.GameState.RnD))
                 return 0;
@@ -268,13 +268,13 @@ namespace Netrunner.Ai
             return 0.5 * GetBestRunnerInstallsAndOrPassPriority(data.GameState, data.AvailableActionModels, GetGripPriorities(data.GameState), data.GameState.Grip.Count - GetRequiredExtraCardsAtBreach(data.GameState, data.GameState.RnD), data.GameState.GetTotalCreditsForExpenditure(PlayerSide.Runner, SpendingType.Install, data.GameState.Grip.FirstOrDefault(c => c.RunnerInstallable)), -1).Count;
         }
 
-        private int Tyson_toTrashCosHint(CardSpecificServerHintData data)
+        private int IlluminationExtraBreachCost(CardSpecificServerHintData data)
         {
             // Never goes below zero, even when the top installable grip card costs 0 credits.
             return Math.Max(data.GameState.GetModifiedBaseCreditCostForCard(GetGripPriorities(data.GameState).FirstOrDefault(c => c.RunnerInstallable)) - 1, 0);
         }
 
-        private AvailableActionModel AvailableActionsRunnerInstallOrPassHint_twoRedDroneHints(AvailableActionsHintData data)
+        private AvailableActionModel ChooseIlluminationResolutionAction(AvailableActionsHintData data)
         {
             // No install hint while the grip cannot cover the extra cards needed at an R&D breach.
             if (data.GameState.Grip.Count - GetRequiredExtraCardsAtBreach(data.GameState, data.GameState.RnD) <= 0)
@@ -282,7 +282,7 @@ namespace Netrunner.Ai
             return GetBestRunnerInstallOrPassPriority(data.GameState, data.AvailableActionModels, GetGripPriorities(data.GameState));
         }
 
-        private bool ActionReplacementHints(ActionReplacementHintData data)
+        private bool IsMadaniBetterThanInstall(ActionReplacementHintData data)
         {
             if (data.NewAction.Type == PlayerActionType.Activate && data.NewAction.Ability.ActivationCost.Clicks > 0)
             {
@@ -304,19 +304,19 @@ namespace Netrunner.Ai
             return false;
         }
 
-        private bool AmbCardActionWhenHandNotFull(AvailableActionsActionSpecificForPurposesHintData data)
+        private bool ShouldActivateMadani(AvailableActionsActionSpecificForPurposesHintData data)
         {
             return data.ForPurposes.Contains(For.ActionInsteadOfInstall) ||
                 (data.AvailableAction.Ability.ActivationCost.Clicks == 0 &&
                 GetCachingActionsForMadaniTakenOverChildren(data.GameState, true).Count > 0);
         }
 
-        private List<CardInstance> ChooseCardsHint_Pathfinding_LockALocationBeforeYouGoUdr(CardChoiceForAbilityHintData data)
+        private List<CardInstance> ChooseMadaniCards(CardChoiceForAbilityHintData data)
         {
             return GetCachingActionsForMadaniTakenOverChildren(data.GameState, data.CardInstances, data.AbilityInvocationData.SourceCard);
         }
 
-        private bool PinpointIceHint(IcebreakerIceHintData data)
+        private bool IsMadaniCompatibleBreaker(IcebreakerIceHintData data)
         {
             var abilityDescription = "Install 1 hosted program.";
             var installFromMadani = data.IcebreakerCard.GetFinalPaidAbilities().Where(a => a.DescriptionString == abilityDescription).FirstOrDefault();
@@ -330,7 +330,7 @@ namespace Netrunner.Ai
                 data.IcebreakerCard.HostChildren.Any(hc => IsCompatibleBreakerForIce(data.GameState, hc, data.IceCard)));
         }
 
-        private int toKitteredCorpCardsForMaiaHint(CardSpecificServerHintData data)
+        private int MadaniRunBudgetModifier(CardSpecificServerHintData data)
         {
             var hostedPrograms = data.ThisCard.HostChildren.Where(hc => hc.GetFinalSubtypes().Any(st => st == Subtype.Icebreaker || st == Subtype.Trojan)).ToList();
             // Only hosted icebreakers and trojans are counted.
@@ -343,7 +343,7 @@ namespace Netrunner.Ai
             return 0;
         }
 
-        private List<AvailableActionModel> AvailableActionRunnerInstallHints(AvailableActionsHintData data)
+        private List<AvailableActionModel> ChooseMadaniResolutionActions(AvailableActionsHintData data)
         {
             if (IsMidRun(data.GameState))
                 return null;
@@ -405,13 +405,13 @@ namespace Netrunner.Ai
             return toReturn;
         }
 
-        private int ArchivesForTrashPotentialSimpleScoreHint(CardSpecificServerHintData data)
+        private int AzimatExtraBreachCost(CardSpecificServerHintData data)
         {
             // Capped by the credits on this card and negated, so it works as a penalty.
             return - Math.Min(GetMaxTrashCreditCostThatCouldBeAccessed(data.GameState, data.Server), data.ThisCard.Credits);
         }
 
-        private double ArchivesForTrashPotentialHardScoreHint(CardSpecificAvailableActionsServerHintData data)
+        private double AzimatRunPotential(CardSpecificAvailableActionsServerHintData data)
         {
             return 0.1 * GetMaxTrashCreditCostThatCouldBeAccessed(data.GameState, data.Server);
         }

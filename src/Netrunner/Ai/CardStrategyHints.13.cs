@@ -19,7 +19,7 @@ namespace Netrunner.Ai {
         /// subtype. Returns false when a compatible breaker already matches as the ice stands, so
         /// only the hypothetical case counts.
         /// </summary>
-        bool IsBreakerUsefulVsIceOfAnySubtype(IcebreakerIceHintData data) {
+        bool IsChromatophoresCompatibleBreaker(IcebreakerIceHintData data) {
             if (IsKnownDisablerOfHostChildren(data.IceCard)) {
                 return false;
             }
@@ -68,7 +68,7 @@ namespace Netrunner.Ai {
             return false;
         }
 
-        bool IsThisCardCompatibleBreakerForTargetIce(AvailableActionsActionSpecificForPurposesHintData data) {
+        bool ShouldInstallChromatophores(AvailableActionsActionSpecificForPurposesHintData data) {
             return IsCompatibleBreakerForIce(state: data.GameState, breakerProspect: data.ThisCard, iceCard: data.AvailableAction.Card2, side: PlayerSide.Runner);
         }
 
@@ -80,7 +80,7 @@ namespace Netrunner.Ai {
             return IsCachedRunPossibleForServer(data.GameState, data.GameState.RnD);
         }
 
-        PlayerActionType SelectTriggerIfExtraRnDAccess(CardSpecificAvailableActionsHintData data) {
+        PlayerActionType DevadattaDroneTriggerPriority(CardSpecificAvailableActionsHintData data) {
             return (GetCountExtraCardsThatWouldBeAccessed(data.GameState, data.GameState.RnD, 1)) > 0 ? PlayerActionType.SelectTrigger : PlayerActionType.PassPriority;
         }
 
@@ -92,7 +92,7 @@ namespace Netrunner.Ai {
                 ChooseCardsRequestReason.None) != null;
         }
 
-        PlayerActionType SelectTriggerIfOtherInstalledRunnerCardWorthTrashing(CardSpecificAvailableActionsHintData data) {
+        PlayerActionType CharmOffensiveTriggerPriority(CardSpecificAvailableActionsHintData data) {
             return GetBestTrashChoiceOrNull(
                 data.GameState,
                 data.GameState.GetInstalledRunnerCards().Where(c => c != data.ThisCard).ToList(),
@@ -108,11 +108,11 @@ namespace Netrunner.Ai {
             return IsApproachingCriticalServer(data.GameState);
         }
 
-        CardInstance ChooseCorpCardToTrash(CardChoiceForAbilityHintData data) {
+        CardInstance ChooseBumiCard(CardChoiceForAbilityHintData data) {
             return GetBestTrashChoice(data.GameState, data.CardInstances, PlayerSide.Corporation, false, ChooseCardsRequestReason.None);
         }
 
-        AvailableActionModel ChooseInstallFromRnDOrHQ(AvailableActionsHintData data) {
+        AvailableActionModel ChooseScatterFieldResolutionAction(AvailableActionsHintData data) {
             var instActionFromRnD = GetBestInstallCorpFromZoneOrNull(
                 data.GameState,
                 data.AvailableActionModels,
@@ -124,14 +124,14 @@ namespace Netrunner.Ai {
                 data.AvailableActionModels);
         }
 
-        AvailableActionModel ChooseInstallFromArchives(AvailableActionsHintData data) {
+        AvailableActionModel ChooseProjectIngatanResolutionAction(AvailableActionsHintData data) {
             return GetBestInstallCorpFromZoneOrNull(
                 data.GameState,
                 data.AvailableActionModels,
                 CardInstanceZoneType.Archives);
         }
 
-        bool IsKnownIceTheBreakerItself(IcebreakerIceHintData data) {
+        bool IsBumiCompatibleBreaker(IcebreakerIceHintData data) {
             return IsCardKnownToRunner(data.IceCard) && data.IcebreakerCard == data.IceCard;
         }
 
@@ -166,7 +166,7 @@ namespace Netrunner.Ai {
         /// server is critical and the identity has not yet been used this turn, rezzing is always
         /// treated as worthwhile.
         /// </summary>
-        bool IsRezWorthwhileForInstall(AvailableActionsActionSpecificForPurposesHintData data) {
+        bool ShouldActivateLeoConstruction(AvailableActionsActionSpecificForPurposesHintData data) {
             // this is a hacky edgecase
             if (data.GameState.CorpId.Info.Title == "LEO Construction: Labor Solutions" &&
                 data.ThisCard.Server == GetRunServer(data.GameState) &&
@@ -206,7 +206,7 @@ namespace Netrunner.Ai {
                 data.AvailableActionModels);
         }
 
-        CardInstance ChooseCardToMoveFromArchivesToHQ(CardChoiceForAbilityHintData data) {
+        CardInstance ChooseMaglectricRapidCard(CardChoiceForAbilityHintData data) {
             var cardList = new List<CardInstance>(data.CardInstances);
             // Repeatedly removes the best remaining candidate until one card is left. The returned
             // card is therefore the least preferred one, not the best. Expects a non-empty list;
@@ -217,7 +217,7 @@ namespace Netrunner.Ai {
             return cardList.First();
         }
 
-        int ChooseAdvanceUnrezzedOption(SimpleChoiceForAbilityHintData data) {
+        int PtUntaianChoice(SimpleChoiceForAbilityHintData data) {
             return GetBestCardToAdvanceOrNull(
                 data.GameState,
                 data.GameState.GetAdvanceableCards().Where(c => !c.IsRezzed).ToList(), false) == null ? 1 : 0;
@@ -231,7 +231,7 @@ namespace Netrunner.Ai {
             return IsApproachingCriticalServer(data.GameState);
         }
 
-        PlayerActionType SelectTriggerIfInstalledCorpCardWorthAdvancing(CardSpecificAvailableActionsHintData data) {
+        PlayerActionType SericultureExpansionTriggerPriority(CardSpecificAvailableActionsHintData data) {
             return GetBestCardToAdvanceOrNull(data.GameState, data.GameState.GetInstalledCorpCards(), false) != null ?
                 PlayerActionType.SelectTrigger : PlayerActionType.PassPriority;
         }
@@ -251,7 +251,7 @@ namespace Netrunner.Ai {
             return GetBestCardsToMoveFromHQToRnD(data.GameState, data.GameState.HQ.Hand, false, defaultCostToDepositCoreCard: 0, defaultCoreCardValue: 1).Count > 0 ? 0 : 1;
         }
 
-        List<CardInstance> ChooseCardsToMoveFromHQToRnD(CardChoiceForAbilityHintData data) {
+        List<CardInstance> ChooseDetenteCards(CardChoiceForAbilityHintData data) {
             return GetBestCardsToMoveFromHQToRnD(data.GameState, data.CardInstances, false, defaultCostToDepositCoreCard: 1, defaultCoreCardValue: -1);
         }
 
@@ -259,7 +259,7 @@ namespace Netrunner.Ai {
         /// Picks a corp install or rez response to the next unbroken subroutine. Synergy stays null
         /// unless both a favoured subtype and an end-the-run subroutine are upcoming.
         /// </summary>
-        AvailableActionModel ChooseInstallOrRezAgainstUpcomingSubroutine(AvailableActionsHintData data) {
+        AvailableActionModel ChooseMycowebResolutionAction(AvailableActionsHintData data) {
             var actions = data.AvailableActionModels;
 
             var actionTypes = actions.Select(a => a.Type).Distinct().ToList();
@@ -366,16 +366,16 @@ namespace Netrunner.Ai {
             return actions.First(a => a.Type == PlayerActionType.PassPriority);
         }
 
-        int ChooseAdvanceOption(SimpleChoiceForAbilityHintData data) {
+        int AuCoChoice(SimpleChoiceForAbilityHintData data) {
             return GetBestCardToAdvanceOrNull(data.GameState, data.GameState.GetAdvanceableCards(), true) != null ? 0 : 1;
         }
 
-        PlayerActionType SelectTriggerIfCardWorthAdvancing(CardSpecificAvailableActionsHintData data) {
+        PlayerActionType SyailendraTriggerPriority(CardSpecificAvailableActionsHintData data) {
             return GetBestCardToAdvanceOrNull(data.GameState, data.GameState.GetAdvanceableCards(), true) != null ?
                 PlayerActionType.SelectTrigger : PlayerActionType.PassPriority;
         }
 
-        CardInstance ChooseAdvanceTargetForAbility(CardChoiceForAbilityHintData data) {
+        CardInstance ChooseAuCoCard(CardChoiceForAbilityHintData data) {
             return GetBestCardToAdvance(data.GameState, data.CardInstances, true, false);
         }
 
@@ -420,7 +420,7 @@ namespace Netrunner.Ai {
             return IsRunnerCreditPoolLow(data.GameState);
         }
 
-        bool HasIcebreakerWithLimitedStrength(CardSpecificHintData data) {
+        bool IsHantuLimitedStrength(CardSpecificHintData data) {
             return data.GameState.InstalledIcebreakers().Any(c => IsIcebreakerWithLimitedStrength(data.GameState, c));
         }
 
@@ -428,15 +428,15 @@ namespace Netrunner.Ai {
             return IsCardKnownToRunner(data.IceCard) && data.GameState.InstalledIcebreakers().Any(c => IsCompatibleBreakerForIce(data.GameState, c, data.IceCard, PlayerSide.Runner) && c.GetFinalStrength() < data.IceCard.GetFinalStrength());
         }
 
-        bool IsCentralRunWithLowPotential(ActionReplacementHintData data) {
+        bool IsCacophonyBetterThanRun(ActionReplacementHintData data) {
             return data.OldAction.Server is CentralServer && !IsRunPotentialHigh();
         }
 
-        CardInstance ChooseIcebreakerToSearch(CardChoiceForAbilityHintData data) {
+        CardInstance ChooseScroungeCard(CardChoiceForAbilityHintData data) {
             return GetBestIcebreakerFromListNotInGripOrInstalled(data.GameState, data.CardInstances);
         }
 
-        bool HasIcebreakerToSearchInStack(AvailableActionsActionSpecificForPurposesHintData data) {
+        bool ShouldPlayScrounge(AvailableActionsActionSpecificForPurposesHintData data) {
             // return null is ok. we know that there is no icebreaker to search for, that's the hint.
             return GetAnyIcebreakerFromListNotInGripOrInstalled(data.GameState, data.GameState.Stack) != null;
         }

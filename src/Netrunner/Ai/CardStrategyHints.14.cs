@@ -37,7 +37,7 @@ public partial class CardStrategyHints
         }
     }
 
-    private bool bzw(CardSpecificHintData data)
+    private bool IsScroungeWorthKeeping(CardSpecificHintData data)
     {
         // Memory must fit, and some breaker must be reachable from the Stack. Then it needs either
         // a successful run this turn with the install cost affordable, or no essential breaker
@@ -46,7 +46,7 @@ public partial class CardStrategyHints
         return !IsMemoryExceededByInstall(data.GameState, data.ThisCard) && GetAnyIcebreakerFromListNotInGripOrInstalled(data.GameState, data.GameState.Stack) != null && (data.GameState.TurnHistory.SuccessfulRun() && data.GameState.CanPayCosts(data.ThisCard, data.GameState.GetInstallRunnerCardCost(data.ThisCard), SpendingType.Install, PlayerSide.Runner) || !GetEssentialBreakerSubtypesNotInList(data.GameState.GetInstalledRunnerCards(), null).Any(st => data.GameState.Grip.Any(c => c.GetFinalSubtypes().Contains(st))));
     }
 
-    private double bzx(CardSpecificAvailableActionsServerHintData data)
+    private double CharmOffensiveRunPotential(CardSpecificAvailableActionsServerHintData data)
     {
         // The weight grows with unrezzed ICE count: 3 unrezzed gives 0.3. It is applied only while
         // Corp credits are below 5 + 5 per unrezzed ICE + Runner credits; with 3 ICE and 4 runner
@@ -54,7 +54,7 @@ public partial class CardStrategyHints
         return (IsRunPotentialHigh() || GetUnrezzedIce(data.Server).Count > 1) && data.GameState.GetBaseCreditPoolForPlayer(PlayerSide.Corporation) < 5 + 5 * GetUnrezzedIce(data.Server).Count + data.GameState.GetBaseCreditPoolForPlayer(PlayerSide.Runner) ? 0.1d * GetUnrezzedIce(data.Server).Count : 0.0;
     }
 
-    private bool bzy(AvailableActionsActionSpecificForPurposesHintData data)
+    private bool ShouldPlayCharmOffensive(AvailableActionsActionSpecificForPurposesHintData data)
     {
         return (object)data.AvailableAction.Card2 == GetHighestThreatScoreIce(data.GameState, 4, data.GameState.GetInstalledCorpCards().Where(c => c.IsIce && IsKnownDisablerOfHostChildren(c)).ToList());
     }
@@ -170,7 +170,7 @@ public partial class CardStrategyHints
         return IsRunnerCreditPoolLow(data.GameState);
     }
 
-    private bool cae(CardSpecificHintData data)
+    private bool IsByteObsolete(CardSpecificHintData data)
     {
         return data.GameState.Grip.Any(c => c.Info.Type == CardType.Program && IsMemoryExceededByInstall(data.GameState, c));
     }
@@ -205,7 +205,7 @@ public partial class CardStrategyHints
         return GetAvailableMemory(data.GameState, data.ThisCard) <= 1;
     }
 
-    private bool cam(AvailableActionsActionSpecificForPurposesHintData data)
+    private bool ShouldInstallGourmand(AvailableActionsActionSpecificForPurposesHintData data)
     {
         return GetAvailableMemory(data.GameState, data.ThisCard) <= 2 || IsClicklessAction(data.GameState, data.AvailableActionModel);
     }
@@ -215,7 +215,7 @@ public partial class CardStrategyHints
         return IsRunPotentialHigh() || data.GameState.Grip.Any(c => c.Info.Title == "Mayfly") || IsInactionGoingToLoseTheGame(data.GameState, PlayerSide.Runner);
     }
 
-    private CardInstance cao(CardChoiceForAbilityHintData data)
+    private CardInstance ChooseLeoConstructionCard(CardChoiceForAbilityHintData data)
     {
         return GetBestCardToMoveFromArchivesToHQ(data.GameState, data.CardInstances);
     }
@@ -300,7 +300,7 @@ public partial class CardStrategyHints
         return list;
     }
 
-    private bool caw(CardSpecificHintData data)
+    private bool CanUseNanomanagementForFastAdvanceNow(CardSpecificHintData data)
     {
         // Because of the || grouping, a card useful for over-advancing qualifies on its own.
         // Agendas and Hostile cards qualify only with more than one advancement still below their
@@ -318,7 +318,7 @@ public partial class CardStrategyHints
         return IsScoringServer(data.GameState, data.AvailableAction.Server) && !data.AvailableAction.Server.Root.Any(c => c.Info.Title == "Manegarm Skunkworks");
     }
 
-    private List<CardInstance> caz(CardChoiceForAbilityHintData data)
+    private List<CardInstance> PickOneIceMassTutorTargetOrderedByOurBestPick(CardChoiceForAbilityHintData data)
     {
         // Moves at most 3 cards, and only as many as HQ exceeds the hand size. A zero or negative
         // count is passed through as given.
@@ -345,7 +345,7 @@ public partial class CardStrategyHints
         return GetBestTrashChoice(data.GameState, data.CardInstances, whoWantsBestChoice: PlayerSide.Corporation);
     }
 
-    private bool cbc(AvailableActionsActionSpecificForPurposesHintData data)
+    private bool ShouldRezBumi(AvailableActionsActionSpecificForPurposesHintData data)
     {
         return IsApproachingServer(data.GameState, data.ThisCard.Server) && IsServerCriticalToDefend(data.GameState, data.ThisCard.Server);
     }
@@ -369,12 +369,12 @@ public partial class CardStrategyHints
         return false;
     }
 
-    private bool cbf(AvailableActionsActionSpecificForPurposesHintData data)
+    private bool ShouldInstallHumanoidResources(AvailableActionsActionSpecificForPurposesHintData data)
     {
         return GetBestCardsToMoveFromArchivesToRnD(data.GameState, data.GameState.Archives.Discard, 0, 2, true).Count > 0 && !IsScoringServer(data.GameState, data.AvailableAction.Server);
     }
 
-    private bool cbg(AvailableActionsActionSpecificForPurposesHintData data)
+    private bool ShouldActivateProprionegation(AvailableActionsActionSpecificForPurposesHintData data)
     {
         return cbj(data);
     }
@@ -436,7 +436,7 @@ public partial class CardStrategyHints
         return GetBestNonAgendaCardToMoveToHQOrNull(data.GameState, data.GameState.RnD.Deck, forceMoveToHQ: true) != null;
     }
 
-    private CardInstance cbr(CardChoiceForAbilityHintData data)
+    private CardInstance ChooseSyailendraCard(CardChoiceForAbilityHintData data)
     {
         return GetBestNonAgendaCardToMoveToHQOrNull(data.GameState, data.CardInstances);
     }
