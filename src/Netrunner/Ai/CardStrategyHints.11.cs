@@ -228,7 +228,7 @@ namespace Netrunner.Ai
             // Advancement is capped at 2, and the card is trashed on access only once it has 2 or
             // more advancements.
             AddCardStrategyHint("Urtica Cipher")
-                .LimitAdvancementTo(2)
+                .LimitAdvancementTo(mHintRules.ReturnTwo)
                 .IsObsoleteIf(data => data.GameState.GetWinningTotal(PlayerSide.Corporation) <= 1)
                 .OnlyTrashOnAccessIf(data => data.ThisCard != null && data.ThisCard.AdvancementTokens >= 2);
 
@@ -304,7 +304,7 @@ namespace Netrunner.Ai
             AddCardStrategyHint("Above the Law").ChooseCard(data => data.CardInstances.OrderBy(ci => IsCardKnownToRunner(ci) ? 0 : 1).First());
 
             AddCardStrategyHint("Clearinghouse")
-                .LimitAdvancementTo(3)
+                .LimitAdvancementTo(mHintRules.ReturnThree)
                 .CanUse(For.OverAdvance)
                 .CanUse(For.WinCondition)
                 .OnlyRezIf(cbn)
@@ -315,7 +315,7 @@ namespace Netrunner.Ai
                 .ChooseCard(data => data.CardInstances.OrderBy(ci => IsCardKnownToRunner(ci) ? 0 : 1).First());
 
             AddCardStrategyHint("Pharos")
-                .LimitAdvancementTo(3)
+                .LimitAdvancementTo(mHintRules.ReturnThree)
                 .CanGainStrength();
 
             AddCardStrategyHint("Government Subsidy")
