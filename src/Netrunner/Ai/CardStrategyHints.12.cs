@@ -17,7 +17,7 @@ namespace Netrunner.Ai
             var desiredBreaker = GetBestIcebreakerFromListNotInGripOrInstalled(gameState, cardsToChooseFrom.Where(c => !IsMemoryExceededByInstall(gameState, c) && gameState.CanPayCosts(c, gameState.GetInstallRunnerCardCost(c), SpendingType.Install, PlayerSide.Runner) && c.GetFinalSubtypes().Any(st => dess.Contains(st))).ToList());
             // When null is allowed, the method stops here even without a desired breaker and never
             // falls back to the wider choices below.
-            if (desiredBreaker != null || allowNull == Null.Yes)
+            if (desiredBreaker != null || allowNull == Null.Include)
                 return desiredBreaker;
             // Falls back to any breaker from the options, ignoring memory, cost and subtype.
             var iceBreaker = GetBestIcebreakerFromListNotInGripOrInstalled(gameState, cardsToChooseFrom);

@@ -3,16 +3,11 @@ using static Newtonsoft.Json.JsonConvert;
 using Netrunner.Engine;
 using static Netrunner.Ai.StrategySubroutineSelector;
 using System.Collections.Generic;
-using Netrunner.Ai.ActionReplacements;
-using static Netrunner.Ai.DebugUtils;
 using Netrunner.Protocol;
-using ServerModel;
 using static Netrunner.Ai.CardStrategyHints.For;
 
 namespace Netrunner.Ai {
     public partial class CardStrategyHints {
-
-        public List<CardInstance> RunnerCachedCardsInHandWorthKeeping;
 
         /// <summary>
         /// Answers whether the breaker would match this ice if the ice had every basic breakable
@@ -69,7 +64,7 @@ namespace Netrunner.Ai {
         }
 
         bool IsThisCardCompatibleBreakerForTargetIce(AvailableActionsActionSpecificForPurposesHintData data) {
-            return IsCompatibleBreakerForIce(state: data.GameState, breakerProspect: data.ThisCard, iceCard: data.AvailableAction.Card2, side: PlayerSide.Runner);
+            return IsCompatibleBreakerForIce(data.GameState, data.ThisCard, data.AvailableAction.Card2, PlayerSide.Runner);
         }
 
         bool IsThisCardCompatibleBreakerForHost(CardSpecificHintData data) {
@@ -245,14 +240,13 @@ namespace Netrunner.Ai {
         }
 
         int ChooseMoveFromHQToRnDOption(SimpleChoiceForAbilityHintData data) {
-            // Uses a zero deposit cost and a value of 1 to decide whether moving anything is
-            // worthwhile. The actual card choice below uses cost 1 and value -1, which is
-            // stricter.
-            return GetBestCardsToMoveFromHQToRnD(data.GameState, data.GameState.HQ.Hand, false, defaultCostToDepositCoreCard: 0, defaultCoreCardValue: 1).Count > 0 ? 0 : 1;
+            // Asks for up to one card to decide whether moving anything is worthwhile. The actual
+            // card choice below moves exactly one.
+            return GetBestCardsToMoveFromHQToRnD(data.GameState, data.GameState.HQ.Hand, false, 0, 1).Count > 0 ? 0 : 1;
         }
 
         List<CardInstance> ChooseCardsToMoveFromHQToRnD(CardChoiceForAbilityHintData data) {
-            return GetBestCardsToMoveFromHQToRnD(data.GameState, data.CardInstances, false, defaultCostToDepositCoreCard: 1, defaultCoreCardValue: -1);
+            return GetBestCardsToMoveFromHQToRnD(data.GameState, data.CardInstances, false, 1, -1);
         }
 
         /// <summary>

@@ -324,12 +324,12 @@ public partial class CardStrategyHints
         // count is passed through as given.
         if (data.CardInstances.FirstOrDefault()?.Zone == CardInstanceZoneType.HQ)
         {
-            return GetBestCardsToMoveFromHQToRnD(data.GameState, data.CardInstances, keepRustyAgenda: true, Math.Min(3, data.GameState.HQ.Hand.Count - data.GameState.GetHandSize(PlayerSide.Corporation)), preferredMaximumAssets: 3);
+            return GetBestCardsToMoveFromHQToRnD(data.GameState, data.CardInstances, true, Math.Min(3, data.GameState.HQ.Hand.Count - data.GameState.GetHandSize(PlayerSide.Corporation)), 3);
         }
 
         if (data.CardInstances.FirstOrDefault()?.Zone == CardInstanceZoneType.Archives)
         {
-            return GetBestCardsToMoveFromArchivesToRnD(data.GameState, data.CardInstances, preferredMinimumAssets: 0, preferredMaximumAssets: 3);
+            return GetBestCardsToMoveFromArchivesToRnD(data.GameState, data.CardInstances, 0, 3);
         }
 
         return new List<CardInstance>();
@@ -342,7 +342,7 @@ public partial class CardStrategyHints
 
     private CardInstance cbb(CardChoiceForAbilityHintData data)
     {
-        return GetBestTrashChoice(data.GameState, data.CardInstances, whoWantsBestChoice: PlayerSide.Corporation);
+        return GetBestTrashChoice(data.GameState, data.CardInstances, trashingPlayer: PlayerSide.Corporation);
     }
 
     private bool cbc(AvailableActionsActionSpecificForPurposesHintData data)
@@ -352,7 +352,7 @@ public partial class CardStrategyHints
 
     private List<CardInstance> cbd(CardChoiceForAbilityHintData data)
     {
-        return GetBestTrashChoices(data.GameState, data.CardInstances, PlayerSide.Corporation, maximumTrashCost: 2);
+        return GetBestTrashChoices(data.GameState, data.CardInstances, PlayerSide.Corporation, 2);
     }
 
     internal static bool cbe(CGameState gameState, CardInstance ThisCard)
@@ -433,7 +433,7 @@ public partial class CardStrategyHints
 
     private bool cbq(CardSpecificHintData data)
     {
-        return GetBestNonAgendaCardToMoveToHQOrNull(data.GameState, data.GameState.RnD.Deck, forceMoveToHQ: true) != null;
+        return GetBestNonAgendaCardToMoveToHQOrNull(data.GameState, data.GameState.RnD.Deck) != null;
     }
 
     private CardInstance cbr(CardChoiceForAbilityHintData data)

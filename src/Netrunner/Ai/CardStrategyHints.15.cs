@@ -593,7 +593,7 @@ public partial class CardStrategyHints
 		{
 			// Weight 3 when card draw is needed or the server is a remote with ICE; the null check
 			// keeps a missing server at 0.
-			if (IsCardDrawNeededByServer(data.GameState, data.ThisCard) || (data.Server != null && data.Server is RemoteServer && data.Server.Ice.Count > 0))
+			if (IsCardDrawNeeded(data.GameState) || (data.Server != null && data.Server is RemoteServer && data.Server.Ice.Count > 0))
 			{
 				return 3;
 			}
@@ -602,7 +602,7 @@ public partial class CardStrategyHints
 
 		internal PlayerActionType TriggerWhenCardDrawNeeded(CardSpecificAvailableActionsHintData data)
 		{
-			if (!IsCardDrawNeededByServer(data.GameState, data.ThisCard))
+			if (!IsCardDrawNeeded(data.GameState))
 			{
 				return PlayerActionType.PassPriority;
 			}

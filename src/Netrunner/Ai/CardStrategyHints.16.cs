@@ -186,7 +186,8 @@ namespace Netrunner.Ai
             ClickAbility,
             PlayEventOrOp,
             Rez,
-            Installed
+            Installed,
+            InstallCorpPreAction
         }
         public enum Null
         {

@@ -4,7 +4,6 @@ using System;
 using static Netrunner.Ai.CardStrategyHints;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using Netrunner.Cards;
 using Netrunner.Engine;
 using Netrunner.Protocol;
 
@@ -20,7 +19,7 @@ namespace Netrunner.Ai {
 
             // Predicted hints get Exclude, so they return null instead of falling back to
             // unacceptable ICE or an arbitrary action.
-            Null nullHandling = Null.Allow;
+            Null nullHandling = Null.Include;
             if (data is PredictedActionsHintData) nullHandling = Null.Exclude;
 
             bool allowRezPayForIgnoringAllCosts = false;

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Ai;
-using Netrunner.Cards;
 using Netrunner.Engine;
-using Netrunner.Run;
 using Netrunner.Protocol;
 using UnityEngine;
 using System.Runtime;

@@ -289,7 +289,7 @@ namespace Netrunner.Ai
             {
                 // Otherwise it still trashes when the credit sources other than base credits can
                 // cover the cost on their own, so the credit pool is left untouched.
-                if (gameState.GetLegalCreditSources(PlayerSide.Runner, SpendingType.TrashCorp, gameState.AccessedCard).Where(s => s.Type != CreditSourceType.BaseCredits).Sum(s => s.Amount) >= trashCost)
+                if (gameState.GetLegalCreditSources(PlayerSide.Runner, SpendingType.TrashCorp, gameState.AccessedCard).Where(s => s.Type != CreditSourceType.Pool).Sum(s => s.Amount) >= trashCost)
                 {
                     shouldPayToTrash = true;
                 }

@@ -1,6 +1,4 @@
-using Assets.Scripts.Games.Runner;
 
-using AsyncGameLib;
 
 using Netrunner.Engine;
 using Netrunner.Protocol;
@@ -146,7 +144,7 @@ namespace Netrunner.Ai
             // Outside a run, bad publicity is added to the trash budget. During a run it is left
             // out.
             var result = gameState.GetTotalCreditsForExpenditure(PlayerSide.Runner, SpendingType.TrashCorp);
-            if (gameState.HACK_GetTimingEngine().GetRunState() == TimingEngine.RunState.NotRunning)
+            if (gameState.HACK_GetTimingEngine().GetRunState() == RunState.None)
             {
                 result += gameState.GetTotalBadPublicity();
             }
@@ -363,7 +361,7 @@ namespace Netrunner.Ai
 
         public int GetCountUpcomingIceCardIsCompatibleBreakerFor(CGameState gameState, CardInstance breakerCard, PlayerSide checkingPlayer)
         {
-            if (gameState.RunState == TimingEngine.RunState.NotRunning)
+            if (gameState.RunState == RunState.None)
             {
                 return 0;
             }
@@ -516,7 +514,7 @@ namespace Netrunner.Ai
 
         public bool IsMidRun(CGameState gameState)
         {
-            return gameState.HACK_GetTimingEngine().GetRunState() != TimingEngine.RunState.NotRunning;
+            return gameState.HACK_GetTimingEngine().GetRunState() != RunState.None;
         }
 
         public bool IsCachedRunPossibleForServer(CGameState gameState, Server server)
@@ -570,13 +568,13 @@ namespace Netrunner.Ai
             return gameState.TurnHistory.Any(rsr => rsr.InitialTarget == server);
         }
 
-        public int GetCachedRunDamageOrFallback(Server server, int fallback)
+        public int GetCachedRunDamageOrFallback(Server server, int fallback = 0)
         {
             if (server == null) return fallback;
             var serverId = server.InstanceID;
             return RunnerPathCache.ContainsKey(serverId) ? RunnerPathCache[serverId].Damage : fallback;
         }
-        public int GetCachedRunnerClickChangeOrFallback(Server server, int fallback)
+        public int GetCachedRunnerClickChangeOrFallback(Server server, int fallback = 0)
         {
             if (server == null) return fallback;
             var serverId = server.InstanceID;
@@ -588,7 +586,7 @@ namespace Netrunner.Ai
             var serverId = server.InstanceID;
             return RunnerPathCache.ContainsKey(serverId) ? RunnerPathCache[serverId].RunnerCreditChange : fallback;
         }
-        public int GetCachedTagChangeOrFallback(Server server, int fallback)
+        public int GetCachedTagChangeOrFallback(Server server, int fallback = 0)
         {
             if (server == null) return fallback;
             var serverId = server.InstanceID;
@@ -603,7 +601,7 @@ namespace Netrunner.Ai
             return result;
         }
 
-        public double GetCachedServerProtectionOrFallback(Server server, double fallback)
+        public double GetCachedServerProtectionOrFallback(Server server, double fallback = 0)
         {
             var result = fallback;
             // Protection scores are keyed by the server's string form, and a null server uses the
@@ -613,7 +611,7 @@ namespace Netrunner.Ai
             return result;
         }
 
-        public int GetCachedServerExtraAccessOrFallback(Server server, int fallback)
+        public int GetCachedServerExtraAccessOrFallback(Server server, int fallback = 0)
         {
             if (server == null) return fallback;
             var result = fallback;

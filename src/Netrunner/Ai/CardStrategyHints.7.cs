@@ -1,10 +1,8 @@
-using Netrunner.Cards;
 using Netrunner.Engine;
 using Netrunner.Protocol;
 using System.Collections.Generic;
 using System.Linq;
 using System;
-using Netrunner.Enums;
 
 // ReSharper disable once CheckNamespace
 namespace Netrunner.Ai
@@ -524,7 +522,7 @@ namespace Netrunner.Ai
                                 opt.Info.Type == CardType.Asset   ? 1 :
                                 opt.Info.Type == CardType.Upgrade ? 2 :
                                 opt.Info.Type == CardType.ICE     ? 3 : 4)
-                .ThenBy(opt => (opt.Info.Type == CardType.Agenda && GetOverAdvanceAdvance(opt)  > 0) ? 0 : 1)
+                .ThenBy(opt => (opt.Info.Type == CardType.Agenda && IsCardUsefulFor(gameState, opt, For.OverAdvance)) ? 0 : 1)
                 .ToList();
 
             foreach (CardInstance card in priorityOptions)

@@ -94,7 +94,7 @@ namespace Netrunner.Ai
 
             // && binds tighter than ||, so this reads as (run initiation and the server to protect
             // is HQ) or the run server is HQ; the second test holds in any run state.
-            bool isRunOnHQ = gameState.RunState == RunState.Initiation && GetServerToProtect(gameState) is HQ || GetRunServer(gameState) is HQ;
+            bool isRunOnHQ = gameState.RunState == RunState.Initiation_Announce && GetServerToProtect(gameState) is HQ || GetRunServer(gameState) is HQ;
 
             bool hasServerToProtect = willShuffle || isRunOnHQ;
 

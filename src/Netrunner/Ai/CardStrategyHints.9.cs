@@ -4,9 +4,6 @@ using System.Linq;
 using Netrunner.Engine;
 using UnityEngine;
 using Netrunner.Protocol;
-using Netrunner.CardLibraries;
-using Netrunner.Cards;
-using static Netrunner.Ai.GameStateHelpers;
 
 namespace Netrunner.Ai
 {

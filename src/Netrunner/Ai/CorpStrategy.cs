@@ -1,10 +1,8 @@
 using Netrunner.Protocol;
 using Netrunner.Engine;
-using Netrunner.Cards;
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using Netrunner.Simulation.Test;
 
 namespace Netrunner.Ai
 {
@@ -887,8 +885,8 @@ namespace Netrunner.Ai
                 if(bestEffect < 0)
                 {
                     AbilityInvocationData data = null;
-                    RulesStateMachine currentState = mGameState.HACK_GetTimingEngine().DEBUG_GetStateStack()[mGameState.HACK_GetTimingEngine().DEBUG_GetStateStack().Count - 1];
-                    if (currentState is ExecutionContext executionContext)
+                    RulesStateMachine topState = mGameState.HACK_GetTimingEngine().DEBUG_GetStateStack()[mGameState.HACK_GetTimingEngine().DEBUG_GetStateStack().Count - 1];
+                    if (topState is ExecutionContext executionContext)
                     {
                         data = executionContext.AbilityActivation?.Data;
                     }
@@ -1104,8 +1102,8 @@ namespace Netrunner.Ai
             if (req is SelectCardNameRequest scnRequest)
             {
                 // Any supported card title matching the type restriction and not prohibited may be
-                // named. CardType.Unknown means no restriction.
-                List<string> validOptions = mCardDatabase.GetSupportedCards().Where(ci => scnRequest.CardTypeRestriction == CardType.Unknown || scnRequest.CardTypeRestriction == ci.Type).Where(ci => scnRequest.ProhibitedCardNames == null || !scnRequest.ProhibitedCardNames.Contains(ci.Title)).Select(ci => ci.Title).Distinct().ToList();
+                // named. CardType.None means no restriction.
+                List<string> validOptions = mCardDatabase.GetSupportedCards().Where(ci => scnRequest.CardTypeRestriction == CardType.None || scnRequest.CardTypeRestriction == ci.Type).Where(ci => scnRequest.ProhibitedCardNames == null || !scnRequest.ProhibitedCardNames.Contains(ci.Title)).Select(ci => ci.Title).Distinct().ToList();
                 return new SelectCardNameResponse { Name = validOptions.RandomEntry() };
             }
 

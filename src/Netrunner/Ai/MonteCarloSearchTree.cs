@@ -221,9 +221,9 @@ namespace Netrunner.Ai
                 {
 
                     var childAverage = 0.0;
-                    foreach (var node in rootNodes)
+                    foreach (var rootNode in rootNodes)
                     {
-                        childAverage += node.Children[childIndex].Value;
+                        childAverage += rootNode.Children[childIndex].Value;
                     }
 
                     childAverage /= rootNodes.Count;
@@ -238,12 +238,12 @@ namespace Netrunner.Ai
 
                 for (var nodeIndex = 1; nodeIndex < rootNodes.Count; nodeIndex++)
                 {
-                    var node = rootNodes[nodeIndex];
-                    var d = node.GetChildrenSquareDeviationFrom(average);
+                    var rootNode = rootNodes[nodeIndex];
+                    var d = rootNode.GetChildrenSquareDeviationFrom(average);
                     if (d < bestD)
                     {
                         bestD = d;
-                        bestBranch = node;
+                        bestBranch = rootNode;
                     }
                 }
 
@@ -1011,7 +1011,7 @@ namespace Netrunner.Ai
             if (currentRequest is SelectCardNameRequest scnr)
             {
                 var allCardNames = mCardDatabase.GetSupportedCards()
-                                                .Where(ci => scnr.CardTypeRestriction == CardType.Unknown || scnr.CardTypeRestriction == ci.Type)
+                                                .Where(ci => scnr.CardTypeRestriction == CardType.None || scnr.CardTypeRestriction == ci.Type)
                                                 .Where(ci => scnr.ProhibitedCardNames == null || !scnr.ProhibitedCardNames.Contains(ci.Title))
                                                 .Select(ci => ci.Title)
                                                 .Distinct()

@@ -1,4 +1,3 @@
-using Netrunner.Cards;
 using Netrunner.Engine;
 using Netrunner.Protocol;
 using System;
@@ -90,10 +89,10 @@ namespace Netrunner.Ai {
       // mCardStrategyHints needs much of the above values initialized for it to do it's caching initalization logic, so it comes last
       mCardStrategyHints = new CardStrategyHints(
         db: db,
-        ai: this,
-        akStream: mAiKnowledgeStream,
+        strategy: this,
+        knowledgeStream: mAiKnowledgeStream,
         strategyStateCache: mStrategyStateCache,
-        progressFunc: ProgressFunc
+        onAiProgress: ProgressFunc
       );
 
       if (setGlobalInstance) {
@@ -745,7 +744,7 @@ namespace Netrunner.Ai {
           }
         }
 
-        if (mGameState.HACK_GetTimingEngine().GetRunState() != RunState.NotActive) {
+        if (mGameState.HACK_GetTimingEngine().GetRunState() != RunState.None) {
           DecisionResponse? midRunResponse = GetBestMidRunResponse();
           if (midRunResponse != null) {
             return midRunResponse;
@@ -935,7 +934,7 @@ namespace Netrunner.Ai {
       }
 
       if (req is SelectCardNameRequest scnr) {
-        var legalCards = mCardDatabase.GetSupportedCards().Where(ci => scnr.CardTypeRestriction == CardType.Unknown || scnr.CardTypeRestriction == ci.Type);
+        var legalCards = mCardDatabase.GetSupportedCards().Where(ci => scnr.CardTypeRestriction == CardType.None || scnr.CardTypeRestriction == ci.Type);
         if (scnr.ProhibitedCardNames != null) {
           legalCards = legalCards.Where(ci => scnr.ProhibitedCardNames == null || !scnr.ProhibitedCardNames.Contains(ci.Title));
         }
@@ -1054,7 +1053,7 @@ namespace Netrunner.Ai {
         if (legalOptions.Exists((aam) => aam.Type == PlayerActionType.Run)) {
           CalculateServerPotentials(legalOptions);
         }
-        else if (mGameState.HACK_GetTimingEngine().GetRunState() != RunState.NotActive) {
+        else if (mGameState.HACK_GetTimingEngine().GetRunState() != RunState.None) {
           bestMidRunResponse = GetBestMidRunResponse();
         }
 
@@ -1257,7 +1256,7 @@ namespace Netrunner.Ai {
     /// replacing any earlier entry.
     /// </summary>
     public static RunPath CalculateRun(GameSession session, CardDatabase cardDatabase, CardStrategyHints cardStrategyHints, AiKnowledgeStream aiKnowledgeStream, Action<int, float>? progressFunc, RunCalculatorFlags runCalculatorFlags = default, PlayerActionType requiredFinalActionType = PlayerActionType.None, Action<string>? logFunc = null) {
-      if (session.TimingEngine.GetRunState() == RunState.NotActive) {
+      if (session.TimingEngine.GetRunState() == RunState.None) {
         throw new Exception("CalculateRun was called for a session that is not in a run state");
       }
       if (session.TimingEngine.GetRunState() == RunState.Success_Breach || session.TimingEngine.GetRunState() == RunState.Success_BreachReplacement) {
@@ -1590,10 +1589,10 @@ namespace Netrunner.Ai {
       int initialScoreDiff = session.GameState.RunnerScore - session.GameState.CorpScore;
 
       var mcts = new MonteCarloSearchTree(PlayerSide.Runner,
-        cardDatabase: cardDatabase,
-        cardStrategyHints: cardStrategyHints,
-        initialNumSimulations: 400,
-        maxIterations: 100,
+        cardDatabase,
+        cardStrategyHints,
+        400,
+        100,
         (sr, decision) => {
           CardInstance? cardThatActivated = null;
           var stateStack = sr.GameState.HACK_GetTimingEngine().DEBUG_GetStateStack();
@@ -1614,7 +1613,7 @@ namespace Netrunner.Ai {
           return sr.TimingEngine.GetRunState() == RunState.Success_Breach || sr.TimingEngine.GetRunState() == RunState.Success_BreachReplacement;
         },
         (tc, decision) => {
-          if (tc.TimingEngine.GetRunState() == RunState.NotActive)
+          if (tc.TimingEngine.GetRunState() == RunState.None)
             return true;
           if (!runCalculatorFlags.AllowDamage && tc.GameState.TurnHistory.OfType<DamageRecord>().Sum(dr => dr.AmountSuccessful) > initialDamage) {
             return true;
@@ -1687,7 +1686,7 @@ namespace Netrunner.Ai {
           // otherwise.
           if (runCalculatorFlags.AllowJackOut) {
             // If allowing jack out, the utility value should measure expenditures and current regrets, but not loss of cards / Corp destroying assets in the initial attempt. That way we prefer attempts with lower overall value, for later retries.
-            if (runJustEndedOrPassedSuccessMethod || to.TimingEngine.GetRunState() == RunState.NotActive) {
+            if (runJustEndedOrPassedSuccessMethod || to.TimingEngine.GetRunState() == RunState.None) {
 
               // Just equally discounting spent and saved credits for now
               utilityValue += -runnerCorpCreditValueDifference * (to.GameState.CorpCredits - modificationToCorpSimulationCredits);
@@ -1918,7 +1917,7 @@ namespace Netrunner.Ai {
       // This pass loop drains payment requests and out-of-run action windows until a window
       // appears where passing is unavailable and some choice other than a trigger exists, that is,
       // the main action window.
-      while (sessionCopy.GetCurrentRequest() is SelectCreditSourcesRequest || (sessionCopy.GetCurrentRequest() is AvailableActionsRequest aaReq2 && !(!aaReq2.Actions.Any(at => at.Type == PlayerActionType.PassPriority) && aaReq2.Actions.Any(bc => bc.Type != PlayerActionType.SelectTrigger)) && sessionCopy.TimingEngine.GetRunState() == RunState.NotActive)) {
+      while (sessionCopy.GetCurrentRequest() is SelectCreditSourcesRequest || (sessionCopy.GetCurrentRequest() is AvailableActionsRequest aaReq2 && !(!aaReq2.Actions.Any(at => at.Type == PlayerActionType.PassPriority) && aaReq2.Actions.Any(bc => bc.Type != PlayerActionType.SelectTrigger)) && sessionCopy.TimingEngine.GetRunState() == RunState.None)) {
         if (sessionCopy.GetCurrentRequest() is AvailableActionsRequest passReq) {
           var bestResponse = passReq.Actions.FirstOrDefault(at => at.Type == PlayerActionType.PassPriority) ?? passReq.Actions.First(bc => bc.Type == PlayerActionType.SelectTrigger);
           responseLog.Add(bestResponse.GetAvailableActionString(sessionCopy.GameState));
@@ -1945,7 +1944,7 @@ namespace Netrunner.Ai {
 
       // Reaching here with clicks left means the action neither started a run nor led to a run
       // action for the target server.
-      if (sessionCopy.TimingEngine.GetRunState() == RunState.NotActive && sessionCopy.GameState.GetRemainingClicks(PlayerSide.Runner) > 0) {
+      if (sessionCopy.TimingEngine.GetRunState() == RunState.None && sessionCopy.GameState.GetRemainingClicks(PlayerSide.Runner) > 0) {
         string extra = "";
         if (sessionCopy.GetCurrentRequest() is AvailableActionsRequest lastOne) {
           extra += " " + string.Join("; ", lastOne.Actions.Select(a => a.GetAvailableActionString(sessionCopy.GameState)));
@@ -1956,7 +1955,7 @@ namespace Netrunner.Ai {
         throw new NotImplementedException("Unsupported run-predict action: " + action.GetAvailableActionString(sessionCopy.GameState) + "; Request is " + sessionCopy.GetCurrentRequest() + extra + " | Response log: " + string.Join(", ", responseLog));
       }
 
-      if (sessionCopy.TimingEngine.GetRunState() != RunState.NotActive) {
+      if (sessionCopy.TimingEngine.GetRunState() != RunState.None) {
         Log($"Checking run predicted after: " + string.Join(", ", responseLog));
         rp = CalculateRun(sessionCopy, mCardDatabase, mCardStrategyHints, mAiKnowledgeStream, ProgressFunc, runCalculatorFlags, requiredFinalActionType, Log);
       }
