@@ -221,9 +221,9 @@ namespace Netrunner.Ai
                 {
 
                     var childAverage = 0.0;
-                    foreach (var node in rootNodes)
+                    foreach (var rootNode in rootNodes)
                     {
-                        childAverage += node.Children[childIndex].Value;
+                        childAverage += rootNode.Children[childIndex].Value;
                     }
 
                     childAverage /= rootNodes.Count;
@@ -238,12 +238,12 @@ namespace Netrunner.Ai
 
                 for (var nodeIndex = 1; nodeIndex < rootNodes.Count; nodeIndex++)
                 {
-                    var node = rootNodes[nodeIndex];
-                    var d = node.GetChildrenSquareDeviationFrom(average);
+                    var rootNode = rootNodes[nodeIndex];
+                    var d = rootNode.GetChildrenSquareDeviationFrom(average);
                     if (d < bestD)
                     {
                         bestD = d;
-                        bestBranch = node;
+                        bestBranch = rootNode;
                     }
                 }
 
@@ -978,7 +978,7 @@ namespace Netrunner.Ai
                     {
                         // just get all the combinations
                         // this will omit any we don't plan on breaking
-                        var combinations = GenerateCombinations(optionsList, ssreq.Minimum, adjustedMaximum);
+                        var combinations = WeightAlgorithms.UnweightedCombinations(ssreq.Minimum, adjustedMaximum, optionsList);
 
                         foreach (var combination in combinations)
                         {
@@ -1011,7 +1011,7 @@ namespace Netrunner.Ai
             if (currentRequest is SelectCardNameRequest scnr)
             {
                 var allCardNames = mCardDatabase.GetSupportedCards()
-                                                .Where(ci => scnr.CardTypeRestriction == CardType.Unknown || scnr.CardTypeRestriction == ci.Type)
+                                                .Where(ci => scnr.CardTypeRestriction == CardType.None || scnr.CardTypeRestriction == ci.Type)
                                                 .Where(ci => scnr.ProhibitedCardNames == null || !scnr.ProhibitedCardNames.Contains(ci.Title))
                                                 .Select(ci => ci.Title)
                                                 .Distinct()
@@ -1023,41 +1023,6 @@ namespace Netrunner.Ai
             }
 
             return result;
-        }
-
-        /// <summary>
-        /// Returns every subset whose size lies between the two counts, inclusive. For example,
-        /// [a,b,c] with sizes 1 to 2 gives six lists: three singles and three pairs.
-        /// </summary>
-        private static List<List<int>> GenerateCombinations(List<int> inputList, int minToChoose, int maxToChoose)
-        {
-            List<List<int>> result = new List<List<int>>();
-            List<int> currentCombination = new List<int>();
-
-            for (int chooseCount = minToChoose; chooseCount <= maxToChoose; chooseCount++)
-            {
-                GenerateCombinationsHelper(inputList, chooseCount, 0, currentCombination, result);
-            }
-
-            return result;
-        }
-
-        private static void GenerateCombinationsHelper(List<int> inputList, int chooseCount, int startIndex, List<int> currentCombination, List<List<int>> result)
-        {
-            if (chooseCount == 0)
-            {
-                // A copy is stored because the working list keeps changing as the recursion
-                // backtracks.
-                result.Add(new List<int>(currentCombination));
-                return;
-            }
-
-            for (int i = startIndex; i < inputList.Count; i++)
-            {
-                currentCombination.Add(inputList[i]);
-                GenerateCombinationsHelper(inputList, chooseCount - 1, i + 1, currentCombination, result);
-                currentCombination.RemoveAt(currentCombination.Count - 1);
-            }
         }
     }
 }
