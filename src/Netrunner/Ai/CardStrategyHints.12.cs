@@ -326,7 +326,7 @@ namespace Netrunner.Ai
                 throw new Exception("Madani seems to have an ability missing or has its description changed?");
             // True until the install ability has been used this turn while Madani hosts a breaker
             // that fits this ice.
-            return !data.GameState.TurnHistory.Any(aur => aur.AbilityUsed == installFromMadani &&
+            return !data.GameState.TurnHistory.Any((AbilityUsedRecord aur) => aur.AbilityUsed == installFromMadani &&
                 data.IcebreakerCard.HostChildren.Any(hc => IsCompatibleBreakerForIce(data.GameState, hc, data.IceCard)));
         }
 

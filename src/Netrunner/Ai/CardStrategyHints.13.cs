@@ -166,7 +166,7 @@ namespace Netrunner.Ai {
             if (data.GameState.CorpId.Info.Title == "LEO Construction: Labor Solutions" &&
                 data.ThisCard.Server == GetRunServer(data.GameState) &&
                 IsApproachingCriticalServer(data.GameState) &&
-                !data.GameState.TurnHistory.Any(aur => aur.Card == data.GameState.CorpId)) {
+                !data.GameState.TurnHistory.Any((AbilityUsedRecord aur) => aur.Card == data.GameState.CorpId)) {
                 return true;
             }
             // Applies only when the corp has no clicks left in its action phase timing window, so

@@ -565,7 +565,7 @@ namespace Netrunner.Ai
 
         public static bool HasServerBeenSuccessfullyRunThisTurn(CGameState gameState, Server server)
         {
-            return gameState.TurnHistory.Any(rsr => rsr.InitialTarget == server);
+            return gameState.TurnHistory.Any((RunStartRecord rsr) => rsr.Successful && rsr.InitialTarget == server);
         }
 
         public int GetCachedRunDamageOrFallback(Server server, int fallback = 0)
