@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
 using Netrunner.Ai;
+using Netrunner.Engine;
 using Xunit;
+using static Netrunner.Ai.StrategySubroutineSelector;
 
 public class AiHelpersTests
 {
@@ -33,5 +35,26 @@ public class AiHelpersTests
         var combinations = WeightAlgorithms.MinimalCombinations(3, 4, new List<int> { 1, 2, 3, 4 }, new List<int> { 1, 2, 3, 5 });
 
         Assert.Equal(new[] { "1,2", "3" }, combinations.Select(c => string.Join(",", c)).OrderBy(s => s));
+    }
+
+    [Fact]
+    public void SubroutineTextTellsHowSurelyItEndsTheRunAndTheBestSubroutineOfACertaintyIsFound()
+    {
+        var decks = new[] { PlayerSide.Corporation, PlayerSide.Runner }.Select(side =>
+            Enumerable.Range(0, 21).Select(i => new CardInfo { Side = side, Type = i == 0 ? CardType.Identity : CardType.Event, Title = "Card" + i }).ToList()).ToList();
+        var gameState = new GameSession(decks[0], decks[1], 1).GameState;
+
+        Assert.Equal(EtrCertainty.Definite, GetAggregateSubroutineScore(gameState, "End the run.").Etr);
+        Assert.Equal(EtrCertainty.Uncertain, GetAggregateSubroutineScore(gameState, "Do 1 net damage. If the trashed card has an odd printed cost, end the run.").Etr);
+        Assert.Equal(EtrCertainty.None, GetAggregateSubroutineScore(gameState, "Trace 3. If successful, give the Runner 1 tag.").Etr);
+
+        // The runner has no program installed, so trashing one can do nothing now.
+        var subroutines = new List<string> { "Trash 1 installed program.", "Give the Runner 1 tag.", "End the run unless the Runner pays 1 credit.", "End the run." };
+        Assert.Equal(3, ChooseBestSubroutineIndex(gameState, subroutines, EtrCertainty.Definite, true));
+        Assert.Equal(2, ChooseBestSubroutineIndex(gameState, subroutines.Take(3).ToList(), EtrCertainty.Uncertain, true));
+        Assert.Equal(1, ChooseBestSubroutineIndex(gameState, subroutines, EtrCertainty.None, true));
+        Assert.Equal(-1, ChooseBestSubroutineIndex(gameState, subroutines.Take(2).ToList(), EtrCertainty.Definite, false));
+        Assert.Equal(-1, ChooseBestSubroutineIndex(gameState, subroutines.Take(1).ToList(), EtrCertainty.None, true));
+        Assert.Equal(0, ChooseBestSubroutineIndex(gameState, subroutines.Take(1).ToList(), EtrCertainty.Undefined, false));
     }
 }

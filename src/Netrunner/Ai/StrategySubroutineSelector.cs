@@ -126,8 +126,8 @@ namespace Netrunner.Ai
         /// <summary>
         /// Returns the index of the best-scoring subroutine of the requested certainty (Definite:
         /// only definite ends; Uncertain: any end of the run; None: no end of the run; Undefined:
-        /// any), or -1 when none qualifies. With preferAvailable, subroutines that can do something
-        /// now are chosen over ones that cannot. Ties go to the lower index.
+        /// any), or -1 when none qualifies. With preferAvailable, only subroutines that can do
+        /// something now (score above 0) qualify. Ties go to the lower index.
         /// </summary>
         public static int ChooseBestSubroutineIndex(CGameState gameState, List<string> subroutineTexts, EtrCertainty certainty, bool preferAvailable, Action<string> logFunc = null)
         {
@@ -138,7 +138,7 @@ namespace Netrunner.Ai
                 || (certainty == EtrCertainty.Uncertain && scores[index].Etr != EtrCertainty.None)
                 || scores[index].Etr == certainty).ToList();
 
-            if (preferAvailable && candidates.Any(index => scores[index].Score > 0))
+            if (preferAvailable)
             {
                 candidates = candidates.Where(index => scores[index].Score > 0).ToList();
             }
