@@ -10,10 +10,7 @@ namespace Netrunner.Ai
     /// </summary>
     public static class CapriceRandomExtensions
     {
-        public static Random mRng
-        {
-            get { return Random.Shared; }
-        }
+        public static readonly Random mRng = Random.Shared;
 
         /// <summary>
         /// A number from min to max, both included.
