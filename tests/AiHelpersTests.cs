@@ -37,12 +37,20 @@ public class AiHelpersTests
         Assert.Equal(new[] { "1,2", "3" }, combinations.Select(c => string.Join(",", c)).OrderBy(s => s));
     }
 
+    /// <summary>
+    /// Each side's identity and twenty cards, every title held once.
+    /// </summary>
+    private static CGameState NewGameState()
+    {
+        var decks = new[] { PlayerSide.Corporation, PlayerSide.Runner }.Select(side =>
+            Enumerable.Range(0, 21).Select(i => new CardInfo { Side = side, Type = i == 0 ? CardType.Identity : CardType.Event, Title = side + " " + i }).ToList()).ToList();
+        return new GameSession(decks[0], decks[1], 1).GameState;
+    }
+
     [Fact]
     public void SubroutineTextTellsHowSurelyItEndsTheRunAndTheBestSubroutineOfACertaintyIsFound()
     {
-        var decks = new[] { PlayerSide.Corporation, PlayerSide.Runner }.Select(side =>
-            Enumerable.Range(0, 21).Select(i => new CardInfo { Side = side, Type = i == 0 ? CardType.Identity : CardType.Event, Title = "Card" + i }).ToList()).ToList();
-        var gameState = new GameSession(decks[0], decks[1], 1).GameState;
+        var gameState = NewGameState();
 
         Assert.Equal(EtrCertainty.Definite, GetAggregateSubroutineScore(gameState, "End the run.").Etr);
         Assert.Equal(EtrCertainty.Uncertain, GetAggregateSubroutineScore(gameState, "Do 1 net damage. If the trashed card has an odd printed cost, end the run.").Etr);
@@ -56,5 +64,20 @@ public class AiHelpersTests
         Assert.Equal(-1, ChooseBestSubroutineIndex(gameState, subroutines.Take(2).ToList(), EtrCertainty.Definite, false));
         Assert.Equal(-1, ChooseBestSubroutineIndex(gameState, subroutines.Take(1).ToList(), EtrCertainty.None, true));
         Assert.Equal(0, ChooseBestSubroutineIndex(gameState, subroutines.Take(1).ToList(), EtrCertainty.Undefined, false));
+    }
+
+    [Fact]
+    public void SeeingTheOnlyCopyOfATitleStrikesItFromTheOtherSlotsWhichStillSumToOne()
+    {
+        var gameState = NewGameState();
+        var knowledge = new AiKnowledgeStream(gameState);
+        var seen = gameState.HQ.Hand[0];
+
+        knowledge.CardSeen(seen, CardInstanceZoneType.HQ, gameState.HQ, seen.GetIndexInZone());
+
+        Assert.True(knowledge.IsCardKnown(seen));
+        var possible = knowledge.GetPossibleCards(gameState.HQ.Hand[1], gameState);
+        Assert.DoesNotContain(seen, possible.Keys);
+        Assert.Equal(1f, possible.Values.Sum(), 3);
     }
 }
