@@ -96,7 +96,7 @@ public class TempMainUI : MonoBehaviour
     void RunWindowFunc(int windowID){
         var options = new [] {GUILayout.Height(Screen.height * 0.075f), GUILayout.MinWidth(Screen.height * 0.075f)};
 
-        if (mGameState.RunServer != null && mGameState.EncounterState != EncounterState.NoEncounter)
+        if (mGameState.RunServer != null && mGameState.EncounterState != EncounterState.None)
         {
             var card = mGameState.EncounteredCard;
             // BrokenSubroutines is indexed with the card's subroutine index, so it must hold at
