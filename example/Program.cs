@@ -1,12 +1,23 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using Netrunner.Protocol;
 using UnityEngine;
+using UnityEngine.UI;
 
-// Usage: dotnet run --project example -- [frames]
-int frames = args.Length > 0 ? int.Parse(args[0]) : 3;
+// Usage: dotnet run --project example -- [frames=N] [mode=StartupMode] [host=H] [port=P] [corp=a;b] [runner=a;b]
+//        [clicks=name*count,...]: each click goes, when it shows, to the button with that object name or label.
+Dictionary<string, string> options = args.Select(a => a.Split('=', 2)).ToDictionary(a => a[0], a => a[1]);
+int frames = int.Parse(options.GetValueOrDefault("frames", "3"));
+var clicks = new Queue<string>(options.GetValueOrDefault("clicks", "").Split(',', StringSplitOptions.RemoveEmptyEntries)
+    .SelectMany(c => Enumerable.Repeat(c.Split('*')[0], c.Contains('*') ? int.Parse(c.Split('*')[1]) : 1)));
 var scene = new Scene();
-// Until the start component exists, every component now in the build is hosted.
-foreach (Type type in typeof(ActionPanel).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(MonoBehaviour))).OrderBy(t => t.Name)) scene.Add(type);
+var start = scene.Add<GameStartup>();
+start.Mode = Enum.Parse<StartupMode>(options.GetValueOrDefault("mode", "HostServerInProcess"));
+start.ServerHost = options.GetValueOrDefault("host", start.ServerHost);
+start.ServerPort = int.Parse(options.GetValueOrDefault("port", start.ServerPort.ToString()));
+start.TestGeneratorSettings.CorpDeck = options.GetValueOrDefault("corp", "").Replace(';', '\n');
+start.TestGeneratorSettings.RunnerDeck = options.GetValueOrDefault("runner", "").Replace(';', '\n');
 
 foreach (GameObject root in scene.Roots)
 {
@@ -14,9 +25,23 @@ foreach (GameObject root in scene.Roots)
 }
 
 scene.Start();
+DecisionRequest shown = null;
 for (int i = 0; i < frames; i++)
 {
     scene.Frame(1 / 60f);
+    var state = start.Client?.GameState;
+    if (start.Client?.PendingRequest != null && start.Client.PendingRequest != shown)
+    {
+        shown = start.Client.PendingRequest;
+        Console.WriteLine($"frame {i}: {shown.GetType().Name} for {shown.DecidingPlayer}; corp {state.CorpCredits} credits {state.CorpRemainingClicks} clicks, runner {state.RunnerCredits} credits {state.RunnerRemainingClicks} clicks");
+    }
+    Button button = clicks.Count == 0 ? null : scene.Roots.SelectMany(r => r.transform.GetComponentsInChildren<Button>())
+        .FirstOrDefault(b => b.interactable && b.gameObject.activeInHierarchy && (b.name == clicks.Peek() || b.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Any(t => t.text == clicks.Peek())));
+    if (button != null)
+    {
+        Console.WriteLine($"frame {i}: click {clicks.Dequeue()}");
+        button.onClick.Invoke();
+    }
 }
 Console.WriteLine($"Ran {frames} frames ({Time.time:0.000}s): Awake and Start once, then Update and OnGUI each frame.");
 

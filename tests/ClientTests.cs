@@ -103,4 +103,42 @@ public class ClientTests
         client.Disconnect();
         listener.Stop();
     }
+
+    [Fact]
+    public void StartInProcessReachesTheFirstDecision()
+    {
+        GameStartup start = StartInProcess(new Scene());
+
+        var request = Assert.IsType<AvailableActionsRequest>(start.Client.PendingRequest);
+        Assert.Equal(PlayerSide.Corporation, request.DecidingPlayer);
+        Assert.Equal(PlayerSide.Both, start.Client.AssignedSide);
+    }
+
+    [Fact]
+    public void ClientShowsTheRequestAndSendsTheClickedAction()
+    {
+        var scene = new Scene();
+        GameStartup start = StartInProcess(scene);
+        var panel = Ui.Child<ActionPanel>(start, "mActionPanel");
+        Assert.True(Ui.Go(panel, "mBasicActionPanel").activeSelf);
+        int credits = start.Client.GameState.CorpCredits;
+
+        Ui.Click(panel, "mCreditButton");
+        Assert.Null(start.Client.PendingRequest);
+        scene.Frame(1 / 60f);
+
+        Assert.Equal(credits + 1, start.Client.GameState.CorpCredits);
+        Assert.Equal(2, start.Client.GameState.CorpRemainingClicks);
+        Assert.True(Ui.Go(panel, "mBasicActionPanel").activeSelf);
+        Ui.Click(panel, "mThirdBasicActionButton");
+        Assert.True(Ui.Go(panel, "mActionListPanel").activeSelf || Ui.Go(panel, "mOptionPanel").activeSelf);
+    }
+
+    private static GameStartup StartInProcess(Scene scene)
+    {
+        var start = scene.Add<GameStartup>();
+        scene.Start();
+        scene.Frame(1 / 60f);
+        return start;
+    }
 }
