@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Net.Sockets;
 using System.Text;
 
@@ -27,15 +28,25 @@ namespace Netrunner.Client
             mStream = client.GetStream();
         }
 
+        /// <summary>
+        /// A connection the other end has closed is closed here too, and the message is dropped.
+        /// </summary>
         public void Send(string str)
         {
             byte[] bytes = Encoding.UTF8.GetBytes(str + "\n");
-            mStream.Write(bytes, 0, bytes.Length);
+            try
+            {
+                mStream.Write(bytes, 0, bytes.Length);
+            }
+            catch (IOException)
+            {
+                mClient.Close();
+            }
         }
 
         public List<string> RetrieveMessages()
         {
-            while (mStream.DataAvailable)
+            while (mClient.Connected && mStream.DataAvailable)
             {
                 int count = mStream.Read(mBytes, 0, mBytes.Length);
                 mPending.Append(mChars, 0, mDecoder.GetChars(mBytes, 0, count, mChars, 0));
