@@ -115,7 +115,9 @@ namespace Netrunner.Client
             }
             if (msg.GameLogEvents != null)
             {
-                MainUI.AddLogMessages(msg.GameLogEvents.Select(e => e.Text).ToList());
+                List<string> lines = msg.GameLogEvents.Select(e => e.Text).ToList();
+                lines.ForEach(Debug.Log);
+                MainUI.AddLogMessages(lines);
             }
             if (msg.GameStates != null)
             {
