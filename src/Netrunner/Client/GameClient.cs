@@ -20,6 +20,10 @@ namespace Netrunner.Client
         private readonly List<HandCardObject> mHandCards = new List<HandCardObject>();
         private readonly Dictionary<int, HostedCounter> mCounters = new Dictionary<int, HostedCounter>();
         private int mRequestMessageId;
+        /// <summary>
+        /// The last request the UI answered, shown again if the server refuses the answer.
+        /// </summary>
+        private DecisionRequest mAnsweredRequest;
 
         public TempMainUI MainUI;
         public WorldStatsController WorldStats;
@@ -130,6 +134,11 @@ namespace Netrunner.Client
             if (msg.ErrorMessage != null)
             {
                 ShowText("Error: " + msg.ErrorMessage.Text);
+                if (PendingRequest == null && mAnsweredRequest != null)
+                {
+                    PendingRequest = mAnsweredRequest;
+                    ShowRequest(PendingRequest);
+                }
             }
             if (msg.MatchEndedMessage != null)
             {
@@ -369,8 +378,9 @@ namespace Netrunner.Client
             SendResponse(new AvailableActionsResponse { ChosenAction = action });
         }
 
-        public void SendResponse(DecisionResponse response)
+        private void SendResponse(DecisionResponse response)
         {
+            mAnsweredRequest = PendingRequest;
             PendingRequest = null;
             ActionPanel.Hide();
             TracePanel.Hide();
