@@ -52,8 +52,8 @@ public class AbilityPickerHud : MonoBehaviour
             if (i < actions.Count)
             {
                 AvailableActionModel action = actions[i];
-                button.GetComponentInChildren<TextMeshProUGUI>().text = actionText[i];
                 button.gameObject.SetActive(true);
+                button.GetComponentInChildren<TextMeshProUGUI>().text = actionText[i];
                 // The previous call's listener is dropped, so a reused button fires only the
                 // current action. Choosing an action hides the panel without raising Closed.
                 button.onClick.RemoveAllListeners();

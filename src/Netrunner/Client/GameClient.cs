@@ -84,7 +84,7 @@ namespace Netrunner.Client
             }
             if (GameState != null && pointer.z > 2)
             {
-                // The piles lie beyond the hand: the own deck on the right, the own discard on the left.
+                // The own piles lie on the far half of the table: the deck on the right, the discard on the left.
                 bool runner = ViewSide == PlayerSide.Runner;
                 if (pointer.x > 0)
                     ZoneTooltip.ShowDeck(runner ? GameState.StackSize : GameState.RnDSize);
@@ -199,6 +199,10 @@ namespace Netrunner.Client
                 card.ZoomedScale = 2;
             }
 
+            foreach (var (id, counter) in mCounters.Where(c => !GameState.Cards.ContainsKey(c.Key)))
+            {
+                counter.gameObject.SetActive(false);
+            }
             foreach (ClientCardInstance instance in GameState.Cards.Values)
             {
                 CardInstanceModel m = instance.Model;
