@@ -134,6 +134,22 @@ public class ClientTests
         Assert.True(Ui.Go(panel, "mActionListPanel").activeSelf || Ui.Go(panel, "mOptionPanel").activeSelf);
     }
 
+    [Fact]
+    public void AbilityPickerLabelsAButtonHiddenByAShorterList()
+    {
+        var scene = new Scene();
+        var picker = scene.Add<AbilityPickerHud>();
+        scene.Start();
+        var actions = new List<AvailableActionModel> { new AvailableActionModel(), new AvailableActionModel() };
+
+        picker.DisplayCardActions(actions, new List<string> { "a", "b" }, null);
+        picker.DisplayCardActions(actions.Take(1).ToList(), new List<string> { "a" }, null);
+        picker.DisplayCardActions(actions, new List<string> { "a", "c" }, null);
+
+        Assert.Equal(new[] { "a", "c" }, picker.GetComponentsInChildren<UnityEngine.UI.Button>()
+            .Where(b => b.name.StartsWith("mAbilityPicker")).Select(b => b.GetComponentInChildren<TMPro.TextMeshProUGUI>().text));
+    }
+
     private static GameStartup StartInProcess(Scene scene)
     {
         var start = scene.Add<GameStartup>();
