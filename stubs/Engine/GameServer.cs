@@ -250,7 +250,8 @@ namespace Netrunner.Engine
                 WaitReason = GetWaitReason(gs, request),
                 RunServer = gs.RunState == RunState.None ? -1 : gs.CurrentServer.InstanceID,
                 IceRemainingInRun = gs.IceRemainingInRun,
-                BrokenSubroutines = gs.EncounteredIce?.GetFinalSubroutineTextList().Select(s => false).ToList(),
+                BrokenSubroutines = gs.EncounteredIce == null ? null : gs.HACK_GetTimingEngine().GetBrokenSubroutines(),
+                ResolvingSubroutineIndex = gs.HACK_GetTimingEngine().GetResolvingSubroutineIndex(),
                 EncounteredCardId = gs.EncounteredIce?.InstanceID ?? -1,
                 AccessedCardId = gs.AccessedCard?.InstanceID ?? -1,
                 Cards = gs.AllCardInstances.Where(c => viewer == PlayerSide.Both || c.CanBeSeenByPlayer(viewer))
