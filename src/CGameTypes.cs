@@ -20,7 +20,6 @@ public enum MatchState
 public enum TurnState
 {
 	None,
-	PreGame,
 	CorpTurnInitialize,
 	CorpPreTurnBeginsWindow,
 	CorpTurnBeginsCheckpoint,

@@ -126,6 +126,7 @@ public class EngineTests
         session.SubmitResponse(SelectSubroutinesResponse.FromRequestAndSubList(breakRequest, new List<int> { 0 }));
         Assert.IsType<JackOutOrContinueDecisionRequest>(session.GetCurrentRequest());
         session.SubmitResponse(new JackOutOrContinueDecisionResponse { Choice = JackOutDecision.Continue });
+        Take(session, PlayerActionType.PassPriority);
         Take(session, PlayerActionType.StealAccessedCard);
 
         Assert.Equal((2, 3), (gs.RunnerScore, gs.RunnerCredits));
@@ -156,6 +157,7 @@ public class EngineTests
             Take(session, PlayerActionType.ClickToDraw);
             EndTurn(session, PlayerSide.Corporation);
             Take(session, PlayerActionType.Run, a => a.ServerId == session.GameState.HQ.InstanceID);
+            Take(session, PlayerActionType.PassPriority);
             Take(session, PlayerActionType.ReturnAccessedCard);
         }
         finally

@@ -92,6 +92,6 @@ namespace Netrunner.Engine
         /// <summary>
         /// Set when this run reaches its breach.
         /// </summary>
-        internal bool Successful;
+        public bool Successful;
     }
 }

@@ -15,7 +15,7 @@ namespace Netrunner.Engine
         private readonly GameSession mSession;
         private CGameState mGameState;
         private DecisionRequest mRequest;
-        private TurnState mTurnState = TurnState.PreGame;
+        private TurnState mTurnState = TurnState.None;
         private global::RunState mRunState = global::RunState.None;
         private Server mRunServer;
         private RunStartRecord mRunRecord;
@@ -349,6 +349,8 @@ namespace Netrunner.Engine
                 case PlayerActionType.PassPriority:
                     if (mRunState == global::RunState.ApproachIce_Window_RezIce)
                         PassIce();
+                    else if (mRunState == global::RunState.Movement_PaidAbility2)
+                        BeginBreach();
                     else
                         mTurnState = TurnState.CorpDiscardAndCheckpoint;
                     break;
@@ -441,11 +443,9 @@ namespace Netrunner.Engine
                 case global::RunState.Movement_JackOut:
                     return new JackOutOrContinueDecisionRequest { DecidingPlayer = PlayerSide.Runner };
                 case global::RunState.Movement_PaidAbility2:
-                    mRunRecord.Successful = true;
-                    mRunState = global::RunState.Success_Breach;
-                    mApproachedIce = null;
-                    BeginBreach();
-                    return null;
+                    // The runner's paid ability window before approaching the server.
+                    var pass = new AvailableAction { Type = PlayerActionType.PassPriority };
+                    return new AvailableActionsRequest { DecidingPlayer = PlayerSide.Runner, Actions = new List<AvailableActionModel> { ToModel(pass) } };
                 default:
                     return BreachStep();
             }
@@ -515,6 +515,8 @@ namespace Netrunner.Engine
 
         private void BeginBreach()
         {
+            mRunRecord.Successful = true;
+            mRunState = global::RunState.Success_Breach;
             mKnownAccesses = mRunServer.Root.ToList();
             if (mRunServer is Archives archives)
                 mKnownAccesses.AddRange(archives.Discard);

@@ -466,7 +466,7 @@ namespace Netrunner.Ai
             Utilities.Log($"DeckShuffled {shuffledZone} {shuffledDeck} ({shuffledDeck.Count} cards)");
             // Shuffles during pre-game setup are skipped because the starting data already treats
             // each slot as random; an empty deck skips this test.
-            if (shuffledDeck.Count > 0 && shuffledDeck[0].GameState.HACK_GetTimingEngine().GetTurnState() == TurnState.PreGame)
+            if (shuffledDeck.Count > 0 && shuffledDeck[0].GameState.HACK_GetTimingEngine().GetTurnState() == TurnState.None)
             {
                 return; // ignore the shuffles before the game starts
             }
