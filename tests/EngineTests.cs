@@ -117,6 +117,7 @@ public class EngineTests
 
         Take(session, PlayerActionType.Run, a => a.ServerId == remote.InstanceID);
         Take(session, PlayerActionType.Rez);
+        Take(session, PlayerActionType.PassPriority);
         Assert.Equal(RunState.None, gs.RunState);
         Assert.Equal(1, gs.TurnHistory.CountWhere<RezRecord>());
 

@@ -351,6 +351,8 @@ namespace Netrunner.Engine
                         PassIce();
                     else if (mRunState == global::RunState.Movement_PaidAbility2)
                         BeginBreach();
+                    else if (mRunState == global::RunState.RunnerEncountersIce)
+                        mBreakChosen = true;
                     else
                         mTurnState = TurnState.CorpDiscardAndCheckpoint;
                     break;
@@ -438,17 +440,25 @@ namespace Netrunner.Engine
                             MaxBreaksFromSet = breakable
                         };
                     }
+                    // With nothing to break, the runner's paid ability window of the encounter.
+                    if (!mBreakChosen)
+                        return PassWindow();
                     ResolveSubroutines();
                     return null;
                 case global::RunState.Movement_JackOut:
                     return new JackOutOrContinueDecisionRequest { DecidingPlayer = PlayerSide.Runner };
                 case global::RunState.Movement_PaidAbility2:
                     // The runner's paid ability window before approaching the server.
-                    var pass = new AvailableAction { Type = PlayerActionType.PassPriority };
-                    return new AvailableActionsRequest { DecidingPlayer = PlayerSide.Runner, Actions = new List<AvailableActionModel> { ToModel(pass) } };
+                    return PassWindow();
                 default:
                     return BreachStep();
             }
+        }
+
+        private DecisionRequest PassWindow()
+        {
+            var pass = new AvailableAction { Type = PlayerActionType.PassPriority };
+            return new AvailableActionsRequest { DecidingPlayer = PlayerSide.Runner, Actions = new List<AvailableActionModel> { ToModel(pass) } };
         }
 
         private void BeginEncounter()
