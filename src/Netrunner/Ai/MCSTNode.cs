@@ -22,7 +22,7 @@ namespace Netrunner.Ai
         public List<MCSTNode> Children = new List<MCSTNode>();
         public double Value;
         public double TotalValue;
-        public int Visits;
+        public double Visits;
         public bool Succeeded;
 
         public MCSTNode(int id, GameSession session, DecisionResponse response, PlayerSide decidingPlayer, MCSTNode parent)
