@@ -1,0 +1,228 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Netrunner.Ai;
+using Netrunner.Engine;
+using Netrunner.Protocol;
+using Xunit;
+using Xunit.Abstractions;
+
+/// <summary>
+/// The strategies register themselves in static tables (the connector, the blocked search trees),
+/// so their tests share this one class and run one at a time.
+/// </summary>
+public class AiStrategyTests
+{
+    private static readonly CardDatabase sDb = new CardDatabase();
+    private readonly ITestOutputHelper mOutput;
+
+    public AiStrategyTests(ITestOutputHelper output)
+    {
+        mOutput = output;
+    }
+
+    private static GameSession NewMatch(int seed)
+    {
+        var settings = new TestGeneratorSettings();
+        return new GameSession(settings.GetCorpDeckCards(sDb), settings.GetRunnerDeckCards(sDb), seed);
+    }
+
+    /// <summary>
+    /// Asks the strategy for the current request, checks the request accepts the answer, and submits it.
+    /// </summary>
+    private static DecisionResponse Answer(IStrategy strategy, GameSession session)
+    {
+        var request = session.GetCurrentRequest();
+        var response = strategy.GetResponse(request);
+        Assert.True(request.IsSatisfiedBy(response, session), request.GetType().Name + " refused " + response);
+        session.SubmitResponse(response);
+        return response;
+    }
+
+    private static AvailableActionModel Offered(GameSession session, PlayerActionType type, Func<AvailableActionModel, bool> where = null)
+    {
+        var request = Assert.IsType<AvailableActionsRequest>(session.GetCurrentRequest());
+        return request.Actions.First(a => a.Type == type && (where == null || where(a)));
+    }
+
+    private static void Take(GameSession session, PlayerActionType type, Func<AvailableActionModel, bool> where = null)
+    {
+        session.SubmitResponse(new AvailableActionsResponse { ChosenAction = Offered(session, type, where) });
+    }
+
+    [Fact]
+    public void EachSidesStrategyAnswersItsOpeningActionsRequest()
+    {
+        var session = NewMatch(1);
+        var gs = session.GameState;
+        var corp = new CorpStrategy(sDb, gs);
+        var runner = new RunnerStrategy(sDb, gs);
+        Assert.Same(corp.KnowledgeStream, session.AIKnowledgeEventStream);
+        Assert.Same(corp.KnowledgeStream, runner.KnowledgeStream);
+
+        Assert.IsType<AvailableActionsRequest>(session.GetCurrentRequest());
+        Assert.IsType<AvailableActionsResponse>(Answer(corp, session));
+        while (session.GetCurrentRequest().DecidingPlayer == PlayerSide.Corporation)
+            Answer(corp, session);
+
+        Assert.Equal(2, gs.TurnNumber);
+        Assert.IsType<AvailableActionsRequest>(session.GetCurrentRequest());
+        Assert.IsType<AvailableActionsResponse>(Answer(runner, session));
+        Assert.Equal(3, gs.GetRemainingClicks(PlayerSide.Runner));
+    }
+
+    [Fact]
+    public void CorpStrategyDiscardsDownToItsHandSizeAtEndOfTurn()
+    {
+        var session = NewMatch(1);
+        var corp = new CorpStrategy(sDb, session.GameState);
+        for (int i = 0; i < 3; i++)
+            Take(session, PlayerActionType.ClickToDraw);
+
+        var request = Assert.IsType<ChooseCardsRequest>(session.GetCurrentRequest());
+        Assert.Equal(ChooseCardsRequestReason.EotDiscard, request.Reason);
+        Assert.Equal(4, Assert.IsType<ChooseCardsResponse>(Answer(corp, session)).ChosenCards.Count);
+        Assert.Equal(5, session.GameState.HQ.Hand.Count);
+    }
+
+    [Fact]
+    public void RunnerStrategyDecidesToGoOnPastIceAndWhatToDoWithTheCardItAccesses()
+    {
+        var session = NewMatch(1);
+        var gs = session.GameState;
+        var runner = new RunnerStrategy(sDb, gs);
+        Take(session, PlayerActionType.InstallCorp, a => gs.GetInstanceFromId(a.Card1Id).IsIce && a.ServerId == gs.HQ.InstanceID);
+        Take(session, PlayerActionType.ClickForCredit);
+        Take(session, PlayerActionType.ClickForCredit);
+        Take(session, PlayerActionType.Run, a => a.ServerId == gs.HQ.InstanceID);
+        // The corp leaves the ice unrezzed, so the runner passes it.
+        Take(session, PlayerActionType.PassPriority);
+
+        Assert.IsType<JackOutOrContinueDecisionRequest>(session.GetCurrentRequest());
+        var answers = new List<DecisionResponse>();
+        while (gs.RunState != RunState.None)
+            answers.Add(Answer(runner, session));
+
+        Assert.Equal(JackOutDecision.Continue, Assert.IsType<JackOutOrContinueDecisionResponse>(answers[0]).Choice);
+        var access = Assert.IsType<AvailableActionsResponse>(answers.Last()).ChosenAction.Type;
+        Assert.Contains(access, new[] { PlayerActionType.StealAccessedCard, PlayerActionType.BasicAccessTrash, PlayerActionType.ReturnAccessedCard });
+        Assert.True(gs.TurnHistory.SuccessfulRun());
+    }
+
+    [Fact]
+    public void KnowledgeStreamRemembersACardAccessedInHqAfterItIsHiddenAgain()
+    {
+        var session = NewMatch(1);
+        var gs = session.GameState;
+        var knowledge = new RunnerStrategy(sDb, gs).KnowledgeStream;
+        // The corp installs both its agendas, so the runner accesses a card it does not steal.
+        Take(session, PlayerActionType.InstallCorp, a => gs.GetInstanceFromId(a.Card1Id).Info.Type == CardType.Agenda);
+        Take(session, PlayerActionType.InstallCorp, a => gs.GetInstanceFromId(a.Card1Id).Info.Type == CardType.Agenda && a.ServerId == -1);
+        Take(session, PlayerActionType.ClickForCredit);
+        // Before the run, each slot of HQ is equally likely to hold any card the runner has not seen.
+        var before = knowledge.GetPossibleCards(gs.HQ.Hand[0], gs);
+        Take(session, PlayerActionType.Run, a => a.ServerId == gs.HQ.InstanceID);
+        Take(session, PlayerActionType.PassPriority);
+
+        var accessed = gs.GetInstanceFromId(Offered(session, PlayerActionType.ReturnAccessedCard).Card1Id);
+        Assert.True(knowledge.IsCardKnown(accessed));
+        Take(session, PlayerActionType.ReturnAccessedCard);
+
+        Assert.False(knowledge.IsCardKnown(accessed));
+        foreach (var card in gs.HQ.Hand)
+        {
+            var possible = knowledge.GetPossibleCards(card, gs);
+            Assert.True(possible[accessed] > before[accessed]);
+            Assert.Equal(1f, possible.Values.Sum(), 2);
+        }
+    }
+
+    [Fact]
+    public void SearchPicksThePathThatSucceedsOnCopiesOfTheSessionAlsoWhenGoingWide()
+    {
+        var session = NewMatch(1);
+        var gs = session.GameState;
+        var hints = new CorpStrategy(sDb, gs).HACK_GetCardStrategyHints();
+        var request = session.GetCurrentRequest();
+        int handCount = gs.HQ.Hand.Count;
+
+        foreach (bool goWide in new[] { false, true })
+        {
+            // Drawing, the second of the opening actions, is the only success, and every other value is 0.
+            var tree = new MonteCarloSearchTree(PlayerSide.Corporation, sDb, hints, 15, 4,
+                (s, r) => r is AvailableActionsResponse a && a.ChosenAction.Type == PlayerActionType.ClickToDraw,
+                (s, r) => false, (s, r, succeeded) => succeeded ? 1 : 0, MonteCarloSearchTree.LogMode.Off);
+            var path = tree.GetBestActions(session, goWide: goWide);
+
+            var first = Assert.IsType<AvailableActionsResponse>(path.MCSTNodes[0].Response);
+            Assert.Equal(PlayerActionType.ClickToDraw, first.ChosenAction.Type);
+            Assert.True(request.IsSatisfiedBy(first, session));
+            Assert.NotSame(session, path.MCSTNodes[0].Session);
+            Assert.Equal(handCount + 1, path.MCSTNodes[0].Session.GameState.HQ.Hand.Count);
+        }
+        Assert.Same(request, session.GetCurrentRequest());
+        Assert.Equal((handCount, 3), (gs.HQ.Hand.Count, gs.GetRemainingClicks(PlayerSide.Corporation)));
+    }
+
+    [Fact]
+    public void ConnectorLendsEachStrategyToOneUserAtATime()
+    {
+        var gs = NewMatch(1).GameState;
+        var corp = new CorpStrategy(sDb, gs);
+        var runner = new RunnerStrategy(sDb, gs);
+        var corpHints = corp.HACK_GetCardStrategyHints();
+
+        Assert.Same(corp, CardStrategyConnector.BeginUsingCorp(corpHints));
+        Assert.Throws<Exception>(() => CardStrategyConnector.BeginUsingCorp(corpHints));
+        // While it is lent, the strategy may start no search of its own.
+        Assert.Throws<Exception>(() => corp.GetGeneralBestDecisionUntilPassPriority());
+        CardStrategyConnector.EndUsingCorp(corpHints);
+        Assert.Throws<Exception>(() => CardStrategyConnector.EndUsingCorp(corpHints));
+
+        var runnerHints = runner.GetCardStrategyHints();
+        Assert.Same(runner, CardStrategyConnector.BeginUsingRunner(runnerHints));
+        Assert.Throws<Exception>(() => CardStrategyConnector.BeginUsingRunner(runnerHints));
+        CardStrategyConnector.EndUsingRunner(runnerHints);
+        Assert.NotNull(corp.GetGeneralBestDecisionUntilPassPriority());
+    }
+
+    [Fact]
+    public void BothStrategiesPlayAMatchToItsEnd()
+    {
+        var session = NewMatch(9);
+        var gs = session.GameState;
+        var strategies = new Dictionary<PlayerSide, IStrategy> { { PlayerSide.Corporation, new CorpStrategy(sDb, gs) }, { PlayerSide.Runner, new RunnerStrategy(sDb, gs) } };
+        for (var request = session.GetCurrentRequest(); request != null; request = session.GetCurrentRequest())
+        {
+            var response = strategies[request.DecidingPlayer].GetResponse(request);
+            Assert.True(request.IsSatisfiedBy(response, session), request.GetType().Name + " refused " + response);
+            mOutput.WriteLine($"Turn {gs.TurnNumber} {request.DecidingPlayer} {request.GetType().Name}: "
+                + (response is AvailableActionsResponse a ? a.ChosenAction.GetAvailableActionString(gs) : Newtonsoft.Json.JsonConvert.SerializeObject(response)));
+            session.SubmitResponse(response);
+        }
+
+        Assert.Equal(MatchState.Ended, gs.MatchState);
+        Assert.NotEqual(PlayerSide.None, session.TimingEngine.GetMatchWinner());
+    }
+
+    [Fact]
+    public void SubroutinesScoreTheirEffectsHalvedWhenConditionalAndCombinationsAndRandomPicksKeepTheirBounds()
+    {
+        var gs = NewMatch(1).GameState;
+        // The runner holds five cards and five credits.
+        Assert.Equal(2, StrategySubroutineSelector.GetAggregateSubroutineScore(gs, "Do 2 net damage.").Score);
+        Assert.Equal(16, StrategySubroutineSelector.GetAggregateSubroutineScore(gs, "Do 6 net damage.").Score);
+        Assert.Equal(2, StrategySubroutineSelector.GetAggregateSubroutineScore(gs, "Do 1 brain damage.").Score);
+        Assert.Equal(1, StrategySubroutineSelector.GetAggregateSubroutineScore(gs, "Trace 3. If successful, do 2 meat damage.").Score);
+        Assert.Equal(1.5, StrategySubroutineSelector.GetAggregateSubroutineScore(gs, "End the run.", StrategySubroutineSelector.EtrCertainty.Uncertain).Score);
+        Assert.Equal(2.5, StrategySubroutineSelector.GetAggregateSubroutineScore(gs, "The Runner loses 9 [credit].").Score);
+
+        var combinations = WeightAlgorithms.UnweightedCombinations(1, 2, new List<int> { 7, 8, 9 });
+        Assert.Equal(new[] { "7", "8", "9", "7,8", "7,9", "8,9" }, combinations.Select(c => string.Join(",", c)));
+        Assert.Equal(new[] { 0 }, WeightAlgorithms.UnweightedCombinations(0, 0, new List<int> { 7 }).Select(c => c.Count));
+
+        var picks = Enumerable.Range(0, 300).Select(i => CapriceRandomExtensions.RandomInclusive(2, 4)).Distinct().OrderBy(n => n);
+        Assert.Equal(new[] { 2, 3, 4 }, picks);
+        Assert.Throws<ArgumentException>(() => new List<int>().RandomEntry());
+    }
+}
