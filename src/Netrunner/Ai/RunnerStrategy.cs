@@ -1152,6 +1152,9 @@ namespace Netrunner.Ai {
       else if (genericResponse is NumericDecisionResponse ndr && req is NumericDecisionRequest reqNdr) {
         reasonString = "Choose " + ndr.Value.ToString();
       }
+      else if (genericResponse is SelectCardNameResponse scnr) {
+        reasonString = scnr.Name;
+      }
       else {
         throw new NotImplementedException($"Need to handle output for response type: {genericResponse}");
       }
