@@ -38,6 +38,12 @@ public class EngineTests
         session.SubmitResponse(new AvailableActionsResponse { ChosenAction = Offered(session, type, where) });
     }
 
+    private static void Run(GameSession session, Server server)
+    {
+        Take(session, PlayerActionType.Run, a => a.ServerId == server.InstanceID);
+        Take(session, PlayerActionType.PassPriority);
+    }
+
     private static void EndTurn(GameSession session, PlayerSide side)
     {
         while (session.GetCurrentRequest().DecidingPlayer == side)
@@ -115,13 +121,16 @@ public class EngineTests
         EndTurn(session, PlayerSide.Corporation);
         var remote = gs.RemoteServers.Single();
 
-        Take(session, PlayerActionType.Run, a => a.ServerId == remote.InstanceID);
+        Run(session, remote);
         Take(session, PlayerActionType.Rez);
+        var noBreaker = session.GetCurrentRequest();
+        Assert.False(noBreaker.IsSatisfiedBy(SelectSubroutinesResponse.FromRequestAndSubList(noBreaker, new List<int> { 0 }), session));
+        session.SubmitResponse(SelectSubroutinesResponse.FromRequestAndSubList(noBreaker, new List<int>()));
         Assert.Equal(RunState.None, gs.RunState);
         Assert.Equal(1, gs.TurnHistory.CountWhere<RezRecord>());
 
         Take(session, PlayerActionType.InstallRunner);
-        Take(session, PlayerActionType.Run, a => a.ServerId == remote.InstanceID);
+        Run(session, remote);
         var breakRequest = Assert.IsType<SelectSubroutinesRequest>(session.GetCurrentRequest());
         session.SubmitResponse(SelectSubroutinesResponse.FromRequestAndSubList(breakRequest, new List<int> { 0 }));
         Assert.IsType<JackOutOrContinueDecisionRequest>(session.GetCurrentRequest());
@@ -155,7 +164,7 @@ public class EngineTests
         {
             Take(session, PlayerActionType.ClickToDraw);
             EndTurn(session, PlayerSide.Corporation);
-            Take(session, PlayerActionType.Run, a => a.ServerId == session.GameState.HQ.InstanceID);
+            Run(session, session.GameState.HQ);
             Take(session, PlayerActionType.ReturnAccessedCard);
         }
         finally

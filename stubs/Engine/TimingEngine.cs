@@ -349,6 +349,8 @@ namespace Netrunner.Engine
                 case PlayerActionType.PassPriority:
                     if (mRunState == global::RunState.ApproachIce_Window_RezIce)
                         PassIce();
+                    else if (mRunState == global::RunState.Initiation_Announce)
+                        mRunState = mIceRemaining > 0 ? global::RunState.ApproachIce_Window_RezIce : global::RunState.Movement_PaidAbility2;
                     else
                         mTurnState = TurnState.CorpDiscardAndCheckpoint;
                     break;
@@ -358,7 +360,7 @@ namespace Netrunner.Engine
                     mRunRecord = new RunStartRecord { InitialTarget = action.Server };
                     gs.TurnHistory.Add(mRunRecord);
                     mIceRemaining = mRunServer.Ice.Count;
-                    mRunState = mIceRemaining > 0 ? global::RunState.ApproachIce_Window_RezIce : global::RunState.Movement_PaidAbility2;
+                    mRunState = global::RunState.Initiation_Announce;
                     break;
                 case PlayerActionType.StealAccessedCard:
                     gs.MoveCard(card, CardInstanceZoneType.RunnerScorePile);
@@ -404,6 +406,9 @@ namespace Netrunner.Engine
             var gs = mGameState;
             switch (mRunState)
             {
+                case global::RunState.Initiation_Announce:
+                    // The runner's window as the run begins, before anything is approached.
+                    return new AvailableActionsRequest { DecidingPlayer = PlayerSide.Runner, Actions = new List<AvailableActionModel> { ToModel(new AvailableAction { Type = PlayerActionType.PassPriority }) } };
                 case global::RunState.ApproachIce_Window_RezIce:
                     mApproachedIce = mRunServer.Ice[mIceRemaining - 1];
                     if (!mApproachedIce.IsRezzed && mApproachedIce.Info.Cost <= gs.CorpCredits)
@@ -421,8 +426,7 @@ namespace Netrunner.Engine
                         PassIce();
                     return null;
                 case global::RunState.RunnerEncountersIce:
-                    int breakable = GetBreakableSubroutineCount(mEncounteredIce);
-                    if (!mBreakChosen && breakable > 0)
+                    if (!mBreakChosen && mBrokenSubroutines.Count > 0)
                     {
                         var indices = Enumerable.Range(0, mBrokenSubroutines.Count).ToList();
                         return new SelectSubroutinesRequest
@@ -433,7 +437,7 @@ namespace Netrunner.Engine
                             Minimum = 0,
                             Maximum = indices.Count,
                             MaxBreakSet = indices,
-                            MaxBreaksFromSet = breakable
+                            MaxBreaksFromSet = GetBreakableSubroutineCount(mEncounteredIce)
                         };
                     }
                     ResolveSubroutines();
