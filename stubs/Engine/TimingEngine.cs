@@ -408,7 +408,8 @@ namespace Netrunner.Engine
             {
                 case global::RunState.Initiation_Announce:
                     // The runner's window as the run begins, before anything is approached.
-                    return new AvailableActionsRequest { DecidingPlayer = PlayerSide.Runner, Actions = new List<AvailableActionModel> { ToModel(new AvailableAction { Type = PlayerActionType.PassPriority }) } };
+                    var pass = new AvailableAction { Type = PlayerActionType.PassPriority };
+                    return new AvailableActionsRequest { DecidingPlayer = PlayerSide.Runner, Actions = new List<AvailableActionModel> { ToModel(pass) } };
                 case global::RunState.ApproachIce_Window_RezIce:
                     mApproachedIce = mRunServer.Ice[mIceRemaining - 1];
                     if (!mApproachedIce.IsRezzed && mApproachedIce.Info.Cost <= gs.CorpCredits)
