@@ -17,13 +17,42 @@ namespace UnityEngine
         /// </summary>
         public static T Instantiate<T>(T original) where T : Object
         {
-            if (original is GameObject gameObject)
+            var clones = new Dictionary<Object, Object>();
+            GameObject root = original is GameObject gameObject ? gameObject : ((Component)(Object)original).gameObject;
+            root.Clone(clones);
+            foreach (Component copy in clones.Values.OfType<Component>())
             {
-                return (T)(Object)gameObject.Clone();
+                RemapReferences(copy, clones);
             }
-            var component = (Component)(Object)original;
-            int index = component.gameObject.mComponents.IndexOf(component);
-            return (T)(Object)component.gameObject.Clone().mComponents[index];
+            return (T)clones[original];
+        }
+
+        /// <summary>
+        /// As in Unity, a clone's references to objects inside the cloned hierarchy point at their clones.
+        /// </summary>
+        private static void RemapReferences(Component copy, Dictionary<Object, Object> clones)
+        {
+            for (Type type = copy.GetType(); type != typeof(Object); type = type.BaseType)
+            {
+                foreach (var field in type.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public |
+                    System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+                {
+                    object value = field.GetValue(copy);
+                    if (value is Object reference && clones.TryGetValue(reference, out Object clone))
+                    {
+                        field.SetValue(copy, clone);
+                    }
+                    else if (value is System.Collections.IList list && list.Cast<object>().Any(e => e is Object o && clones.ContainsKey(o)))
+                    {
+                        var remapped = (System.Collections.IList)Activator.CreateInstance(list.GetType());
+                        foreach (object e in list)
+                        {
+                            remapped.Add(e is Object o && clones.TryGetValue(o, out Object c) ? c : e);
+                        }
+                        field.SetValue(copy, remapped);
+                    }
+                }
+            }
         }
     }
 
@@ -84,17 +113,20 @@ namespace UnityEngine
             return component;
         }
 
-        internal GameObject Clone()
+        internal GameObject Clone(Dictionary<Object, Object> clones)
         {
             var copy = new GameObject(name) { mActiveSelf = mActiveSelf };
+            clones[this] = copy;
             copy.mComponents.Clear();
             foreach (Component component in mComponents)
             {
-                copy.mComponents.Add(component.CloneTo(copy));
+                Component componentCopy = component.CloneTo(copy);
+                clones[component] = componentCopy;
+                copy.mComponents.Add(componentCopy);
             }
             foreach (Transform child in transform.mChildren)
             {
-                child.gameObject.Clone().transform.SetParent(copy.transform);
+                child.gameObject.Clone(clones).transform.SetParent(copy.transform);
             }
             return copy;
         }
