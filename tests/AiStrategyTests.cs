@@ -95,6 +95,7 @@ public class AiStrategyTests
         Take(session, PlayerActionType.ClickForCredit);
         Take(session, PlayerActionType.ClickForCredit);
         Take(session, PlayerActionType.Run, a => a.ServerId == gs.HQ.InstanceID);
+        Take(session, PlayerActionType.PassPriority);
         // The corp leaves the ice unrezzed, so the runner passes it.
         Take(session, PlayerActionType.PassPriority);
 

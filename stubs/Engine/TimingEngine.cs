@@ -349,10 +349,8 @@ namespace Netrunner.Engine
                 case PlayerActionType.PassPriority:
                     if (mRunState == global::RunState.ApproachIce_Window_RezIce)
                         PassIce();
-                    else if (mRunState == global::RunState.Movement_PaidAbility2)
-                        BeginBreach();
-                    else if (mRunState == global::RunState.RunnerEncountersIce)
-                        mBreakChosen = true;
+                    else if (mRunState == global::RunState.Initiation_Announce)
+                        mRunState = mIceRemaining > 0 ? global::RunState.ApproachIce_Window_RezIce : global::RunState.Movement_PaidAbility2;
                     else
                         mTurnState = TurnState.CorpDiscardAndCheckpoint;
                     break;
@@ -362,7 +360,7 @@ namespace Netrunner.Engine
                     mRunRecord = new RunStartRecord { InitialTarget = action.Server };
                     gs.TurnHistory.Add(mRunRecord);
                     mIceRemaining = mRunServer.Ice.Count;
-                    mRunState = mIceRemaining > 0 ? global::RunState.ApproachIce_Window_RezIce : global::RunState.Movement_PaidAbility2;
+                    mRunState = global::RunState.Initiation_Announce;
                     break;
                 case PlayerActionType.StealAccessedCard:
                     gs.MoveCard(card, CardInstanceZoneType.RunnerScorePile);
@@ -408,6 +406,10 @@ namespace Netrunner.Engine
             var gs = mGameState;
             switch (mRunState)
             {
+                case global::RunState.Initiation_Announce:
+                    // The runner's window as the run begins, before anything is approached.
+                    var pass = new AvailableAction { Type = PlayerActionType.PassPriority };
+                    return new AvailableActionsRequest { DecidingPlayer = PlayerSide.Runner, Actions = new List<AvailableActionModel> { ToModel(pass) } };
                 case global::RunState.ApproachIce_Window_RezIce:
                     mApproachedIce = mRunServer.Ice[mIceRemaining - 1];
                     if (!mApproachedIce.IsRezzed && mApproachedIce.Info.Cost <= gs.CorpCredits)
@@ -425,8 +427,7 @@ namespace Netrunner.Engine
                         PassIce();
                     return null;
                 case global::RunState.RunnerEncountersIce:
-                    int breakable = GetBreakableSubroutineCount(mEncounteredIce);
-                    if (!mBreakChosen && breakable > 0)
+                    if (!mBreakChosen && mBrokenSubroutines.Count > 0)
                     {
                         var indices = Enumerable.Range(0, mBrokenSubroutines.Count).ToList();
                         return new SelectSubroutinesRequest
@@ -437,28 +438,22 @@ namespace Netrunner.Engine
                             Minimum = 0,
                             Maximum = indices.Count,
                             MaxBreakSet = indices,
-                            MaxBreaksFromSet = breakable
+                            MaxBreaksFromSet = GetBreakableSubroutineCount(mEncounteredIce)
                         };
                     }
-                    // With nothing to break, the runner's paid ability window of the encounter.
-                    if (!mBreakChosen)
-                        return PassWindow();
                     ResolveSubroutines();
                     return null;
                 case global::RunState.Movement_JackOut:
                     return new JackOutOrContinueDecisionRequest { DecidingPlayer = PlayerSide.Runner };
                 case global::RunState.Movement_PaidAbility2:
-                    // The runner's paid ability window before approaching the server.
-                    return PassWindow();
+                    mRunRecord.Successful = true;
+                    mRunState = global::RunState.Success_Breach;
+                    mApproachedIce = null;
+                    BeginBreach();
+                    return null;
                 default:
                     return BreachStep();
             }
-        }
-
-        private DecisionRequest PassWindow()
-        {
-            var pass = new AvailableAction { Type = PlayerActionType.PassPriority };
-            return new AvailableActionsRequest { DecidingPlayer = PlayerSide.Runner, Actions = new List<AvailableActionModel> { ToModel(pass) } };
         }
 
         private void BeginEncounter()
@@ -525,8 +520,6 @@ namespace Netrunner.Engine
 
         private void BeginBreach()
         {
-            mRunRecord.Successful = true;
-            mRunState = global::RunState.Success_Breach;
             mKnownAccesses = mRunServer.Root.ToList();
             if (mRunServer is Archives archives)
                 mKnownAccesses.AddRange(archives.Discard);
