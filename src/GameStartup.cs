@@ -1,13 +1,16 @@
 using System;
 using System.IO;
 using System.Linq;
+using Netrunner.Ai;
 using Netrunner.Client;
 using Netrunner.Engine;
 using UnityEngine;
 
 /// <summary>
 /// The scene's start: loads the cards, builds both decks, starts the match for Mode and then pumps
-/// the client (and the server, when it runs in this process) every frame.
+/// the client (and the server, when it runs in this process) every frame. The AI modes run the server
+/// in this process: its strategies answer the AI sides, or in HeadToHeadAis the client's strategies,
+/// made on the server's game state, answer both.
 /// </summary>
 public class GameStartup : MonoBehaviour
 {
@@ -50,11 +53,21 @@ public class GameStartup : MonoBehaviour
         }
 
         IClientConnection connection;
+        InProcessConnection serverEnd = null;
         switch (Mode)
         {
             case StartupMode.HostServerInProcess:
-                var (clientEnd, serverEnd) = InProcessConnection.CreatePair();
+            case StartupMode.HostServerWithCorpAI:
+            case StartupMode.HostServerWithRunnerAI:
+            case StartupMode.HeadToHeadAis:
+            case StartupMode.ObserverOnlyAis:
+                InProcessConnection clientEnd;
+                (clientEnd, serverEnd) = InProcessConnection.CreatePair();
                 mServer = new GameServer(cardDatabase, Environment.TickCount);
+                if (Mode == StartupMode.HostServerWithCorpAI || Mode == StartupMode.ObserverOnlyAis)
+                    mServer.AiSides.Add(PlayerSide.Corporation);
+                if (Mode == StartupMode.HostServerWithRunnerAI || Mode == StartupMode.ObserverOnlyAis)
+                    mServer.AiSides.Add(PlayerSide.Runner);
                 mServer.AddConnection(serverEnd);
                 connection = clientEnd;
                 break;
@@ -84,6 +97,14 @@ public class GameStartup : MonoBehaviour
             CounterTemplate = mCounterTemplate
         };
         Client.RequestMatch(TestGeneratorSettings.GetCorpDeckCards(cardDatabase), TestGeneratorSettings.GetRunnerDeckCards(cardDatabase));
+        if (Mode == StartupMode.HeadToHeadAis)
+        {
+            // The strategies read the game state they are made on: the match must start first.
+            mServer.Update();
+            CGameState gameState = mServer.GetGameState(serverEnd);
+            Client.Strategies[PlayerSide.Corporation] = new CorpStrategy(cardDatabase, gameState);
+            Client.Strategies[PlayerSide.Runner] = new RunnerStrategy(cardDatabase, gameState);
+        }
     }
 
     void Update()

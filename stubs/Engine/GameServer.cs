@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Netrunner.Ai;
 using Netrunner.Protocol;
 
 namespace Netrunner.Engine
@@ -10,6 +11,8 @@ namespace Netrunner.Engine
     /// <summary>
     /// RequestMatchMsg starts a match in which the asking client plays both sides;
     /// RequestFriendMatchMsg waits with a code until JoinFriendMatchMsg brings the runner.
+    /// In a requested match a strategy answers each side in AiSides, and the client plays the
+    /// other sides (none when both are in AiSides: it only watches).
     /// </summary>
     public class GameServer
     {
@@ -20,6 +23,7 @@ namespace Netrunner.Engine
             public Dictionary<IClientConnection, PlayerSide> Players = new Dictionary<IClientConnection, PlayerSide>();
             public int RequestMessageId;
             public List<GameLogEvent> PendingLog = new List<GameLogEvent>();
+            public Dictionary<PlayerSide, IStrategy> Strategies = new Dictionary<PlayerSide, IStrategy>();
         }
 
         private readonly CardDatabase mCardDatabase;
@@ -29,6 +33,8 @@ namespace Netrunner.Engine
         private readonly Dictionary<string, (IClientConnection, RequestFriendMatchMessage)> mFriendMatches =
             new Dictionary<string, (IClientConnection, RequestFriendMatchMessage)>();
         private int mNextMessageId = 1;
+
+        public List<PlayerSide> AiSides = new List<PlayerSide>();
 
         public GameServer(CardDatabase cardDatabase, int seed)
         {
@@ -46,7 +52,16 @@ namespace Netrunner.Engine
         }
 
         /// <summary>
-        /// Handles every message that has arrived since the last call.
+        /// The game state of the match the client on this connection plays, null while none runs.
+        /// </summary>
+        public CGameState GetGameState(IClientConnection connection)
+        {
+            return mMatches.TryGetValue(connection, out Match match) ? match.Session.GameState : null;
+        }
+
+        /// <summary>
+        /// Handles every message that has arrived since the last call, then lets each match's
+        /// strategy make one decision.
         /// </summary>
         public void Update()
         {
@@ -58,13 +73,28 @@ namespace Netrunner.Engine
                     Handle(connection, ProtocolJson.ReadClientMessage(text));
                 }
             }
+            foreach (Match match in mMatches.Values.Distinct().ToList())
+            {
+                DecisionRequest request = match.Session.GetCurrentRequest();
+                if (match.Strategies.TryGetValue(request.DecidingPlayer, out IStrategy strategy))
+                {
+                    Submit(match, request, strategy.GetResponse(request));
+                }
+            }
         }
 
         private void Handle(IClientConnection connection, ClientToServerMessage msg)
         {
             if (msg.RequestMatchMsg != null)
             {
-                StartMatch(msg.RequestMatchMsg.CorpDeckList, msg.RequestMatchMsg.RunnerDeckList, (connection, PlayerSide.Both));
+                bool corpAi = AiSides.Contains(PlayerSide.Corporation), runnerAi = AiSides.Contains(PlayerSide.Runner);
+                PlayerSide side = corpAi == runnerAi ? (corpAi ? PlayerSide.None : PlayerSide.Both) : corpAi ? PlayerSide.Runner : PlayerSide.Corporation;
+                Match started = StartMatch(msg.RequestMatchMsg.CorpDeckList, msg.RequestMatchMsg.RunnerDeckList, (connection, side));
+                foreach (PlayerSide aiSide in AiSides)
+                {
+                    CGameState gs = started.Session.GameState;
+                    started.Strategies[aiSide] = aiSide == PlayerSide.Corporation ? new CorpStrategy(mCardDatabase, gs) : new RunnerStrategy(mCardDatabase, gs);
+                }
             }
             else if (msg.RequestFriendMatchMsg != null)
             {
@@ -95,7 +125,7 @@ namespace Netrunner.Engine
             }
         }
 
-        private void StartMatch(string[] corpDeckList, string[] runnerDeckList, params (IClientConnection, PlayerSide)[] players)
+        private Match StartMatch(string[] corpDeckList, string[] runnerDeckList, params (IClientConnection, PlayerSide)[] players)
         {
             var match = new Match
             {
@@ -108,6 +138,7 @@ namespace Netrunner.Engine
                 Send(connection, new ServerToClientMessage { MatchCreatedMsg = new MatchCreatedMessage { MatchId = match.MatchId, AssignedSide = side } });
             }
             SendDecision(match);
+            return match;
         }
 
         private List<CardInfo> GetDeck(string[] deckList)
@@ -133,10 +164,15 @@ namespace Netrunner.Engine
                 SendError(connection, $"{response.Type} does not answer the {request.GetType().Name} for {request.DecidingPlayer}.");
                 return;
             }
+            Submit(match, request, decision);
+        }
 
+        private void Submit(Match match, DecisionRequest request, DecisionResponse decision)
+        {
+            GameSession session = match.Session;
             string text = decision is AvailableActionsResponse chosen
                 ? chosen.ChosenAction.GetAvailableActionString(session.GameState)
-                : response.Type;
+                : decision.GetType().Name;
             match.PendingLog.Add(new GameLogEvent
             {
                 Verbosity = GameLogEvent.EventVerbosity.Standard,
@@ -254,7 +290,8 @@ namespace Netrunner.Engine
                 ResolvingSubroutineIndex = gs.HACK_GetTimingEngine().GetResolvingSubroutineIndex(),
                 EncounteredCardId = gs.EncounteredIce?.InstanceID ?? -1,
                 AccessedCardId = gs.AccessedCard?.InstanceID ?? -1,
-                Cards = gs.AllCardInstances.Where(c => viewer == PlayerSide.Both || c.CanBeSeenByPlayer(viewer))
+                // A watcher (PlayerSide.None) sees what both players see.
+                Cards = gs.AllCardInstances.Where(c => viewer == PlayerSide.Both || c.CanBeSeenByPlayer(viewer == PlayerSide.None ? PlayerSide.Both : viewer))
                     .Select(c => GetCardModel(gs, c)).ToList()
             };
         }
