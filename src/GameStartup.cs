@@ -65,9 +65,13 @@ public class GameStartup : MonoBehaviour
                 (clientEnd, serverEnd) = InProcessConnection.CreatePair();
                 mServer = new GameServer(cardDatabase, Environment.TickCount);
                 if (Mode == StartupMode.HostServerWithCorpAI || Mode == StartupMode.ObserverOnlyAis)
+                {
                     mServer.AiSides.Add(PlayerSide.Corporation);
+                }
                 if (Mode == StartupMode.HostServerWithRunnerAI || Mode == StartupMode.ObserverOnlyAis)
+                {
                     mServer.AiSides.Add(PlayerSide.Runner);
+                }
                 mServer.AddConnection(serverEnd);
                 connection = clientEnd;
                 break;
@@ -78,7 +82,7 @@ public class GameStartup : MonoBehaviour
                 connection = new TcpConnection(ServerHost, ServerPort);
                 break;
             default:
-                Debug.LogError($"Startup mode {Mode} is not supported yet");
+                Debug.LogError($"Startup mode {Mode} starts no match");
                 return;
         }
 
