@@ -90,9 +90,9 @@ namespace Netrunner.Engine
                 bool corpAi = AiSides.Contains(PlayerSide.Corporation), runnerAi = AiSides.Contains(PlayerSide.Runner);
                 PlayerSide side = corpAi == runnerAi ? (corpAi ? PlayerSide.None : PlayerSide.Both) : corpAi ? PlayerSide.Runner : PlayerSide.Corporation;
                 Match started = StartMatch(msg.RequestMatchMsg.CorpDeckList, msg.RequestMatchMsg.RunnerDeckList, (connection, side));
+                CGameState gs = started.Session.GameState;
                 foreach (PlayerSide aiSide in AiSides)
                 {
-                    CGameState gs = started.Session.GameState;
                     started.Strategies[aiSide] = aiSide == PlayerSide.Corporation ? new CorpStrategy(mCardDatabase, gs) : new RunnerStrategy(mCardDatabase, gs);
                 }
             }
