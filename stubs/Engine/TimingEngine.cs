@@ -15,7 +15,7 @@ namespace Netrunner.Engine
         private readonly GameSession mSession;
         private CGameState mGameState;
         private DecisionRequest mRequest;
-        private TurnState mTurnState = TurnState.PreGame;
+        private TurnState mTurnState = TurnState.None;
         private global::RunState mRunState = global::RunState.None;
         private Server mRunServer;
         private RunStartRecord mRunRecord;
@@ -349,6 +349,10 @@ namespace Netrunner.Engine
                 case PlayerActionType.PassPriority:
                     if (mRunState == global::RunState.ApproachIce_Window_RezIce)
                         PassIce();
+                    else if (mRunState == global::RunState.Movement_PaidAbility2)
+                        BeginBreach();
+                    else if (mRunState == global::RunState.RunnerEncountersIce)
+                        mBreakChosen = true;
                     else
                         mTurnState = TurnState.CorpDiscardAndCheckpoint;
                     break;
@@ -436,19 +440,25 @@ namespace Netrunner.Engine
                             MaxBreaksFromSet = breakable
                         };
                     }
+                    // With nothing to break, the runner's paid ability window of the encounter.
+                    if (!mBreakChosen)
+                        return PassWindow();
                     ResolveSubroutines();
                     return null;
                 case global::RunState.Movement_JackOut:
                     return new JackOutOrContinueDecisionRequest { DecidingPlayer = PlayerSide.Runner };
                 case global::RunState.Movement_PaidAbility2:
-                    mRunRecord.Successful = true;
-                    mRunState = global::RunState.Success_Breach;
-                    mApproachedIce = null;
-                    BeginBreach();
-                    return null;
+                    // The runner's paid ability window before approaching the server.
+                    return PassWindow();
                 default:
                     return BreachStep();
             }
+        }
+
+        private DecisionRequest PassWindow()
+        {
+            var pass = new AvailableAction { Type = PlayerActionType.PassPriority };
+            return new AvailableActionsRequest { DecidingPlayer = PlayerSide.Runner, Actions = new List<AvailableActionModel> { ToModel(pass) } };
         }
 
         private void BeginEncounter()
@@ -515,6 +525,8 @@ namespace Netrunner.Engine
 
         private void BeginBreach()
         {
+            mRunRecord.Successful = true;
+            mRunState = global::RunState.Success_Breach;
             mKnownAccesses = mRunServer.Root.ToList();
             if (mRunServer is Archives archives)
                 mKnownAccesses.AddRange(archives.Discard);
