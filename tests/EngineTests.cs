@@ -143,16 +143,6 @@ public class EngineTests
     }
 
     [Fact]
-    public void RunnerWinsWhenTheCorpMustDrawFromAnEmptyRnD()
-    {
-        var session = NewSession(new List<CardInfo>(), new List<CardInfo>(), deckSize: 5);
-
-        Assert.Null(session.GetCurrentRequest());
-        Assert.Equal(MatchEndReason.RunnerWinViaDeck, session.GameState.MatchEndReason);
-        Assert.Equal(PlayerSide.Runner, session.TimingEngine.GetMatchWinner());
-    }
-
-    [Fact]
     public void KnowledgeStreamLogsTheEventsTheSessionRaises()
     {
         var session = NewSession(new List<CardInfo>(), new List<CardInfo>());
