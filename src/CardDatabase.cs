@@ -9,18 +9,12 @@ using Newtonsoft.Json;
 /// </summary>
 public class CardDatabase
 {
-    public const string DataFileName = "Cards.json";
-
     private readonly List<CardInfo> mCards;
     private readonly Dictionary<string, CardInfo> mCardsByTitle;
 
-    public CardDatabase() : this(Path.Combine(AppContext.BaseDirectory, DataFileName))
+    public CardDatabase()
     {
-    }
-
-    public CardDatabase(string path)
-    {
-        mCards = JsonConvert.DeserializeObject<List<CardInfo>>(File.ReadAllText(path));
+        mCards = JsonConvert.DeserializeObject<List<CardInfo>>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Cards.json")));
         mCardsByTitle = mCards.ToDictionary(c => c.Title);
     }
 

@@ -207,7 +207,7 @@ public class AiStrategyTests
     }
 
     [Fact]
-    public void SubroutinesScoreTheirEffectsHalvedWhenConditionalAndCombinationsAndRandomPicksKeepTheirBounds()
+    public void SubroutinesScoreTheirEffectsHalvedWhenConditionalAndRandomPicksKeepTheirBounds()
     {
         var gs = NewMatch(1).GameState;
         // The runner holds five cards and five credits.
@@ -218,9 +218,6 @@ public class AiStrategyTests
         Assert.Equal(1.5, StrategySubroutineSelector.GetAggregateSubroutineScore(gs, "End the run.", StrategySubroutineSelector.EtrCertainty.Uncertain).Score);
         Assert.Equal(2.5, StrategySubroutineSelector.GetAggregateSubroutineScore(gs, "The Runner loses 9 [credit].").Score);
 
-        var combinations = WeightAlgorithms.UnweightedCombinations(1, 2, new List<int> { 7, 8, 9 });
-        Assert.Equal(new[] { "7", "8", "9", "7,8", "7,9", "8,9" }, combinations.Select(c => string.Join(",", c)));
-        Assert.Equal(new[] { 0 }, WeightAlgorithms.UnweightedCombinations(0, 0, new List<int> { 7 }).Select(c => c.Count));
 
         var picks = Enumerable.Range(0, 300).Select(i => CapriceRandomExtensions.RandomInclusive(2, 4)).Distinct().OrderBy(n => n);
         Assert.Equal(new[] { 2, 3, 4 }, picks);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Netrunner.Engine;
 using Newtonsoft.Json;
+using Random = UnityEngine.Random;
 
 namespace Netrunner.Ai {
 	public partial class CardStrategyHints {

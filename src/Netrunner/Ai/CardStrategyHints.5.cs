@@ -1,5 +1,3 @@
-
-
 using Netrunner.Engine;
 using Netrunner.Protocol;
 
@@ -565,7 +563,7 @@ namespace Netrunner.Ai
 
         public static bool HasServerBeenSuccessfullyRunThisTurn(CGameState gameState, Server server)
         {
-            return gameState.TurnHistory.Any((RunStartRecord rsr) => rsr.Successful && rsr.InitialTarget == server);
+            return gameState.TurnHistory.Any((RunStartRecord rsr) => rsr.InitialTarget == server);
         }
 
         public int GetCachedRunDamageOrFallback(Server server, int fallback = 0)

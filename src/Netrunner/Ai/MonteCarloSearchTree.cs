@@ -829,7 +829,7 @@ namespace Netrunner.Ai
                 {
                     if (ccr.Constraints == null || ccr.Constraints.Count == 0)
                     {
-                        foreach (var combination in WeightAlgorithms.UnweightedCombinations(ccr.MinToChoose, ccr.MaxToChoose, ccr.OptionIds))
+                        foreach (var combination in GenerateCombinations(ccr.OptionIds, ccr.MinToChoose, ccr.MaxToChoose))
                         {
                             if (ValidCards(session.GameState, combination, ccr.Reason))
                             {
@@ -978,7 +978,7 @@ namespace Netrunner.Ai
                     {
                         // just get all the combinations
                         // this will omit any we don't plan on breaking
-                        var combinations = WeightAlgorithms.UnweightedCombinations(ssreq.Minimum, adjustedMaximum, optionsList);
+                        var combinations = GenerateCombinations(optionsList, ssreq.Minimum, adjustedMaximum);
 
                         foreach (var combination in combinations)
                         {
@@ -1023,6 +1023,41 @@ namespace Netrunner.Ai
             }
 
             return result;
+        }
+
+        /// <summary>
+        /// Returns every subset whose size lies between the two counts, inclusive. For example,
+        /// [a,b,c] with sizes 1 to 2 gives six lists: three singles and three pairs.
+        /// </summary>
+        private static List<List<int>> GenerateCombinations(List<int> inputList, int minToChoose, int maxToChoose)
+        {
+            List<List<int>> result = new List<List<int>>();
+            List<int> currentCombination = new List<int>();
+
+            for (int chooseCount = minToChoose; chooseCount <= maxToChoose; chooseCount++)
+            {
+                GenerateCombinationsHelper(inputList, chooseCount, 0, currentCombination, result);
+            }
+
+            return result;
+        }
+
+        private static void GenerateCombinationsHelper(List<int> inputList, int chooseCount, int startIndex, List<int> currentCombination, List<List<int>> result)
+        {
+            if (chooseCount == 0)
+            {
+                // A copy is stored because the working list keeps changing as the recursion
+                // backtracks.
+                result.Add(new List<int>(currentCombination));
+                return;
+            }
+
+            for (int i = startIndex; i < inputList.Count; i++)
+            {
+                currentCombination.Add(inputList[i]);
+                GenerateCombinationsHelper(inputList, chooseCount - 1, i + 1, currentCombination, result);
+                currentCombination.RemoveAt(currentCombination.Count - 1);
+            }
         }
     }
 }

@@ -8,41 +8,6 @@ namespace Netrunner.Ai
     public static class WeightAlgorithms
     {
         /// <summary>
-        /// Returns every subset whose size lies between the two counts, inclusive. For example,
-        /// [a,b,c] with sizes 1 to 2 gives six lists: three singles and three pairs.
-        /// </summary>
-        public static List<List<int>> UnweightedCombinations(int minToChoose, int maxToChoose, List<int> inputList)
-        {
-            List<List<int>> result = new List<List<int>>();
-            List<int> currentCombination = new List<int>();
-
-            for (int chooseCount = minToChoose; chooseCount <= maxToChoose; chooseCount++)
-            {
-                GenerateCombinationsHelper(inputList, chooseCount, 0, currentCombination, result);
-            }
-
-            return result;
-        }
-
-        private static void GenerateCombinationsHelper(List<int> inputList, int chooseCount, int startIndex, List<int> currentCombination, List<List<int>> result)
-        {
-            if (chooseCount == 0)
-            {
-                // A copy is stored because the working list keeps changing as the recursion
-                // backtracks.
-                result.Add(new List<int>(currentCombination));
-                return;
-            }
-
-            for (int i = startIndex; i < inputList.Count; i++)
-            {
-                currentCombination.Add(inputList[i]);
-                GenerateCombinationsHelper(inputList, chooseCount - 1, i + 1, currentCombination, result);
-                currentCombination.RemoveAt(currentCombination.Count - 1);
-            }
-        }
-
-        /// <summary>
         /// Returns every subset of the options whose summed weight lies from minSum to maxSum and
         /// that is minimal: leaving out any one chosen option drops the sum below minSum. Weights
         /// are non-negative amounts, one per option. For example, options a, b, c weighing 1, 2, 3

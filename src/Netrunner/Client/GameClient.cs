@@ -123,12 +123,9 @@ namespace Netrunner.Client
                 lines.ForEach(Debug.Log);
                 MainUI.AddLogMessages(lines);
             }
-            if (msg.GameStates != null)
+            if (msg.GameStates != null && msg.GameStates.Count > 0)
             {
-                foreach (GameStateModel model in msg.GameStates)
-                {
-                    GameState = new ClientGameState(model, mCardDatabase);
-                }
+                GameState = new ClientGameState(msg.GameStates.Last(), mCardDatabase);
                 ShowState();
             }
             if (msg.ErrorMessage != null)
