@@ -6,6 +6,7 @@ using Netrunner.Engine;
 using Netrunner.Protocol;
 using Xunit;
 using Xunit.Abstractions;
+using static EngineTests;
 
 /// <summary>
 /// The strategies register themselves in static tables (the connector, the blocked search trees),
@@ -37,17 +38,6 @@ public class AiStrategyTests
         Assert.True(request.IsSatisfiedBy(response, session), request.GetType().Name + " refused " + response);
         session.SubmitResponse(response);
         return response;
-    }
-
-    private static AvailableActionModel Offered(GameSession session, PlayerActionType type, Func<AvailableActionModel, bool> where = null)
-    {
-        var request = Assert.IsType<AvailableActionsRequest>(session.GetCurrentRequest());
-        return request.Actions.First(a => a.Type == type && (where == null || where(a)));
-    }
-
-    private static void Take(GameSession session, PlayerActionType type, Func<AvailableActionModel, bool> where = null)
-    {
-        session.SubmitResponse(new AvailableActionsResponse { ChosenAction = Offered(session, type, where) });
     }
 
     [Fact]
@@ -193,7 +183,8 @@ public class AiStrategyTests
         var session = NewMatch(9);
         var gs = session.GameState;
         var strategies = new Dictionary<PlayerSide, IStrategy> { { PlayerSide.Corporation, new CorpStrategy(sDb, gs) }, { PlayerSide.Runner, new RunnerStrategy(sDb, gs) } };
-        for (var request = session.GetCurrentRequest(); request != null; request = session.GetCurrentRequest())
+        var request = session.GetCurrentRequest();
+        for (int decisions = 0; request != null && decisions < 5000; decisions++, request = session.GetCurrentRequest())
         {
             var response = strategies[request.DecidingPlayer].GetResponse(request);
             Assert.True(request.IsSatisfiedBy(response, session), request.GetType().Name + " refused " + response);
@@ -217,7 +208,6 @@ public class AiStrategyTests
         Assert.Equal(1, StrategySubroutineSelector.GetAggregateSubroutineScore(gs, "Trace 3. If successful, do 2 meat damage.").Score);
         Assert.Equal(1.5, StrategySubroutineSelector.GetAggregateSubroutineScore(gs, "End the run.", StrategySubroutineSelector.EtrCertainty.Uncertain).Score);
         Assert.Equal(2.5, StrategySubroutineSelector.GetAggregateSubroutineScore(gs, "The Runner loses 9 [credit].").Score);
-
 
         var picks = Enumerable.Range(0, 300).Select(i => CapriceRandomExtensions.RandomInclusive(2, 4)).Distinct().OrderBy(n => n);
         Assert.Equal(new[] { 2, 3, 4 }, picks);

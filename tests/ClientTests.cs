@@ -105,21 +105,13 @@ public class ClientTests
     }
 
     [Fact]
-    public void StartInProcessReachesTheFirstDecision()
-    {
-        GameStartup start = StartInProcess(new Scene());
-
-        var request = Assert.IsType<AvailableActionsRequest>(start.Client.PendingRequest);
-        Assert.Equal(PlayerSide.Corporation, request.DecidingPlayer);
-        Assert.Equal(PlayerSide.Both, start.Client.AssignedSide);
-    }
-
-    [Fact]
     public void ClientShowsTheRequestAndSendsTheClickedAction()
     {
         var scene = new Scene();
         GameStartup start = StartInProcess(scene);
         var panel = Ui.Child<ActionPanel>(start, "mActionPanel");
+        Assert.Equal(PlayerSide.Both, start.Client.AssignedSide);
+        Assert.Equal(PlayerSide.Corporation, Assert.IsType<AvailableActionsRequest>(start.Client.PendingRequest).DecidingPlayer);
         Assert.True(Ui.Go(panel, "mBasicActionPanel").activeSelf);
         int credits = start.Client.GameState.CorpCredits;
 

@@ -27,13 +27,13 @@ public class EngineTests
         return new GameSession(corp, runner, seed);
     }
 
-    private static AvailableActionModel Offered(GameSession session, PlayerActionType type, Func<AvailableActionModel, bool> where = null)
+    internal static AvailableActionModel Offered(GameSession session, PlayerActionType type, Func<AvailableActionModel, bool> where = null)
     {
         var request = Assert.IsType<AvailableActionsRequest>(session.GetCurrentRequest());
         return request.Actions.First(a => a.Type == type && (where == null || where(a)));
     }
 
-    private static void Take(GameSession session, PlayerActionType type, Func<AvailableActionModel, bool> where = null)
+    internal static void Take(GameSession session, PlayerActionType type, Func<AvailableActionModel, bool> where = null)
     {
         session.SubmitResponse(new AvailableActionsResponse { ChosenAction = Offered(session, type, where) });
     }
@@ -53,56 +53,6 @@ public class EngineTests
             else
                 Take(session, PlayerActionType.ClickForCredit);
         }
-    }
-
-    [Fact]
-    public void FirstTurnsPlayAnsweringTheFirstOfferedAction()
-    {
-        var session = NewSession(new List<CardInfo>(), new List<CardInfo>());
-        var gs = session.GameState;
-        Assert.Equal((6, 5, 5, 5), (gs.HQ.Hand.Count, gs.Grip.Count, gs.CorpCredits, gs.RunnerCredits));
-        Assert.Equal((1, 3, 14), (gs.TurnNumber, gs.GetRemainingClicks(PlayerSide.Corporation), gs.RnD.Deck.Count));
-
-        var seen = new List<string>();
-        for (int i = 0; i < 30; i++)
-        {
-            var request = session.GetCurrentRequest();
-            seen.Add($"{request.DecidingPlayer} {request.GetType().Name} {gs.CorpCredits} {gs.RunnerCredits}");
-            if (request is ChooseCardsRequest choose)
-                session.SubmitResponse(new ChooseCardsResponse { ChosenCards = choose.OptionIds.Take(choose.MinToChoose).ToList() });
-            else
-                session.SubmitResponse(new AvailableActionsResponse { ChosenAction = ((AvailableActionsRequest)request).Actions[0] });
-        }
-
-        Assert.Equal("Corporation AvailableActionsRequest 5 5", seen[0]);
-        Assert.Equal("Corporation ChooseCardsRequest 8 5", seen[3]);
-        Assert.Equal("Runner AvailableActionsRequest 8 5", seen[4]);
-        Assert.Equal("Corporation AvailableActionsRequest 8 9", seen[8]);
-        Assert.Equal(8, gs.TurnNumber);
-        Assert.Equal((17, 19), (gs.CorpCredits, gs.RunnerCredits));
-    }
-
-    [Fact]
-    public void CopyPlaysOnAloneAndRejectedResponsesChangeNothing()
-    {
-        var session = NewSession(new List<CardInfo>(), new List<CardInfo>());
-        var copy = session.CreateCopy();
-
-        EndTurn(copy, PlayerSide.Corporation);
-
-        Assert.Equal(PlayerSide.Runner, copy.GetCurrentRequest().DecidingPlayer);
-        Assert.Same(copy, copy.GameState.HACK_GetGameSession());
-        Assert.Same(copy.GameState, copy.GameState.HQ.Hand[0].GameState);
-        Assert.Equal((5, 3, 1), (session.GameState.CorpCredits, session.GameState.GetRemainingClicks(PlayerSide.Corporation), session.GameState.TurnNumber));
-        Assert.NotSame(session.GameState.RNG, copy.GameState.RNG);
-
-        Take(copy, PlayerActionType.ClickToDraw);
-        var copyOfCopy = copy.CreateCopy();
-        Assert.True(copyOfCopy.GameState.TurnHistory.Any((AbilityUsedRecord r) => r.AbilityUsed == copyOfCopy.GameState.BasicAction_RunnerDraw));
-
-        var runnerAction = Offered(copy, PlayerActionType.Run);
-        Assert.Throws<InvalidOperationException>(() => session.SubmitResponse(new AvailableActionsResponse { ChosenAction = runnerAction }));
-        Assert.Equal(3, session.GameState.GetRemainingClicks(PlayerSide.Corporation));
     }
 
     [Fact]

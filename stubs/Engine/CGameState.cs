@@ -11,11 +11,11 @@ namespace Netrunner.Engine
     /// </summary>
     public partial class CGameState
     {
-        public const int StartingCredits = 5;
-        public const int StartingHandSize = 5;
-        public const int BaseHandSize = 5;
-        public const int BaseMemory = 4;
-        public const int AgendaPointsToWin = 7;
+        private const int StartingCredits = 5;
+        private const int StartingHandSize = 5;
+        private const int BaseHandSize = 5;
+        private const int BaseMemory = 4;
+        private const int AgendaPointsToWin = 7;
 
         private readonly GameSession mSession;
         private readonly List<CardInstance> mCorpScorePile = new List<CardInstance>();

@@ -186,9 +186,7 @@ namespace Netrunner.Engine
             CGameState gs = session.GameState;
             if (gs.MatchState == MatchState.Ended)
             {
-                string reason = gs.MatchEndReason.ToString();
-                EndMatch(match, reason.StartsWith("Corp") ? PlayerSide.Corporation : reason.StartsWith("Runner") ? PlayerSide.Runner : PlayerSide.None,
-                    gs.MatchEndReason);
+                EndMatch(match, session.TimingEngine.GetMatchWinner(), gs.MatchEndReason);
             }
             else
             {
@@ -203,10 +201,11 @@ namespace Netrunner.Engine
         private void SendDecision(Match match)
         {
             DecisionRequest request = match.Session.GetCurrentRequest();
-            match.RequestMessageId = mNextMessageId;
             foreach (var (connection, side) in match.Players)
             {
                 bool decides = side == PlayerSide.Both || side == request.DecidingPlayer;
+                if (decides)
+                    match.RequestMessageId = mNextMessageId;
                 Send(connection, new ServerToClientMessage
                 {
                     GameStates = new List<GameStateModel> { GetStateModel(match.Session.GameState, request, side) },

@@ -1,6 +1,6 @@
 // Stand-in for Unity: the scene objects (Object, GameObject, Component, MonoBehaviour, Transform,
 // RectTransform) with plain working behaviour, only the members the project calls plus the
-// GameObject constructor, AddComponent and child access a scene host needs.
+// GameObject constructor and child access a scene host needs.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -100,12 +100,7 @@ namespace UnityEngine
             return mComponents.OfType<T>().ToArray();
         }
 
-        public T AddComponent<T>() where T : Component
-        {
-            return (T)AddComponent(typeof(T));
-        }
-
-        public Component AddComponent(Type componentType)
+        private Component AddComponent(Type componentType)
         {
             var component = (Component)Activator.CreateInstance(componentType);
             component.mGameObject = this;
