@@ -14,6 +14,8 @@ var clicks = new Queue<string>(options.GetValueOrDefault("clicks", "").Split(','
     .SelectMany(c => Enumerable.Repeat(c.Split('*')[0], c.Contains('*') ? int.Parse(c.Split('*')[1]) : 1)));
 var scene = new Scene();
 var start = scene.Add<GameStartup>();
+scene.Add<TempSpawnCardUI>();
+scene.Add<Rotate>();
 start.Mode = Enum.Parse<StartupMode>(options.GetValueOrDefault("mode", "HostServerInProcess"));
 start.ServerHost = options.GetValueOrDefault("host", start.ServerHost);
 start.ServerPort = int.Parse(options.GetValueOrDefault("port", start.ServerPort.ToString()));

@@ -19,8 +19,26 @@ public class Scene
     /// </summary>
     private const int ListLength = 3;
 
+    /// <summary>
+    /// The object a field's object lies in, where it is not its component's own: ActionPanel's
+    /// buttons, texts and icons lie in the panels it shows and hides.
+    /// </summary>
+    private static readonly Dictionary<string, string> Parents = new Dictionary<string, string>
+    {
+        ["mCreditButton"] = "mBasicActionPanel", ["mDrawButton"] = "mBasicActionPanel", ["mThirdBasicActionButton"] = "mBasicActionPanel",
+        ["mOptionButton1"] = "mOptionPanel", ["mOptionButton2"] = "mOptionPanel", ["mOptionButton3"] = "mOptionPanel",
+        ["mScrollRect"] = "mActionListPanel", ["mListContentRoot"] = "mScrollRect",
+        ["mContinueRunButton"] = "mJackOutContinuePanel", ["mJackOutButton"] = "mJackOutContinuePanel",
+        ["mPassButton"] = "mPassPanel", ["mPassInfoText"] = "mPassPanel",
+        ["mDangerIcon"] = "mPassPanel", ["mWarningIcon"] = "mPassPanel", ["mDoneIcon"] = "mPassPanel"
+    };
+
     public readonly List<GameObject> Roots = new List<GameObject>();
     private readonly List<MonoBehaviour> mBehaviours = new List<MonoBehaviour>();
+    /// <summary>
+    /// Behaviours of objects made with Instantiate, awake but not yet started.
+    /// </summary>
+    private readonly List<MonoBehaviour> mInstantiated = new List<MonoBehaviour>();
 
     /// <summary>
     /// Every scene has a main camera: here orthographic, above the table and looking down.
@@ -31,6 +49,13 @@ public class Scene
         camera.transform.position = new Vector3(0, 10, 0);
         camera.transform.rotation = Quaternion.AngleAxis(90, new Vector3(1, 0, 0));
         Roots.Add(camera);
+        // As in Unity, a clone wakes at once and starts before its first frame.
+        UnityEngine.Object.Instantiated = clone =>
+        {
+            List<MonoBehaviour> behaviours = clone.transform.GetComponentsInChildren<MonoBehaviour>().ToList();
+            Call(behaviours, "Awake");
+            mInstantiated.AddRange(behaviours);
+        };
     }
 
     public T Add<T>() where T : Component
@@ -50,27 +75,32 @@ public class Scene
     /// </summary>
     public void Start()
     {
-        Call("Awake");
-        Call("Start");
+        Call(mBehaviours, "Awake");
+        Call(mBehaviours, "Start");
     }
 
     /// <summary>
-    /// One frame: the clock moves on, Update runs, then OnGUI with the given event (a repaint when
-    /// none); the keys released this frame are then cleared.
+    /// One frame: the clock moves on, the objects instantiated since the last frame start, Update
+    /// runs, then OnGUI with the given event (a repaint when none); the keys released this frame are
+    /// then cleared.
     /// </summary>
     public void Frame(float deltaTime, Event guiEvent = null)
     {
         Time.deltaTime = deltaTime;
         Time.time += deltaTime;
-        Call("Update");
+        List<MonoBehaviour> instantiated = mInstantiated.ToList();
+        mInstantiated.Clear();
+        Call(instantiated, "Start");
+        mBehaviours.AddRange(instantiated);
+        Call(mBehaviours, "Update");
         Event.current = guiEvent ?? new Event { type = EventType.Repaint };
-        Call("OnGUI");
+        Call(mBehaviours, "OnGUI");
         Input.keysUp.Clear();
     }
 
-    private void Call(string method)
+    private static void Call(List<MonoBehaviour> behaviours, string method)
     {
-        foreach (MonoBehaviour behaviour in mBehaviours.Where(b => b.gameObject.activeInHierarchy).ToList())
+        foreach (MonoBehaviour behaviour in behaviours.Where(b => b.gameObject.activeInHierarchy).ToList())
         {
             behaviour.GetType().GetMethod(method, AnyInstance, Type.EmptyTypes)
                 ?.Invoke(behaviour, BindingFlags.DoNotWrapExceptions, null, null, null);
@@ -115,7 +145,10 @@ public class Scene
         }
         foreach (FieldInfo field in type.GetFields(AnyInstance).Where(IsSceneReference))
         {
-            field.SetValue(component, Make(field.FieldType, field.Name, gameObject.transform));
+            Transform under = Parents.TryGetValue(field.Name, out string holder)
+                ? ((Component)type.GetField(holder, AnyInstance).GetValue(component)).transform
+                : gameObject.transform;
+            field.SetValue(component, Make(field.FieldType, field.Name, under));
         }
         return component;
     }

@@ -26,4 +26,9 @@ public class GameLog
         // AutoFlush writes every line straight to disk so the log survives a crash.
         mLogFileWriter.AutoFlush = true;
     }
+
+    public static void WriteLine(string line)
+    {
+        mLogFileWriter.WriteLine(line);
+    }
 }

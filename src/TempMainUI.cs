@@ -4,8 +4,8 @@ using UnityEngine;
 
 
 /// <summary>
-/// Debug IMGUI overlay that draws a one-line card count from the client game state each frame; the
-/// run and log window functions are only drawn if something passes them to GUI.Window.
+/// Debug IMGUI overlay that draws, from the client game state each frame, a one-line card count, the
+/// wait text, the game log window and, while a run is on, the run window.
 /// </summary>
 public class TempMainUI : MonoBehaviour
 {
@@ -83,6 +83,12 @@ public class TempMainUI : MonoBehaviour
             GUI.Label(footerRect, miscText);
         }else{
             GUI.Label(footerRect, miscText);
+        }
+        GUI.Label(subHeaderRect, mGameState.WaitPlayer == mViewSide ? GetSubheader() : GetWaitMessage());
+        GUI.Window(0, Area, GameLogFunc, "Game Log");
+        if (mGameState.RunServer != null)
+        {
+            GUI.Window(1, new Rect(Area.x - Area.width, 0, Area.width, Area.height), RunWindowFunc, "Run");
         }
     }
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Netrunner;
 using UnityEngine;
 
@@ -21,6 +22,14 @@ public class TempSpawnCardUI : MonoBehaviour
     private bool mEscape;
     private bool mFocus;
     private bool mVisible = false;
+
+    /// <summary>
+    /// The search lists the title of every card the database holds.
+    /// </summary>
+    public void Start()
+    {
+        mCards.AddRange(new CardDatabase().GetSupportedCards().Select(c => c.Title));
+    }
 
     /// <summary>
     /// Key flags are set in OnGUI and consumed here, then cleared at the end so each press acts on

@@ -80,7 +80,7 @@ public class ActionPanelTests
     public void FourOrMoreOptionsUseThePooledListButtons()
     {
         mPanel.ShowActionList(Options(5), Logs("a", 5));
-        Transform list = mPanel.transform.Find("mListContentRoot");
+        Transform list = Child<Transform>(mPanel, "mListContentRoot");
         Assert.Equal(5, list.childCount);
         Assert.Equal("o4", list.GetChild(4).Find("Text").GetComponent<TextMeshProUGUI>().text);
         Click(list.GetChild(3).GetComponent<Button>());

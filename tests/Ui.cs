@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
@@ -11,9 +13,22 @@ using Xunit;
 /// </summary>
 static class Ui
 {
-    public static T Child<T>(Component owner, string path) => owner.transform.Find(path).GetComponent<T>();
+    public static T Child<T>(Component owner, string path) => Find(owner, path).GetComponent<T>();
 
-    public static GameObject Go(Component owner, string path) => owner.transform.Find(path).gameObject;
+    public static GameObject Go(Component owner, string path) => Find(owner, path).gameObject;
+
+    /// <summary>
+    /// The path's first object may lie at any depth, as a scene nests objects in their panels.
+    /// </summary>
+    private static Transform Find(Component owner, string path)
+    {
+        string[] names = path.Split('/', 2);
+        Transform first = Descendants(owner.transform).First(t => t.name == names[0]);
+        return names.Length == 1 ? first : first.Find(names[1]);
+    }
+
+    private static IEnumerable<Transform> Descendants(Transform transform) =>
+        Enumerable.Range(0, transform.childCount).Select(transform.GetChild).SelectMany(c => Descendants(c).Prepend(c));
 
     /// <summary>
     /// A player's click: only an interactable button on an active object reacts.

@@ -49,12 +49,11 @@ public class WorldTests
     }
 
     [Fact]
-    public void SpawnCardUiOpensWithSFiltersMovesWithinTheListAndClosesWithEscape()
+    public void SpawnCardUiOpensWithSFiltersTheCardTitlesMovesWithinTheListAndClosesWithEscape()
     {
         var scene = new Scene();
         var ui = scene.Add<TempSpawnCardUI>();
         scene.Start();
-        Private<List<string>>(ui, "mCards").AddRange(new[] { "Ice Wall", "Enigma", "Hedge Fund" });
         Event Key(KeyCode key) => new Event { type = EventType.KeyDown, keyCode = key };
         Event Typed(char c) => new Event { type = EventType.KeyDown, character = c };
 
@@ -62,19 +61,23 @@ public class WorldTests
         Assert.False(Private<bool>(ui, "mVisible"));
         Input.keysUp.Add(KeyCode.S);
         scene.Frame(0.1f);
-        Assert.Equal(3, Private<List<string>>(ui, "mFilteredList").Count);
+        Assert.Equal(new CardDatabase().GetSupportedCards().Count, Private<List<string>>(ui, "mFilteredList").Count);
 
+        foreach (char c in "wall")
+        {
+            scene.Frame(0.1f, Typed(c));
+        }
         foreach (KeyCode key in new[] { KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.UpArrow })
         {
             scene.Frame(0.1f, Key(key));
         }
         scene.Frame(0.1f);
+        Assert.Equal(new[] { "Ice Wall", "Wall of Static", "Hadrian's Wall" }, Private<List<string>>(ui, "mFilteredList"));
         Assert.Equal(1, Private<int>(ui, "mIndex"));
 
-        scene.Frame(0.1f, Typed('E'));
-        scene.Frame(0.1f, Typed('N'));
+        scene.Frame(0.1f, Typed(' '));
         scene.Frame(0.1f);
-        Assert.Equal(new[] { "Enigma" }, Private<List<string>>(ui, "mFilteredList"));
+        Assert.Equal(new[] { "Wall of Static" }, Private<List<string>>(ui, "mFilteredList"));
         Assert.Equal(0, Private<int>(ui, "mIndex"));
 
         scene.Frame(0.1f, Key(KeyCode.Escape));

@@ -121,6 +121,7 @@ namespace Netrunner.Client
             {
                 List<string> lines = msg.GameLogEvents.Select(e => e.Text).ToList();
                 lines.ForEach(Debug.Log);
+                lines.ForEach(GameLog.WriteLine);
                 MainUI.AddLogMessages(lines);
             }
             if (msg.GameStates != null && msg.GameStates.Count > 0)
@@ -142,6 +143,7 @@ namespace Netrunner.Client
                 ShowText($"Match ended: {msg.MatchEndedMessage.Winner} wins ({msg.MatchEndedMessage.Reason}) {msg.MatchEndedMessage.Error}");
                 PendingRequest = null;
                 ActionPanel.Hide();
+                AbilityPicker.gameObject.SetActive(false);
             }
             if (msg.Request != null)
             {
@@ -167,6 +169,7 @@ namespace Netrunner.Client
         private void ShowText(string text)
         {
             Debug.Log(text);
+            GameLog.WriteLine(text);
             MainUI.AddLogMessages(new List<string> { text });
         }
 
@@ -189,7 +192,7 @@ namespace Netrunner.Client
                 HandCardObject card = mHandCards[i];
                 card.gameObject.SetActive(i < hand.Count);
                 card.CardInstance = i < hand.Count ? hand[i] : null;
-                card.IsOwnPlayerSide = true;
+                card.IsOwnPlayerSide = AssignedSide == PlayerSide.Both || AssignedSide == ViewSide;
                 card.HomePosition = new Vector3(i - hand.Count / 2f, 0.2f, -4);
                 card.ZoomedPosition = card.HomePosition + new Vector3(0, 1, 1);
                 card.HomeScale = 1;
@@ -269,13 +272,7 @@ namespace Netrunner.Client
                     ShowCardChoice(r, new List<int>());
                     break;
                 case SelectSubroutinesRequest r:
-                    // One entry breaks each offered subroutine alone; the last breaks none.
-                    var subs = r.OptionsPerCard.Single();
-                    ActionPanel.ShowActionList(
-                        subs.Select(i => "Break: " + GameState.Cards[r.Cards.Single()].Subroutines[i]).Append("Break none").ToList(),
-                        subs.Select(i => new List<int> { i }).Append(new List<int>())
-                            .Select(set => (Action)(() => SendResponse(SelectSubroutinesResponse.FromRequestAndSubList(r, set)))).ToList(),
-                        subs.Select(i => r.Maximum > 0).Append(r.Minimum == 0).ToList());
+                    ShowSubroutineChoice(r, new List<int>());
                     break;
                 case SelectSimpleOptionRequest r:
                     ActionPanel.ShowActionList(r.Options,
@@ -341,7 +338,11 @@ namespace Netrunner.Client
                         return;
                     }
                     AbilityPicker.ActionChosen = SendAction;
-                    AbilityPicker.Closed = () => ShowRequest(PendingRequest);
+                    AbilityPicker.Closed = () =>
+                    {
+                        if (PendingRequest != null)
+                            ShowRequest(PendingRequest);
+                    };
                     AbilityPicker.DisplayCardActions(g, g.Select(Describe).ToList(), mImageCache.GetCardImageOrNull(GameState.Cards[g[0].Card1Id].Info));
                 })).ToList());
         }
@@ -360,6 +361,22 @@ namespace Netrunner.Client
                         ShowCardChoice(request, next);
                 })).Append(() => SendResponse(new ChooseCardsResponse { ChosenCards = chosen })).ToList(),
                 options.Select(id => chosen.Count < request.MaxToChoose).Append(chosen.Count >= request.MinToChoose).ToList());
+        }
+
+        /// <summary>
+        /// Subroutines are picked one after another and Done sends the set; a pick is enabled only
+        /// while the request allows one more of its kind.
+        /// </summary>
+        private void ShowSubroutineChoice(SelectSubroutinesRequest request, List<int> chosen)
+        {
+            List<int> options = request.OptionsPerCard.Single().Except(chosen).ToList();
+            int fromSet = request.MaxBreakSet == null ? 0 : chosen.Count(request.MaxBreakSet.Contains);
+            ActionPanel.ShowActionList(
+                options.Select(i => "Break: " + GameState.Cards[request.Cards.Single()].Subroutines[i]).Append($"Done ({chosen.Count} chosen)").ToList(),
+                options.Select(i => (Action)(() => ShowSubroutineChoice(request, chosen.Append(i).ToList())))
+                    .Append(() => SendResponse(SelectSubroutinesResponse.FromRequestAndSubList(request, chosen))).ToList(),
+                options.Select(i => chosen.Count < request.Maximum && (request.MaxBreakSet?.Contains(i) != true || fromSet < request.MaxBreaksFromSet))
+                    .Append(chosen.Count >= request.Minimum).ToList());
         }
 
         private string Describe(AvailableActionModel action)
@@ -385,6 +402,7 @@ namespace Netrunner.Client
             PendingRequest = null;
             ActionPanel.Hide();
             TracePanel.Hide();
+            AbilityPicker.gameObject.SetActive(false);
             Send(new ClientToServerMessage
             {
                 Response = new ClientToServerResponse { ResponseId = mRequestMessageId, Type = response.GetType().Name, Response = response }

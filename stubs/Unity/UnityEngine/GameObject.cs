@@ -24,8 +24,14 @@ namespace UnityEngine
             {
                 RemapReferences(copy, clones);
             }
+            Instantiated?.Invoke((GameObject)clones[root]);
             return (T)clones[original];
         }
+
+        /// <summary>
+        /// The scene host hears of each clone here, so that it runs the clone's lifecycle as Unity does.
+        /// </summary>
+        public static Action<GameObject> Instantiated;
 
         /// <summary>
         /// As in Unity, a clone's references to objects inside the cloned hierarchy point at their clones.

@@ -38,6 +38,17 @@ namespace UnityEngine
         {
         }
 
+        public delegate void WindowFunction(int id);
+
+        /// <summary>
+        /// The window's function fills it at once; nothing moves the window, so its rect comes back.
+        /// </summary>
+        public static Rect Window(int id, Rect clientRect, WindowFunction func, string text)
+        {
+            func(id);
+            return clientRect;
+        }
+
         public static void SetNextControlName(string name)
         {
             sNextControlName = name;
