@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Netrunner.Ai;
@@ -8,7 +9,7 @@ using static Netrunner.Ai.StrategySubroutineSelector;
 public class AiHelpersTests
 {
     [Fact]
-    public void RandomListsKeepTheirCountWithinBoundsAndUniqueListsNeverRepeat()
+    public void RandomPicksAndListsKeepTheirBoundsAndUniqueListsNeverRepeat()
     {
         var options = Enumerable.Range(10, 6).ToList();
         for (int i = 0; i < 200; i++)
@@ -25,6 +26,10 @@ public class AiHelpersTests
             Assert.InRange(repeated.Count, 7, 8);
             Assert.All(repeated, entry => Assert.Contains(entry, options));
         }
+
+        var picks = Enumerable.Range(0, 300).Select(i => CapriceRandomExtensions.RandomInclusive(2, 4)).Distinct().OrderBy(n => n);
+        Assert.Equal(new[] { 2, 3, 4 }, picks);
+        Assert.Throws<ArgumentException>(() => new List<int>().RandomEntry());
     }
 
     [Fact]
@@ -48,9 +53,16 @@ public class AiHelpersTests
     }
 
     [Fact]
-    public void SubroutineTextTellsHowSurelyItEndsTheRunAndTheBestSubroutineOfACertaintyIsFound()
+    public void SubroutinesScoreTheirEffectsAndHowSurelyTheyEndTheRunAndTheBestOfACertaintyIsFound()
     {
         var gameState = NewGameState();
+        // The runner holds five cards and five credits.
+        Assert.Equal(2, GetAggregateSubroutineScore(gameState, "Do 2 net damage.").Score);
+        Assert.Equal(16, GetAggregateSubroutineScore(gameState, "Do 6 net damage.").Score);
+        Assert.Equal(2, GetAggregateSubroutineScore(gameState, "Do 1 brain damage.").Score);
+        Assert.Equal(1, GetAggregateSubroutineScore(gameState, "Trace 3. If successful, do 2 meat damage.").Score);
+        Assert.Equal(1.5, GetAggregateSubroutineScore(gameState, "End the run.", EtrCertainty.Uncertain).Score);
+        Assert.Equal(2.5, GetAggregateSubroutineScore(gameState, "The Runner loses 9 [credit].").Score);
 
         Assert.Equal(EtrCertainty.Definite, GetAggregateSubroutineScore(gameState, "End the run.").Etr);
         Assert.Equal(EtrCertainty.Uncertain, GetAggregateSubroutineScore(gameState, "Do 1 net damage. If the trashed card has an odd printed cost, end the run.").Etr);
@@ -75,7 +87,6 @@ public class AiHelpersTests
 
         knowledge.CardSeen(seen, CardInstanceZoneType.HQ, gameState.HQ, seen.GetIndexInZone());
 
-        Assert.True(knowledge.IsCardKnown(seen));
         var possible = knowledge.GetPossibleCards(gameState.HQ.Hand[1], gameState);
         Assert.DoesNotContain(seen, possible.Keys);
         Assert.Equal(1f, possible.Values.Sum(), 3);

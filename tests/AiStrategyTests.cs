@@ -14,7 +14,7 @@ using static EngineTests;
 /// </summary>
 public class AiStrategyTests
 {
-    private static readonly CardDatabase sDb = new CardDatabase();
+    private static readonly CardDatabase mDb = new CardDatabase();
     private readonly ITestOutputHelper mOutput;
 
     public AiStrategyTests(ITestOutputHelper output)
@@ -25,7 +25,7 @@ public class AiStrategyTests
     private static GameSession NewMatch(int seed)
     {
         var settings = new TestGeneratorSettings();
-        return new GameSession(settings.GetCorpDeckCards(sDb), settings.GetRunnerDeckCards(sDb), seed);
+        return new GameSession(settings.GetCorpDeckCards(mDb), settings.GetRunnerDeckCards(mDb), seed);
     }
 
     /// <summary>
@@ -45,8 +45,8 @@ public class AiStrategyTests
     {
         var session = NewMatch(1);
         var gs = session.GameState;
-        var corp = new CorpStrategy(sDb, gs);
-        var runner = new RunnerStrategy(sDb, gs);
+        var corp = new CorpStrategy(mDb, gs);
+        var runner = new RunnerStrategy(mDb, gs);
         Assert.Same(corp.KnowledgeStream, session.AIKnowledgeEventStream);
         Assert.Same(corp.KnowledgeStream, runner.KnowledgeStream);
 
@@ -65,7 +65,7 @@ public class AiStrategyTests
     public void CorpStrategyDiscardsDownToItsHandSizeAtEndOfTurn()
     {
         var session = NewMatch(1);
-        var corp = new CorpStrategy(sDb, session.GameState);
+        var corp = new CorpStrategy(mDb, session.GameState);
         for (int i = 0; i < 3; i++)
             Take(session, PlayerActionType.ClickToDraw);
 
@@ -80,7 +80,7 @@ public class AiStrategyTests
     {
         var session = NewMatch(1);
         var gs = session.GameState;
-        var runner = new RunnerStrategy(sDb, gs);
+        var runner = new RunnerStrategy(mDb, gs);
         Take(session, PlayerActionType.InstallCorp, a => gs.GetInstanceFromId(a.Card1Id).IsIce && a.ServerId == gs.HQ.InstanceID);
         Take(session, PlayerActionType.ClickForCredit);
         Take(session, PlayerActionType.ClickForCredit);
@@ -105,7 +105,7 @@ public class AiStrategyTests
     {
         var session = NewMatch(1);
         var gs = session.GameState;
-        var knowledge = new RunnerStrategy(sDb, gs).KnowledgeStream;
+        var knowledge = new RunnerStrategy(mDb, gs).KnowledgeStream;
         // The corp installs both its agendas, so the runner accesses a card it does not steal.
         Take(session, PlayerActionType.InstallCorp, a => gs.GetInstanceFromId(a.Card1Id).Info.Type == CardType.Agenda);
         Take(session, PlayerActionType.InstallCorp, a => gs.GetInstanceFromId(a.Card1Id).Info.Type == CardType.Agenda && a.ServerId == -1);
@@ -133,14 +133,14 @@ public class AiStrategyTests
     {
         var session = NewMatch(1);
         var gs = session.GameState;
-        var hints = new CorpStrategy(sDb, gs).HACK_GetCardStrategyHints();
+        var hints = new CorpStrategy(mDb, gs).HACK_GetCardStrategyHints();
         var request = session.GetCurrentRequest();
         int handCount = gs.HQ.Hand.Count;
 
         foreach (bool goWide in new[] { false, true })
         {
             // Drawing, the second of the opening actions, is the only success, and every other value is 0.
-            var tree = new MonteCarloSearchTree(PlayerSide.Corporation, sDb, hints, 15, 4,
+            var tree = new MonteCarloSearchTree(PlayerSide.Corporation, mDb, hints, 15, 4,
                 (s, r) => r is AvailableActionsResponse a && a.ChosenAction.Type == PlayerActionType.ClickToDraw,
                 (s, r) => false, (s, r, succeeded) => succeeded ? 1 : 0, MonteCarloSearchTree.LogMode.Off);
             var path = tree.GetBestActions(session, goWide: goWide);
@@ -159,8 +159,8 @@ public class AiStrategyTests
     public void ConnectorLendsEachStrategyToOneUserAtATime()
     {
         var gs = NewMatch(1).GameState;
-        var corp = new CorpStrategy(sDb, gs);
-        var runner = new RunnerStrategy(sDb, gs);
+        var corp = new CorpStrategy(mDb, gs);
+        var runner = new RunnerStrategy(mDb, gs);
         var corpHints = corp.HACK_GetCardStrategyHints();
 
         Assert.Same(corp, CardStrategyConnector.BeginUsingCorp(corpHints));
@@ -182,7 +182,7 @@ public class AiStrategyTests
     {
         var session = NewMatch(9);
         var gs = session.GameState;
-        var strategies = new Dictionary<PlayerSide, IStrategy> { { PlayerSide.Corporation, new CorpStrategy(sDb, gs) }, { PlayerSide.Runner, new RunnerStrategy(sDb, gs) } };
+        var strategies = new Dictionary<PlayerSide, IStrategy> { { PlayerSide.Corporation, new CorpStrategy(mDb, gs) }, { PlayerSide.Runner, new RunnerStrategy(mDb, gs) } };
         var request = session.GetCurrentRequest();
         for (int decisions = 0; request != null && decisions < 5000; decisions++, request = session.GetCurrentRequest())
         {
@@ -197,20 +197,4 @@ public class AiStrategyTests
         Assert.NotEqual(PlayerSide.None, session.TimingEngine.GetMatchWinner());
     }
 
-    [Fact]
-    public void SubroutinesScoreTheirEffectsHalvedWhenConditionalAndRandomPicksKeepTheirBounds()
-    {
-        var gs = NewMatch(1).GameState;
-        // The runner holds five cards and five credits.
-        Assert.Equal(2, StrategySubroutineSelector.GetAggregateSubroutineScore(gs, "Do 2 net damage.").Score);
-        Assert.Equal(16, StrategySubroutineSelector.GetAggregateSubroutineScore(gs, "Do 6 net damage.").Score);
-        Assert.Equal(2, StrategySubroutineSelector.GetAggregateSubroutineScore(gs, "Do 1 brain damage.").Score);
-        Assert.Equal(1, StrategySubroutineSelector.GetAggregateSubroutineScore(gs, "Trace 3. If successful, do 2 meat damage.").Score);
-        Assert.Equal(1.5, StrategySubroutineSelector.GetAggregateSubroutineScore(gs, "End the run.", StrategySubroutineSelector.EtrCertainty.Uncertain).Score);
-        Assert.Equal(2.5, StrategySubroutineSelector.GetAggregateSubroutineScore(gs, "The Runner loses 9 [credit].").Score);
-
-        var picks = Enumerable.Range(0, 300).Select(i => CapriceRandomExtensions.RandomInclusive(2, 4)).Distinct().OrderBy(n => n);
-        Assert.Equal(new[] { 2, 3, 4 }, picks);
-        Assert.Throws<ArgumentException>(() => new List<int>().RandomEntry());
-    }
 }

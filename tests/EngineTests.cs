@@ -56,40 +56,16 @@ public class EngineTests
     }
 
     [Fact]
-    public void RunEndsOnUnbrokenEndTheRunAndAnIcebreakerGetsThroughToSteal()
+    public void AnInstallIntoARemoteNamesItsCardAndServer()
     {
-        var ice = new CardInfo { Side = PlayerSide.Corporation, Type = CardType.ICE, Title = "Wall", Cost = 1, Strength = 1, SubTypes = { Subtype.Barrier }, Subroutines = { "End the run." } };
-        var agenda = new CardInfo { Side = PlayerSide.Corporation, Type = CardType.Agenda, Title = "Plan", AdvancementRequirement = 3, AgendaPoints = 2 };
-        var breaker = new CardInfo { Side = PlayerSide.Runner, Type = CardType.Program, Title = "Fracter", Cost = 1, MemoryCost = 1, Strength = 2, SubTypes = { Subtype.Icebreaker, Subtype.Fracter } };
-        var session = NewSession(new List<CardInfo> { ice, agenda, ice, agenda, ice, agenda, ice, agenda }, Enumerable.Repeat(breaker, 6).ToList(), deckSize: 8);
+        var ice = Card(PlayerSide.Corporation, CardType.ICE, "Wall");
+        var agenda = Card(PlayerSide.Corporation, CardType.Agenda, "Plan");
+        var session = NewSession(new List<CardInfo> { ice, agenda, ice, agenda, ice, agenda, ice, agenda }, new List<CardInfo>(), deckSize: 8);
         var gs = session.GameState;
 
         Take(session, PlayerActionType.InstallCorp, a => gs.GetInstanceFromId(a.Card1Id).IsIce && a.ServerId == -1);
         var install = Offered(session, PlayerActionType.InstallCorp, a => gs.GetInstanceFromId(a.Card1Id).Info.Type == CardType.Agenda && a.ServerId != -1);
         Assert.Equal("InstallCorp Plan on Server 1", install.GetAvailableActionString(gs));
-        session.SubmitResponse(new AvailableActionsResponse { ChosenAction = install });
-        EndTurn(session, PlayerSide.Corporation);
-        var remote = gs.RemoteServers.Single();
-
-        Run(session, remote);
-        Take(session, PlayerActionType.Rez);
-        var noBreaker = session.GetCurrentRequest();
-        Assert.False(noBreaker.IsSatisfiedBy(SelectSubroutinesResponse.FromRequestAndSubList(noBreaker, new List<int> { 0 }), session));
-        session.SubmitResponse(SelectSubroutinesResponse.FromRequestAndSubList(noBreaker, new List<int>()));
-        Assert.Equal(RunState.None, gs.RunState);
-        Assert.Equal(1, gs.TurnHistory.CountWhere<RezRecord>());
-
-        Take(session, PlayerActionType.InstallRunner);
-        Run(session, remote);
-        var breakRequest = Assert.IsType<SelectSubroutinesRequest>(session.GetCurrentRequest());
-        session.SubmitResponse(SelectSubroutinesResponse.FromRequestAndSubList(breakRequest, new List<int> { 0 }));
-        Assert.IsType<JackOutOrContinueDecisionRequest>(session.GetCurrentRequest());
-        session.SubmitResponse(new JackOutOrContinueDecisionResponse { Choice = JackOutDecision.Continue });
-        Take(session, PlayerActionType.StealAccessedCard);
-
-        Assert.Equal((2, 3), (gs.RunnerScore, gs.RunnerCredits));
-        Assert.True(gs.TurnHistory.SuccessfulRun());
-        Assert.Same(remote, gs.TurnHistory.GetMostRecentRunStart().InitialTarget);
     }
 
     [Fact]

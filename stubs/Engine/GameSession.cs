@@ -105,7 +105,7 @@ namespace Netrunner.Engine
             if (source == null)
                 return null;
             var type = source.GetType();
-            if (sSharedTypes.GetOrAdd(type, IsShared) || (source is GameSession && source != root))
+            if (mSharedTypes.GetOrAdd(type, IsShared) || (source is GameSession && source != root))
                 return source;
             if (!type.IsValueType && copies.TryGetValue(source, out var existing))
                 return existing;
@@ -113,7 +113,7 @@ namespace Netrunner.Engine
             {
                 var arrayCopy = (Array)array.Clone();
                 copies[source] = arrayCopy;
-                if (!sSharedTypes.GetOrAdd(type.GetElementType(), IsShared) || !type.GetElementType().IsSealed)
+                if (!mSharedTypes.GetOrAdd(type.GetElementType(), IsShared) || !type.GetElementType().IsSealed)
                 {
                     for (int i = 0; i < array.Length; i++)
                         arrayCopy.SetValue(CopyObject(array.GetValue(i), copies, root), i);
@@ -123,13 +123,13 @@ namespace Netrunner.Engine
             var copy = RuntimeHelpers.GetUninitializedObject(type);
             if (!type.IsValueType)
                 copies[source] = copy;
-            foreach (var field in sFields.GetOrAdd(type, GetAllFields))
+            foreach (var field in mFields.GetOrAdd(type, GetAllFields))
                 field.SetValue(copy, CopyObject(field.GetValue(source), copies, root));
             return copy;
         }
 
-        private static readonly ConcurrentDictionary<Type, bool> sSharedTypes = new ConcurrentDictionary<Type, bool>();
-        private static readonly ConcurrentDictionary<Type, FieldInfo[]> sFields = new ConcurrentDictionary<Type, FieldInfo[]>();
+        private static readonly ConcurrentDictionary<Type, bool> mSharedTypes = new ConcurrentDictionary<Type, bool>();
+        private static readonly ConcurrentDictionary<Type, FieldInfo[]> mFields = new ConcurrentDictionary<Type, FieldInfo[]>();
 
         private static bool IsShared(Type type)
         {

@@ -10,16 +10,16 @@ namespace UnityEngine
 
     public class Event
     {
-        private static readonly Event sMasterEvent = new Event { type = EventType.Repaint };
-        private static Event sCurrent = sMasterEvent;
+        private static readonly Event mMasterEvent = new Event { type = EventType.Repaint };
+        private static Event mCurrent = mMasterEvent;
 
         /// <summary>
         /// As in Unity, setting null falls back to the master event (here a blank repaint).
         /// </summary>
         public static Event current
         {
-            get => sCurrent;
-            set => sCurrent = value ?? sMasterEvent;
+            get => mCurrent;
+            set => mCurrent = value ?? mMasterEvent;
         }
 
         public EventType type { get; set; }
@@ -29,8 +29,8 @@ namespace UnityEngine
 
     public static class GUI
     {
-        private static string sNextControlName;
-        private static string sFocusedControl;
+        private static string mNextControlName;
+        private static string mFocusedControl;
 
         public static Color color { get; set; } = Color.white;
 
@@ -40,12 +40,12 @@ namespace UnityEngine
 
         public static void SetNextControlName(string name)
         {
-            sNextControlName = name;
+            mNextControlName = name;
         }
 
         public static void FocusControl(string name)
         {
-            sFocusedControl = name;
+            mFocusedControl = name;
         }
 
         /// <summary>
@@ -53,8 +53,8 @@ namespace UnityEngine
         /// </summary>
         internal static string TextField(string text)
         {
-            bool focused = sNextControlName != null && sNextControlName == sFocusedControl;
-            sNextControlName = null;
+            bool focused = mNextControlName != null && mNextControlName == mFocusedControl;
+            mNextControlName = null;
             Event e = Event.current;
             return focused && e.type == EventType.KeyDown && e.character != '\0' ? text + e.character : text;
         }
