@@ -1,6 +1,6 @@
 // Stand-in for Unity: the scene objects (Object, GameObject, Component, MonoBehaviour, Transform,
 // RectTransform) with plain working behaviour, only the members the project calls plus the
-// GameObject constructor and child access a scene host needs.
+// GameObject constructor, child access and clone hook a scene host needs.
 using System;
 using System.Collections.Generic;
 using System.Linq;
