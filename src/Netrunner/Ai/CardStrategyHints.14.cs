@@ -172,7 +172,7 @@ public partial class CardStrategyHints
 
     private bool IsByteObsolete(CardSpecificHintData data)
     {
-        return data.GameState.Grip.Any(c => c.Info.Type == CardType.Program && IsMemoryExceededByInstall(data.GameState, c));
+        return data.GameState.Grip.Any(c => c.Info.Type == CardType.Program && c.GetFinalMemoryCost() > data.GameState.GetTotalFreeMemory());
     }
 
     private AvailableActionModel caf(AvailableActionsHintData data)
