@@ -270,7 +270,11 @@ namespace Netrunner.Engine
                 if (card.Info.Type == CardType.Event)
                     actions.Add(new AvailableAction { Type = PlayerActionType.PlayEventOrOp, Card1 = card });
                 else if (card.RunnerInstallable && (card.Info.Type != CardType.Program || card.GetFinalMemoryCost() <= gs.GetTotalFreeMemory()))
-                    actions.Add(new AvailableAction { Type = PlayerActionType.InstallRunner, Card1 = card });
+                {
+                    // A Trojan is installed hosted on an installed ice (Card2), once for each; any other card unhosted.
+                    foreach (var host in card.GetFinalSubtypes().Contains(Subtype.Trojan) ? gs.GetInstalledCorpCards().Where(c => c.IsIce) : new CardInstance[] { null })
+                        actions.Add(new AvailableAction { Type = PlayerActionType.InstallRunner, Card1 = card, Card2 = host });
+                }
             }
             foreach (var server in gs.Servers)
                 actions.Add(new AvailableAction { Type = PlayerActionType.Run, Server = server });
@@ -319,6 +323,8 @@ namespace Netrunner.Engine
                     SpendClick();
                     gs.RunnerCredits -= card.Info.Cost;
                     gs.MoveCard(card, CardInstanceZoneType.Rig);
+                    card.HostParent = action.Card2;
+                    action.Card2?.HostChildren.Add(card);
                     break;
                 case PlayerActionType.PlayEventOrOp:
                     SpendClick();
