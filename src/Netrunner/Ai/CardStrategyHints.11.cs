@@ -366,7 +366,7 @@ namespace Netrunner.Ai
 
         private bool CanBeNextInstall(AvailableActionsActionSpecificForPurposesHintData data)
         {
-            return data.AvailableActionModel.Type != PlayerActionType.InstallRunner || IsBasicWastefulInstallCheckPassed(data.GameState, data.ThisCard, data.AvailableActionModels, data.AvailableActionModel);
+            return data.AvailableActionModel.Type != PlayerActionType.InstallRunner || IsBasicWastefulInstallCheckPassed(data.GameState, data.ThisCard, data.AvailableActionModels, null);
         }
 
         private int KnownToRunnerFirst(CardInstance c)
