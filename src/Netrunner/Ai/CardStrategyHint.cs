@@ -472,10 +472,11 @@ namespace Netrunner.Ai
                     {
                         var cardHintData = new CardSpecificHintData(availableActionHintData.GameState, data.GameState.GetInstanceFromId(option.Card1Id));
                         var baseScore = 0;
-                        // Net credits is the card's yield minus the cost of the action itself. For
-                        // example, a yield of 5 with an action costing 1 gives 4. Install costs
-                        // are subtracted further below.
-                        var credits = valueFunc(cardHintData) - CardStrategyHints.GetActionCosts(data.GameState, option).Credits;
+                        // Net credits is the card's yield minus the cost of the action itself, which
+                        // is priced only for an action that gives a result below. For example, a
+                        // yield of 5 with an action costing 1 gives 4. Install costs are subtracted
+                        // further below.
+                        var credits = valueFunc(cardHintData);
                         if (option.Type == PlayerActionType.Activate
                             && timing == CardStrategyHints.Timing.ClickAbility)
                         {
@@ -578,7 +579,7 @@ namespace Netrunner.Ai
                         // method does not throw for them.
                         if (baseScore > 0)
                         {
-                            results.Add(new HintResult { AvailableActionModels = new List<AvailableActionModel> { option }, PrimaryScore = baseScore, SecondaryScore = credits, TertiaryScore = tertiaryScore });
+                            results.Add(new HintResult { AvailableActionModels = new List<AvailableActionModel> { option }, PrimaryScore = baseScore, SecondaryScore = credits - CardStrategyHints.GetActionCosts(data.GameState, option).Credits, TertiaryScore = tertiaryScore });
                         }
                     }
                 }
