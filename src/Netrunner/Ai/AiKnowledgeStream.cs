@@ -738,9 +738,7 @@ namespace Netrunner.Ai
                         totalProbability += probability;
                     }
                     CardType cardType = mCardTypesByTitle[title];
-                    // A title sum is written per type, so titles that share a type overwrite each
-                    // other and only the last one's total is kept.
-                    typeProbabilities[cardType] = totalProbability;
+                    typeProbabilities[cardType] = typeProbabilities.GetValueOrDefault(cardType) + totalProbability;
                 }
             }
 
