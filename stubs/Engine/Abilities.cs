@@ -27,13 +27,14 @@ namespace Netrunner.Engine
     }
 
     /// <summary>
-    /// The game an ability is used in, and the card it comes from.
+    /// The game an ability is used in, the card it comes from and the card it targets.
     /// </summary>
     public class AbilityInvocationData
     {
         public CGameState GameState { get; }
         public TimingEngine TimingEngine { get; }
         public CardInstance SourceCard { get; set; }
+        public CardInstance TargetCard { get; set; }
 
         public AbilityInvocationData(CGameState gameState, TimingEngine timingEngine)
         {

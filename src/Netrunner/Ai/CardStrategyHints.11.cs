@@ -264,13 +264,13 @@ namespace Netrunner.Ai
                 .ChooseSimple(simple =>
                 {
                 // A console scores 0; every other card scores 1.
-                var unhostedOrTruthDetectors = simple.AbilityInvocationData.SourceCard is CardInstance card && card.GetFinalSubtypes().Contains(Subtype.Console)
+                var unhostedOrTruthDetectors = simple.AbilityInvocationData.TargetCard is CardInstance card && card.GetFinalSubtypes().Contains(Subtype.Console)
                     ? 0
                     : 1;
                 // Known cards add 0 and unknown cards add 2, so the score runs 0–3 and lower is
                 // preferred. For example, a known console scores 0, and an unknown non-console
                 // scores 3.
-                var generallyBetter = (IsCardKnownToRunner(simple.AbilityInvocationData.SourceCard) ? 0 : 2) + unhostedOrTruthDetectors;
+                var generallyBetter = (IsCardKnownToRunner(simple.AbilityInvocationData.TargetCard) ? 0 : 2) + unhostedOrTruthDetectors;
                 return generallyBetter;
             });
 
