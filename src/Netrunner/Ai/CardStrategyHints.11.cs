@@ -204,7 +204,7 @@ namespace Netrunner.Ai
             AddCardStrategyHint("Seamless Launch")
                 .CanUseIf(For.FastAdvanceNow, HasCorpCardWorthOverAdvancing)
                 .CanUse(For.FastAdvanceLater);
-            // At least two cards are shuffled from HQ back into R&D.
+            // Exactly two cards are shuffled from HQ back into R&D.
             AddCardStrategyHint("Sprint")
                 .ProvidesCardEconomy(3, Timing.PlayEventOrOp)
                 .ChooseCards(cax);
