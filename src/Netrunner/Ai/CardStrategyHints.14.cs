@@ -352,7 +352,7 @@ public partial class CardStrategyHints
 
     private List<CardInstance> cbd(CardChoiceForAbilityHintData data)
     {
-        return GetBestTrashChoices(data.GameState, data.CardInstances, PlayerSide.Corporation, 2);
+        return GetBestTrashChoices(data.GameState, data.CardInstances, PlayerSide.Corporation, min: 0, max: 2);
     }
 
     internal static bool cbe(CGameState gameState, CardInstance ThisCard)
@@ -433,7 +433,7 @@ public partial class CardStrategyHints
 
     private bool cbq(CardSpecificHintData data)
     {
-        return GetBestNonAgendaCardToMoveToHQOrNull(data.GameState, data.GameState.RnD.Deck) != null;
+        return GetBestNonAgendaCardToMoveToHQOrNull(data.GameState, data.GameState.RnD.Deck, onlyTheBest: false) != null;
     }
 
     private CardInstance ChooseSyailendraCard(CardChoiceForAbilityHintData data)
