@@ -213,4 +213,103 @@ public class AiStrategyTests
         Assert.Equal(new[] { 2, 3, 4 }, picks);
         Assert.Throws<ArgumentException>(() => new List<int>().RandomEntry());
     }
+
+    /// <summary>
+    /// A match in which the side's whole deck is copies of the given cards.
+    /// </summary>
+    private static GameSession NewMatch(int seed, PlayerSide side, params string[] titles)
+    {
+        var settings = new TestGeneratorSettings();
+        string deck = string.Join("\n", Enumerable.Repeat(titles, 50 / titles.Length).SelectMany(t => t));
+        settings.CorpDeck = side == PlayerSide.Corporation ? deck : "";
+        settings.RunnerDeck = side == PlayerSide.Runner ? deck : "";
+        return new GameSession(settings.GetCorpDeckCards(sDb), settings.GetRunnerDeckCards(sDb), seed);
+    }
+
+    /// <summary>
+    /// The corp's turn: an ice on HQ (so the runner's credit pool counts as low), the rest for credits or the given install.
+    /// </summary>
+    private static void CorpTurnWithIceOnHq(GameSession session, Func<AvailableActionModel, bool> install = null)
+    {
+        var gs = session.GameState;
+        Take(session, PlayerActionType.InstallCorp, a => gs.GetInstanceFromId(a.Card1Id).IsIce && a.ServerId == gs.HQ.InstanceID);
+        Take(session, install == null ? PlayerActionType.ClickForCredit : PlayerActionType.InstallCorp, install);
+        Take(session, PlayerActionType.ClickForCredit);
+    }
+
+    [Theory]
+    [InlineData("Hantu", true)]
+    [InlineData("Byte!", true)]
+    [InlineData("Botulus", false)]
+    [InlineData("Chromatophores", false)]
+    public void RunnerStrategyWeighsTheCardInItsGrip(string title, bool oneInstalled)
+    {
+        // Installed, Hantu and Byte! ask their own hints about the rig; a Trojan is weighed on the ice it would be hosted on.
+        var session = NewMatch(1, PlayerSide.Runner, title);
+        var runner = new RunnerStrategy(sDb, session.GameState);
+        CorpTurnWithIceOnHq(session);
+        if (oneInstalled)
+            Take(session, PlayerActionType.InstallRunner);
+
+        Answer(runner, session);
+    }
+
+    [Fact]
+    public void CorpStrategyAnswersWithSpinDoctorToInstall()
+    {
+        var session = NewMatch(1, PlayerSide.Corporation, "Spin Doctor");
+
+        Assert.IsType<AvailableActionsResponse>(Answer(new CorpStrategy(sDb, session.GameState), session));
+    }
+
+    [Fact]
+    public void RunnerStrategyChoosesWhetherToTrashACampaignItAccesses()
+    {
+        var session = NewMatch(2, PlayerSide.Corporation, "Nico Campaign", "Ice Wall");
+        var gs = session.GameState;
+        var runner = new RunnerStrategy(sDb, gs);
+        CorpTurnWithIceOnHq(session, a => gs.GetInstanceFromId(a.Card1Id).Info.Type == CardType.Asset);
+        // The corp leaves the campaign unrezzed.
+        Take(session, PlayerActionType.PassPriority);
+        Take(session, PlayerActionType.Run, a => a.ServerId == gs.RemoteServers.Single().InstanceID);
+        Take(session, PlayerActionType.PassPriority);
+
+        Offered(session, PlayerActionType.BasicAccessTrash);
+        var access = Assert.IsType<AvailableActionsResponse>(Answer(runner, session)).ChosenAction.Type;
+        Assert.Contains(access, new[] { PlayerActionType.BasicAccessTrash, PlayerActionType.ReturnAccessedCard });
+    }
+
+    [Fact]
+    public void KnowledgeStreamSumsTheChanceOfEachTypeOverItsTitles()
+    {
+        var session = NewMatch(1);
+        var gs = session.GameState;
+        var knowledge = new RunnerStrategy(sDb, gs).KnowledgeStream;
+        Take(session, PlayerActionType.InstallCorp, a => gs.GetInstanceFromId(a.Card1Id).Info.Type == CardType.Agenda);
+        var remote = gs.RemoteServers.Single().Root.Single();
+
+        var types = knowledge.GetCardTypeProbabilities(remote);
+        var possible = knowledge.GetPossibleCards(remote, gs);
+        Assert.Equal(possible.Where(p => p.Key.Info.Type == CardType.Agenda).Sum(p => p.Value), types[CardType.Agenda], 3);
+        Assert.Equal(1f, types.Values.Sum(), 3);
+    }
+
+    [Fact]
+    public void RunnerStrategyKeepsAtTheDiscardACardItsHintCallsWorthKeeping()
+    {
+        // Open Market is registered worth keeping while the runner's credit pool is low.
+        var session = NewMatch(1, PlayerSide.Runner, "Open Market");
+        var gs = session.GameState;
+        var runner = new RunnerStrategy(sDb, gs);
+        CorpTurnWithIceOnHq(session);
+        // The runner weighs its grip as it answers an actions request; the test takes its own actions.
+        runner.GetResponse(session.GetCurrentRequest());
+        var first = gs.Grip[0];
+        for (int i = 0; i < 4; i++)
+            Take(session, PlayerActionType.ClickToDraw);
+
+        // Every card has the same title, so without the hint the first would be the first discarded.
+        Assert.Equal(4, Assert.IsType<ChooseCardsResponse>(Answer(runner, session)).ChosenCards.Count);
+        Assert.Contains(first, gs.Grip);
+    }
 }
