@@ -415,7 +415,7 @@ namespace Netrunner.Ai {
         }
 
         bool IsHantuLimitedStrength(CardSpecificHintData data) {
-            return data.GameState.InstalledIcebreakers().Any(c => c != data.ThisCard && IsIcebreakerWithLimitedStrength(data.GameState, c));
+            return data.GameState.InstalledIcebreakers().Any(c => c.Info.Title != data.ThisCard.Info.Title && IsIcebreakerWithLimitedStrength(data.GameState, c));
         }
 
         bool HasCompatibleBreakerBelowIceStrength(IcebreakerIceHintData data) {
