@@ -352,7 +352,8 @@ public partial class CardStrategyHints
 
     private List<CardInstance> cbd(CardChoiceForAbilityHintData data)
     {
-        return GetBestTrashChoices(data.GameState, data.CardInstances, PlayerSide.Corporation, min: 0, max: 2);
+        var withinTrashCost = data.CardInstances.Where(c => c.Info.TrashCost <= 2).ToList();
+        return GetBestTrashChoices(data.GameState, withinTrashCost, PlayerSide.Corporation, Math.Min(1, withinTrashCost.Count));
     }
 
     internal static bool cbe(CGameState gameState, CardInstance ThisCard)
