@@ -204,7 +204,7 @@ namespace Netrunner.Ai
             AddCardStrategyHint("Seamless Launch")
                 .CanUseIf(For.FastAdvanceNow, HasCorpCardWorthOverAdvancing)
                 .CanUse(For.FastAdvanceLater);
-            // At least two cards are shuffled from HQ back into R&D.
+            // Exactly two cards are shuffled from HQ back into R&D.
             AddCardStrategyHint("Sprint")
                 .ProvidesCardEconomy(3, Timing.PlayEventOrOp)
                 .ChooseCards(cax);
@@ -264,13 +264,13 @@ namespace Netrunner.Ai
                 .ChooseSimple(simple =>
                 {
                 // A console scores 0; every other card scores 1.
-                var unhostedOrTruthDetectors = simple.AbilityInvocationData.SourceCard is CardInstance card && card.GetFinalSubtypes().Contains(Subtype.Console)
+                var unhostedOrTruthDetectors = simple.AbilityInvocationData.TargetCard is CardInstance card && card.GetFinalSubtypes().Contains(Subtype.Console)
                     ? 0
                     : 1;
                 // Known cards add 0 and unknown cards add 2, so the score runs 0–3 and lower is
                 // preferred. For example, a known console scores 0, and an unknown non-console
                 // scores 3.
-                var generallyBetter = (IsCardKnownToRunner(simple.AbilityInvocationData.SourceCard) ? 0 : 2) + unhostedOrTruthDetectors;
+                var generallyBetter = (IsCardKnownToRunner(simple.AbilityInvocationData.TargetCard) ? 0 : 2) + unhostedOrTruthDetectors;
                 return generallyBetter;
             });
 
@@ -366,7 +366,7 @@ namespace Netrunner.Ai
 
         private bool CanBeNextInstall(AvailableActionsActionSpecificForPurposesHintData data)
         {
-            return IsBasicWastefulInstallCheckPassed(data.GameState, data.ThisCard, data.AvailableActionModels, data.AvailableActionModel);
+            return data.AvailableActionModel.Type != PlayerActionType.InstallRunner || IsBasicWastefulInstallCheckPassed(data.GameState, data.ThisCard, data.AvailableActionModels, null);
         }
 
         private int KnownToRunnerFirst(CardInstance c)

@@ -172,7 +172,7 @@ public partial class CardStrategyHints
 
     private bool IsByteObsolete(CardSpecificHintData data)
     {
-        return data.GameState.Grip.Any(c => c.Info.Type == CardType.Program && IsMemoryExceededByInstall(data.GameState, c));
+        return data.GameState.Grip.Any(c => c.Info.Type == CardType.Program && c.GetFinalMemoryCost() > data.GameState.GetTotalFreeMemory());
     }
 
     private AvailableActionModel caf(AvailableActionsHintData data)
@@ -352,7 +352,8 @@ public partial class CardStrategyHints
 
     private List<CardInstance> cbd(CardChoiceForAbilityHintData data)
     {
-        return GetBestTrashChoices(data.GameState, data.CardInstances, PlayerSide.Corporation, 2);
+        var withinTrashCost = data.CardInstances.Where(c => c.Info.TrashCost <= 2).ToList();
+        return GetBestTrashChoices(data.GameState, withinTrashCost, PlayerSide.Corporation, Math.Min(1, withinTrashCost.Count));
     }
 
     internal static bool cbe(CGameState gameState, CardInstance ThisCard)
@@ -433,7 +434,7 @@ public partial class CardStrategyHints
 
     private bool cbq(CardSpecificHintData data)
     {
-        return GetBestNonAgendaCardToMoveToHQOrNull(data.GameState, data.GameState.RnD.Deck) != null;
+        return GetBestNonAgendaCardToMoveToHQOrNull(data.GameState, data.GameState.RnD.Deck, onlyTheBest: false) != null;
     }
 
     private CardInstance ChooseSyailendraCard(CardChoiceForAbilityHintData data)
