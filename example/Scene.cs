@@ -23,7 +23,7 @@ public class Scene
     /// The object a field's object lies in, where it is not its component's own: ActionPanel's
     /// buttons, texts and icons lie in the panels it shows and hides.
     /// </summary>
-    private static readonly Dictionary<string, string> Parents = new Dictionary<string, string>
+    private static readonly Dictionary<string, string> mParents = new Dictionary<string, string>
     {
         ["mCreditButton"] = "mBasicActionPanel", ["mDrawButton"] = "mBasicActionPanel", ["mThirdBasicActionButton"] = "mBasicActionPanel",
         ["mOptionButton1"] = "mOptionPanel", ["mOptionButton2"] = "mOptionPanel", ["mOptionButton3"] = "mOptionPanel",
@@ -145,7 +145,7 @@ public class Scene
         }
         foreach (FieldInfo field in type.GetFields(AnyInstance).Where(IsSceneReference))
         {
-            Transform under = Parents.TryGetValue(field.Name, out string holder)
+            Transform under = mParents.TryGetValue(field.Name, out string holder)
                 ? ((Component)type.GetField(holder, AnyInstance).GetValue(component)).transform
                 : gameObject.transform;
             field.SetValue(component, Make(field.FieldType, field.Name, under));

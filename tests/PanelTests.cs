@@ -9,7 +9,7 @@ using static Ui;
 
 public class ActionPanelTests
 {
-    private static readonly string[] Panels =
+    private static readonly string[] mPanelNames =
         { "mBasicActionPanel", "mOptionPanel", "mActionListPanel", "mJackOutContinuePanel", "mPassPanel" };
 
     private readonly ActionPanel mPanel;
@@ -22,7 +22,7 @@ public class ActionPanelTests
         scene.Start();
     }
 
-    private string Shown() => string.Join(",", Panels.Where(p => Go(mPanel, p).activeSelf));
+    private string Shown() => string.Join(",", mPanelNames.Where(p => Go(mPanel, p).activeSelf));
     private Action Log(string click) => () => mClicks.Add(click);
     private List<Action> Logs(string prefix, int count) => Enumerable.Range(0, count).Select(i => Log(prefix + i)).ToList();
     private static List<string> Options(int count) => Enumerable.Range(0, count).Select(i => "o" + i).ToList();

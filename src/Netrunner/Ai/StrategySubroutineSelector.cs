@@ -36,7 +36,7 @@ namespace Netrunner.Ai
         /// </summary>
         private const double OTHER_EFFECT_SCORE = 0.5;
 
-        private static readonly string[] CONDITION_WORDS = { "trace", "if ", "unless", "may ", " or " };
+        private static readonly string[] mConditionWords = { "trace", "if ", "unless", "may ", " or " };
 
         /// <summary>
         /// Scores one subroutine for the corp. An end-the-run subroutine is taken at the assumed
@@ -47,7 +47,7 @@ namespace Netrunner.Ai
         public static (double Score, EtrCertainty Etr) GetAggregateSubroutineScore(CGameState gameState, string subText, EtrCertainty assumed = EtrCertainty.Undefined)
         {
             string text = (subText ?? "").ToLowerInvariant();
-            bool conditional = CONDITION_WORDS.Any(word => text.Contains(word));
+            bool conditional = mConditionWords.Any(word => text.Contains(word));
 
             EtrCertainty etr = EtrCertainty.None;
             if (text.Contains("end the run"))
