@@ -119,10 +119,7 @@ namespace Netrunner.Client
             }
             if (msg.GameLogEvents != null)
             {
-                List<string> lines = msg.GameLogEvents.Select(e => e.Text).ToList();
-                lines.ForEach(Debug.Log);
-                lines.ForEach(GameLog.WriteLine);
-                MainUI.AddLogMessages(lines);
+                msg.GameLogEvents.ForEach(e => ShowText(e.Text));
             }
             if (msg.GameStates != null && msg.GameStates.Count > 0)
             {
