@@ -19,12 +19,12 @@ namespace UnityEngine
         {
             var clones = new Dictionary<Object, Object>();
             GameObject root = original is GameObject gameObject ? gameObject : ((Component)(Object)original).gameObject;
-            root.Clone(clones);
+            GameObject clone = root.Clone(clones);
             foreach (Component copy in clones.Values.OfType<Component>())
             {
                 RemapReferences(copy, clones);
             }
-            Instantiated?.Invoke((GameObject)clones[root]);
+            Instantiated?.Invoke(clone);
             return (T)clones[original];
         }
 
