@@ -174,7 +174,54 @@ public class AiStrategyTests
         Assert.Same(runner, CardStrategyConnector.BeginUsingRunner(runnerHints));
         Assert.Throws<Exception>(() => CardStrategyConnector.BeginUsingRunner(runnerHints));
         CardStrategyConnector.EndUsingRunner(runnerHints);
+
+        // A key that both sides use stays blocked until both are done with it.
+        CardStrategyConnector.Setup(corpHints, runner);
+        CardStrategyConnector.BeginUsingCorp(corpHints);
+        CardStrategyConnector.BeginUsingRunner(corpHints);
+        CardStrategyConnector.EndUsingCorp(corpHints);
+        Assert.Throws<Exception>(() => corp.GetGeneralBestDecisionUntilPassPriority());
+        CardStrategyConnector.EndUsingRunner(corpHints);
         Assert.NotNull(corp.GetGeneralBestDecisionUntilPassPriority());
+    }
+
+    [Fact]
+    public void RunnerStrategyChoosesTheBestOfTheServersOffered()
+    {
+        var session = NewMatch(1);
+        var gs = session.GameState;
+        var runner = new RunnerStrategy(mDb, gs);
+        var servers = runner.GetCardStrategyHints().ServerList;
+        servers[gs.RnD] = new StrategyServerCache { Potential = 2 };
+        servers[gs.HQ] = new StrategyServerCache { Potential = 1 };
+        servers[gs.Archives] = new StrategyServerCache { Potential = 0 };
+
+        var request = new SelectServerRequest { DecidingPlayer = PlayerSide.Runner, OptionIds = { gs.HQ.InstanceID, gs.Archives.InstanceID } };
+        Assert.Equal(gs.HQ.InstanceID, Assert.IsType<SelectServerResponse>(runner.GetResponse(request)).Choice);
+    }
+
+    [Fact]
+    public void KnowledgeStreamFollowsCardsSwappedOrMovedToSlotsItMustWorkOut()
+    {
+        var session = NewMatch(1, PlayerSide.Corporation, "Anoetic Void");
+        var gs = session.GameState;
+        var knowledge = new RunnerStrategy(mDb, gs).KnowledgeStream;
+        Take(session, PlayerActionType.InstallCorp, a => a.ServerId == gs.HQ.InstanceID);
+        Take(session, PlayerActionType.InstallCorp, a => a.ServerId == -1);
+        Take(session, PlayerActionType.Rez);
+        Take(session, PlayerActionType.Rez);
+        var remote = gs.RemoteServers.Single();
+        CardInstance inHq = gs.HQ.Root.Single(), inRemote = remote.Root.Single();
+
+        // An upgrade is tracked apart from other root cards only in a central server.
+        knowledge.CardsSwapped(inHq, CardInstanceZoneType.CorpInstalled, 0, gs.HQ, inRemote, CardInstanceZoneType.CorpInstalled, 0, remote);
+        knowledge.CardsSwapped(inHq, CardInstanceZoneType.CorpInstalled, -1, gs.HQ, inRemote, CardInstanceZoneType.CorpInstalled, -1, remote);
+        Assert.True(knowledge.IsCardKnown(inHq) && knowledge.IsCardKnown(inRemote));
+
+        // The top card of R&D goes to the bottom.
+        var top = gs.RnD.Deck[0];
+        knowledge.CardMoved(top, top, CardInstanceZoneType.RnD, CardInstanceZoneType.RnD, 0, gs.RnD, -1, gs.RnD);
+        Assert.Equal(1f, knowledge.GetPossibleCards(gs.RnD.Deck.Last(), gs).Values.Sum(), 3);
     }
 
     [Fact]

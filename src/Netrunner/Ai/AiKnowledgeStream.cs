@@ -260,10 +260,10 @@ namespace Netrunner.Ai
             int sourceIndexA = zoneIndexA;
             int sourceIndexB = zoneIndexB;
             // Each destination restriction is worked out from the card that will end up there.
-            ZoneRestriction destinationRestrictionA = GetRestriction(zoneTypeB, serverB, cardB.Info.Type);
-            ZoneRestriction destinationRestrictionB = GetRestriction(zoneTypeA, serverA, cardA.Info.Type);
-            Zone destinationZoneA = GetZone(zoneTypeB, serverB, destinationRestrictionB);
-            Zone destinationZoneB = GetZone(zoneTypeA, serverA, destinationRestrictionA);
+            ZoneRestriction destinationRestrictionA = GetRestriction(zoneTypeB, serverB, cardA.Info.Type);
+            ZoneRestriction destinationRestrictionB = GetRestriction(zoneTypeA, serverA, cardB.Info.Type);
+            Zone destinationZoneA = GetZone(zoneTypeB, serverB, destinationRestrictionA);
+            Zone destinationZoneB = GetZone(zoneTypeA, serverA, destinationRestrictionB);
             int destinationIndexA = zoneIndexB;
             int destinationIndexB = zoneIndexA;
             CardInstanceZoneType destinationZoneTypeA = zoneTypeB;
@@ -280,13 +280,14 @@ namespace Netrunner.Ai
                 sourceIndexB = GetIndexOfFirstCertain(zoneB, cardB.Info.Title);
             }
 
+            // An unknown destination is the slot the other card leaves.
             if (destinationIndexA == -1)
             {
-                destinationIndexA = destinationZoneA.Data.Count;
+                destinationIndexA = sourceIndexB;
             }
             if (destinationIndexB == -1)
             {
-                destinationIndexB = destinationZoneB.Data.Count;
+                destinationIndexB = sourceIndexA;
             }
 
             // If either card is visible, both source slots are pinned before being moved, using
@@ -336,10 +337,11 @@ namespace Netrunner.Ai
             {
                 sourceZoneIndex = GetIndexOfFirstCertain(sourceZone, sourceCard.Info.Title);
             }
-            // Destination index -1 means the card goes to the end of the zone.
+            // Destination index -1 means the card goes to the end of the zone; within one zone that
+            // is its last slot, as the zone keeps its size.
             if (destinationZoneIndex == -1)
             {
-                destinationZoneIndex = destinationZone.Data.Count;
+                destinationZoneIndex = sourceZone == destinationZone ? destinationZone.Data.Count - 1 : destinationZone.Data.Count;
             }
 
             if (sourceCard.CanBeSeenByPlayer(PlayerSide.Runner) || destinationCard.CanBeSeenByPlayer(PlayerSide.Runner))

@@ -51,7 +51,7 @@ namespace Netrunner.Ai
                 throw new Exception("Already using Corp connector, call EndUsingCorp first");
             }
             // New search trees are blocked for this key while the strategy is in use and allowed
-            // again by EndUsingCorp, so Begin and End must be paired.
+            // again once neither side uses it, so Begin and End must be paired.
             MonteCarloSearchTree.PreventNewTrees(csh);
             mUsingCorp[csh] = true;
             return mCorpStrategy[csh];
@@ -63,7 +63,10 @@ namespace Netrunner.Ai
             {
                 throw new Exception("Not using Corp connector, call BeginUsingCorp first");
             }
-            MonteCarloSearchTree.AllowNewTrees(csh);
+            if (!mUsingRunner.GetValueOrDefault(csh))
+            {
+                MonteCarloSearchTree.AllowNewTrees(csh);
+            }
             mUsingCorp[csh] = false;
         }
 
@@ -73,8 +76,8 @@ namespace Netrunner.Ai
             {
                 throw new Exception("Already using Runner connector, call EndUsingRunner first");
             }
-            // Shares the key with the corp side, so ending either side allows new trees again even
-            // while the other is still in use.
+            // Shares the key with the corp side, so ending one side allows new trees again only
+            // when the other is not in use.
             MonteCarloSearchTree.PreventNewTrees(csh);
             mUsingRunner[csh] = true;
             return mRunnerStrategy[csh];
@@ -86,7 +89,10 @@ namespace Netrunner.Ai
             {
                 throw new Exception("Not using Runner connector, call BeginUsingRunner first");
             }
-            MonteCarloSearchTree.AllowNewTrees(csh);
+            if (!mUsingCorp.GetValueOrDefault(csh))
+            {
+                MonteCarloSearchTree.AllowNewTrees(csh);
+            }
             mUsingRunner[csh] = false;
         }
     }

@@ -1189,7 +1189,7 @@ namespace Netrunner.Ai
                     }
                     if(actionsResponse.ChosenAction.Type == PlayerActionType.PlayEventOrOp)
                     {
-                        var alternativeAM = mCardStrategyHints.GetBestActionInsteadOfPlay(mGameState, oppNow, new List<AvailableActionModel> { originalResponse.ChosenAction });
+                        var alternativeAM = mCardStrategyHints.GetBestActionInsteadOfPlay(mGameState, oppNow, new List<AvailableActionModel> { actionsResponse.ChosenAction });
                         if (alternativeAM != null)
                         {
                             actionsResponse = new AvailableActionsResponse() { ChosenAction = alternativeAM };

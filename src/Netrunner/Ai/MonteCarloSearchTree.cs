@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Netrunner.Engine;
 using System.Linq;
 using Netrunner.Protocol;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace Netrunner.Ai
@@ -136,7 +137,7 @@ namespace Netrunner.Ai
         /// </summary>
         MCSTNode PerformSynchonrousIterations(GameSession currentSession, PlayerSide searchingPlayer, int taskId = 0)
         {
-            var root = new MCSTNode(mIdIterator++, currentSession, null, searchingPlayer, null);
+            var root = new MCSTNode(Interlocked.Increment(ref mIdIterator) - 1, currentSession, null, searchingPlayer, null);
 
             // Only searches where the searching player makes the first decision are supported.
             if (root.DecidingPlayer != searchingPlayer)
@@ -461,7 +462,7 @@ namespace Netrunner.Ai
                 // another's state.
                 var prNextSession = SubmitResponse(node.Session, pr, true);
 
-                var child = new MCSTNode(mIdIterator++, prNextSession, pr, prDecidingPlayer, node);
+                var child = new MCSTNode(Interlocked.Increment(ref mIdIterator) - 1, prNextSession, pr, prDecidingPlayer, node);
                 node.Children.Add(child);
             }
 
@@ -859,8 +860,9 @@ namespace Netrunner.Ai
                         // Draws random options without replacement and skips any that would push
                         // the sum past the maximum. For example, with minimum 3, maximum 4 and
                         // weights 2, 3, 2, drawing 2 and then 3 skips the 3 and keeps waiting for
-                        // the last 2.
-                        while (currentSum < minSum)
+                        // the last 2. When the options run out below the minimum, no response is
+                        // added.
+                        while (currentSum < minSum && remainingIndices.Count > 0)
                         {
                             var randomIndex = remainingIndices.RandomEntry();
                             remainingIndices.Remove(randomIndex);
@@ -871,7 +873,10 @@ namespace Netrunner.Ai
                                 combination.ChosenCards.Add(ccr.OptionIds[randomIndex]);
                             }
                         }
-                        result.Add(combination);
+                        if (currentSum >= minSum)
+                        {
+                            result.Add(combination);
+                        }
 
                     }
                 }

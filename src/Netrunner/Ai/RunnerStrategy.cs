@@ -900,7 +900,7 @@ namespace Netrunner.Ai {
           }
         }
         if (chosenServer == null && mCardStrategyHints.ServerList.Count > 0) {
-          chosenServer = mCardStrategyHints.ServerList.OrderByDescending(s => s.Value.Potential).Select(s => s.Key).ToList()[0];
+          chosenServer = mCardStrategyHints.ServerList.Where(s => legalServers.Contains(s.Key)).OrderByDescending(s => s.Value.Potential).Select(s => s.Key).FirstOrDefault();
         }
         if (chosenServer == null) {
           string optionsString = string.Join("; ", legalServers);
