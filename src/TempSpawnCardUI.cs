@@ -90,8 +90,8 @@ public class TempSpawnCardUI : MonoBehaviour
             Event.current = null;
         }
 
-        // Once Event.current is null, this check and the later key checks would read from a null
-        // event.
+        // Setting Event.current to null gives back the blank master event, so the later key checks
+        // read no key.
         if (Event.current.keyCode == KeyCode.UpArrow && Event.current.type == EventType.KeyDown)
         {
             mUp = true;

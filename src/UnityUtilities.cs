@@ -16,9 +16,9 @@ public static class UnityUtilities
         var scaleX = transform.localScale.x;
         var scaleY = transform.localScale.y;
 
-        // Calculate the rotated width and height
-        var rotatedWidth = scaleX * Mathf.Cos(angleInRadians) - scaleY * Mathf.Sin(angleInRadians);
-        var rotatedHeight = scaleX * Mathf.Sin(angleInRadians) + scaleY * Mathf.Cos(angleInRadians);
+        // Calculate the width and height of the rotated quad's bounding box
+        var rotatedWidth = Mathf.Abs(scaleX * Mathf.Cos(angleInRadians)) + Mathf.Abs(scaleY * Mathf.Sin(angleInRadians));
+        var rotatedHeight = Mathf.Abs(scaleX * Mathf.Sin(angleInRadians)) + Mathf.Abs(scaleY * Mathf.Cos(angleInRadians));
 
         // Calculate the width and height as positive values
         var width = Mathf.Abs(rotatedWidth);

@@ -27,6 +27,7 @@ public class ProtocolTests
         Assert.False(request.IsSatisfiedBy(Pay(new CreditSource { Type = CreditSourceType.Pool, Amount = 4 }), null));
         Assert.False(request.IsSatisfiedBy(Pay(new CreditSource { Type = CreditSourceType.Pool, Amount = 2 }, new CreditSource { Type = CreditSourceType.Card, CardId = 8, Amount = 2 }), null));
         Assert.False(request.IsSatisfiedBy(Pay(new CreditSource { Type = CreditSourceType.Pool, Amount = 6 }, new CreditSource { Type = CreditSourceType.Card, CardId = 7, Amount = -2 }), null));
+        Assert.False(request.IsSatisfiedBy(Pay(new CreditSource { Type = CreditSourceType.Card, CardId = 7, Amount = 2 }, new CreditSource { Type = CreditSourceType.Card, CardId = 7, Amount = 2 }), null));
         Assert.False(request.IsSatisfiedBy(new ChooseCardsResponse(), null));
     }
 

@@ -35,10 +35,10 @@ namespace Netrunner.Protocol
                 else
                     limit = LegalSources.FirstOrDefault(x => x.Type == src.Type);
 
-                // Each entry is checked alone against the limit. Two entries naming the same
-                // source could each pass and together go over it. A negative amount is always
-                // rejected.
-                if(limit == null || (src.Amount < 0 || src.Amount > limit.Amount))
+                // The entries naming the same source are checked together against its limit. A
+                // negative amount is always rejected.
+                int sourceTotal = response.ChosenSources.Where(x => x.Type == src.Type && (src.Type != CreditSourceType.Card || x.CardId == src.CardId)).Sum(x => x.Amount);
+                if(limit == null || (src.Amount < 0 || sourceTotal > limit.Amount))
                     return false;
             }
             return true;
