@@ -295,4 +295,19 @@ public class AiStrategyTests
         Assert.Equal(4, Assert.IsType<ChooseCardsResponse>(Answer(runner, session)).ChosenCards.Count);
         Assert.Contains(first, gs.Grip);
     }
+
+    [Fact]
+    public void MadaniHostingNothingResolvesItsInstallAbilityWithoutAHostedProgram()
+    {
+        var session = NewMatch(1, PlayerSide.Runner, "Madani");
+        var gs = session.GameState;
+        var hints = new RunnerStrategy(mDb, gs).GetCardStrategyHints();
+        CorpTurnWithIceOnHq(session);
+        Take(session, PlayerActionType.InstallRunner);
+        var actions = Assert.IsType<AvailableActionsRequest>(session.GetCurrentRequest()).Actions;
+        var ability = new AbilityInvocationData(gs, session.TimingEngine) { SourceCard = gs.Rig.Single() };
+
+        // With no pass offered, the hint names no action.
+        Assert.Null(hints.GetBestAvailableActionModelsOrNull(new AvailableActionsForAbilityHintData(gs, CardStrategyHints.GenerateAvailableActionTuplesForState(gs, actions), ability), CardStrategyHints.For.ResolvingAbilityAction));
+    }
 }

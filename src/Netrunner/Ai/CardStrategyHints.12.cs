@@ -400,7 +400,7 @@ namespace Netrunner.Ai
             if(toReturn.Count < 1)
             {
                 if(!allowNone)
-                    toReturn = new List<CardInstance> { madani.HostChildren[0] };
+                    toReturn = madani.HostChildren.Take(1).ToList();
             }
             return toReturn;
         }
