@@ -310,4 +310,17 @@ public class AiStrategyTests
         // With no pass offered, the hint names no action.
         Assert.Null(hints.GetBestAvailableActionModelsOrNull(new AvailableActionsForAbilityHintData(gs, CardStrategyHints.GenerateAvailableActionTuplesForState(gs, actions), ability), CardStrategyHints.For.ResolvingAbilityAction));
     }
+
+    [Fact]
+    public void AbilityCardChoicesPickFromTheOfferedCards()
+    {
+        var session = NewMatch(1, PlayerSide.Runner, "Sure Gamble");
+        var gs = session.GameState;
+        var hints = new CorpStrategy(mDb, gs).HACK_GetCardStrategyHints();
+        Func<string, List<CardInstance>, List<CardInstance>> choose = (source, cards) => hints.GetBestCardInstancesOrNull(new CardChoiceForAbilityHintData(gs, cards,
+            new AbilityInvocationData(gs, session.TimingEngine) { SourceCard = new CardInstance(gs, mDb.GetCardInfoFromName(source), -1) }));
+
+        // The grip holds no console, fracter, killer or AI, so Anoetic Void chooses none.
+        Assert.Empty(choose("Anoetic Void", gs.Grip));
+    }
 }

@@ -254,8 +254,10 @@ namespace Netrunner.Ai
                     // Candidates are Runner hand cards that are consoles, fracters, killers or
                     // AIs.
                     var potentialTargets = data.GameState.Grip.Where(c => c.GetFinalSubtypes().Contains(Subtype.Console) || c.GetFinalSubtypes().Contains(Subtype.Fracter) || c.GetFinalSubtypes().Contains(Subtype.Killer) || c.GetFinalSubtypes().Contains(Subtype.AI)).ToList();
-                    // If no best trash target is found, this falls back to the candidate using the
-                    // least memory. First() throws when there are no candidates at all.
+                    // With no candidates at all nothing is chosen. If no best trash target is found,
+                    // this falls back to the candidate using the least memory.
+                    if (potentialTargets.Count == 0)
+                        return new List<CardInstance>();
                     return new List<CardInstance>() { GetBestTrashChoiceOrNull(data.GameState, potentialTargets, PlayerSide.Runner) ?? potentialTargets.OrderBy(p => p.GetFinalMemoryCost()).First() };
                 })
                 .CanUse(For.ActivationIsRunSuccess);
