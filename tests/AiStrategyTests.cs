@@ -322,5 +322,9 @@ public class AiStrategyTests
 
         // The grip holds no console, fracter, killer or AI, so Anoetic Void chooses none.
         Assert.Empty(choose("Anoetic Void", gs.Grip));
+        // An agenda is the best card to move from Archives to HQ.
+        var agenda = gs.AllCardInstances.First(c => c.Info.Type == CardType.Agenda);
+        var operation = gs.AllCardInstances.First(c => c.Info.Type == CardType.Operation);
+        Assert.Equal(new[] { agenda }, choose("Maglectric Rapid (748 Mod)", new List<CardInstance> { operation, agenda }));
     }
 }

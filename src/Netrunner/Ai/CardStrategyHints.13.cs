@@ -203,11 +203,10 @@ namespace Netrunner.Ai {
 
         CardInstance ChooseMaglectricRapidCard(CardChoiceForAbilityHintData data) {
             var cardList = new List<CardInstance>(data.CardInstances);
-            // Repeatedly removes the best remaining candidate until one card is left. The returned
-            // card is therefore the least preferred one, not the best. Expects a non-empty list;
-            // First throws on empty input.
-            while (cardList.Count > 1) {
-                cardList.Remove(GetBestCardToMoveFromArchivesToHQ(data.GameState, cardList, null, false));
+            // Narrows the candidates to the best one, which is the card returned. Expects a
+            // non-empty list; First throws on empty input.
+            if (cardList.Count > 1) {
+                cardList = new List<CardInstance> { GetBestCardToMoveFromArchivesToHQ(data.GameState, cardList, null, false) };
             }
             return cardList.First();
         }
