@@ -327,4 +327,12 @@ public class AiStrategyTests
         var operation = gs.AllCardInstances.First(c => c.Info.Type == CardType.Operation);
         Assert.Equal(new[] { agenda }, choose("Maglectric Rapid (748 Mod)", new List<CardInstance> { operation, agenda }));
     }
+
+    [Fact]
+    public void CorpHintsWeighRezzingAnIceOfNoServer()
+    {
+        // As a free ice install is weighed outside a run, where the run server is null.
+        var gs = NewMatch(1).GameState;
+        new CorpStrategy(mDb, gs).HACK_GetCardStrategyHints().IsIceWorthRezzing(gs, gs.HQ.Hand.First(c => c.IsIce), null);
+    }
 }

@@ -849,7 +849,7 @@ namespace Netrunner.Ai
             }
 
             // considered independently until tested otherwise due to compute use
-            foreach (CardInstance card in iceServer.Root.ToList().Where(c => IsHighValueTarget(gameState, c)))
+            foreach (CardInstance card in (iceServer?.Root.ToList() ?? new List<CardInstance>()).Where(c => IsHighValueTarget(gameState, c)))
             {
                 if (GetCardProtectionValue(gameState, card, iceServer) > iceProtection)
                 {
