@@ -335,4 +335,18 @@ public class AiStrategyTests
         var gs = NewMatch(1).GameState;
         new CorpStrategy(mDb, gs).HACK_GetCardStrategyHints().IsIceWorthRezzing(gs, gs.HQ.Hand.First(c => c.IsIce), null);
     }
+
+    [Fact]
+    public void CorpHintsResolveTheBestSubroutineOnTheCardThatHoldsIt()
+    {
+        var session = NewMatch(1);
+        var gs = session.GameState;
+        var shadow = gs.AllCardInstances.First(c => c.Info.Title == "Shadow");
+        var iceWall = gs.AllCardInstances.First(c => c.Info.Title == "Ice Wall");
+        // Shadow gains credits and traces for a tag; Ice Wall's one subroutine ends the run.
+        var request = new SelectSubroutinesRequest { Cards = { shadow.InstanceID, iceWall.InstanceID }, OptionsPerCard = { new List<int> { 0, 1 }, new List<int> { 0 } }, Minimum = 1, Maximum = 1 };
+
+        var response = new CorpStrategy(mDb, gs).HACK_GetCardStrategyHints().GetBestSubroutineToResolve(gs, null, request);
+        Assert.Equal((iceWall.InstanceID, 0), (response.ChosenCards.Single(), response.ChosenIndices.Single()));
+    }
 }

@@ -371,16 +371,19 @@ namespace Netrunner.Ai
                 gameState, allSubTexts,
                 StrategySubroutineSelector.EtrCertainty.Undefined,
                 false, null);
+            // A selector result is taken back to the card that holds it, as an index into that
+            // card's own subroutines.
+            int cardIdx = 0;
+            for (int count; bestIdx >= (count = gameState.GetInstanceFromId(subs.Cards[cardIdx])?.GetFinalSubroutineTextList().Count ?? 0); cardIdx++)
+                bestIdx -= count;
 
             // With no selector result, the first allowed option of the first card is used. If none
             // exists the index stays negative and is still returned.
             if (bestIdx < 0 && subs.OptionsPerCard.Count > 0 && subs.OptionsPerCard[0].Count > 0)
                 bestIdx = subs.OptionsPerCard[0][0];
 
-            // The answer always names the first offered card, even when the index came from the
-            // combined list of several cards.
             return new SelectSubroutinesResponse {
-                ChosenCards = new List<int> { subs.Cards[0] },
+                ChosenCards = new List<int> { subs.Cards[cardIdx] },
                 ChosenIndices = new List<int> { bestIdx },
             };
         }
