@@ -349,4 +349,17 @@ public class AiStrategyTests
         var response = new CorpStrategy(mDb, gs).HACK_GetCardStrategyHints().GetBestSubroutineToResolve(gs, null, request);
         Assert.Equal((iceWall.InstanceID, 0), (response.ChosenCards.Single(), response.ChosenIndices.Single()));
     }
+
+    [Fact]
+    public void TheBestHintedActionIsOneThatNoHintExcludes()
+    {
+        var session = NewMatch(1);
+        var gs = session.GameState;
+        var hints = new CorpStrategy(mDb, gs).HACK_GetCardStrategyHints();
+        var actions = new List<AvailableActionModel> { Offered(session, PlayerActionType.ClickForCredit), Offered(session, PlayerActionType.ClickToDraw) };
+        hints.AddHintFunction(CardStrategyHints.For.DefensiveAction, data => new List<HintResult> { new HintResult { AvailableActionModels = actions } });
+        hints.AddHintFunction(CardStrategyHints.For.Exclude, data => new List<HintResult> { new HintResult { AvailableActionModels = actions.Take(1).ToList() } });
+
+        Assert.Same(actions[1], hints.GetBestAvailableActionModelOrNull(new AvailableActionsHintData(gs, actions), CardStrategyHints.For.DefensiveAction));
+    }
 }

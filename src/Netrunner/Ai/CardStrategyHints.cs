@@ -124,12 +124,17 @@ namespace Netrunner.Ai
             }
             // Results are ordered by primary, then secondary, then tertiary score, and any result
             // whose actions are all excluded is dropped. A result with an empty action list is
-            // also dropped because Any returns false.
+            // also dropped because Any returns false. The best result keeps only its actions that
+            // are not excluded.
             var sortedResults = foundAnyResults.OrderByDescending(adviceResult => adviceResult.PrimaryScore)
                 .ThenByDescending(adviceResult => adviceResult.SecondaryScore)
                 .ThenByDescending(adviceResult => adviceResult.TertiaryScore)
                 .Where(hr => hr.AvailableActionModels.Any(aam => !excludedActions.Contains(aam)));
-            return sortedResults.FirstOrDefault();
+            var bestResult = sortedResults.FirstOrDefault();
+            if (bestResult != null) {
+                bestResult.AvailableActionModels = bestResult.AvailableActionModels.Where(aam => !excludedActions.Contains(aam)).ToList();
+            }
+            return bestResult;
         }
 
         public List<AvailableActionModel> GetBestAvailableActionModelsOrNull(AvailableActionsHintData availableActionsHintData, For forPurpose)
