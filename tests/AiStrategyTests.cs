@@ -362,4 +362,16 @@ public class AiStrategyTests
 
         Assert.Same(actions[1], hints.GetBestAvailableActionModelOrNull(new AvailableActionsHintData(gs, actions), CardStrategyHints.For.DefensiveAction));
     }
+
+    [Fact]
+    public void CorpHintsMoveACardFromArchivesToAThreatenedHqHoldingAnAgenda()
+    {
+        var gs = NewMatch(2, PlayerSide.Corporation, "Hostile Takeover", "Ice Wall").GameState;
+        var hints = new CorpStrategy(mDb, gs).HACK_GetCardStrategyHints();
+        var iceWall = new List<CardInstance> { gs.RnD.Deck.First(c => c.Info.Title == "Ice Wall") };
+        Assert.Contains(gs.HQ.Hand, c => c.Info.Type == CardType.Agenda);
+
+        Assert.Same(iceWall[0], hints.GetBestCardToMoveFromArchivesToHQOrNull(gs, iceWall, gs.HQ));
+        Assert.Equal(iceWall, hints.GetBestCardsToMoveFromArchivesToHQ(gs, iceWall, 0, 1, gs.HQ));
+    }
 }

@@ -409,7 +409,7 @@ namespace Netrunner.Ai
 
         public CardInstance GetBestCardToMoveFromArchivesToHQOrNull(CGameState gameState, List<CardInstance> cardsToChooseFrom, Server serverUnderThreat = null)
         {
-            return GetBestCardToMoveFromArchivesToHQ(gameState, cardsToChooseFrom, null, true); // always allow null
+            return GetBestCardToMoveFromArchivesToHQ(gameState, cardsToChooseFrom, serverUnderThreat, true); // always allow null
         }
 
         // === Move up to max cards function
@@ -432,11 +432,11 @@ namespace Netrunner.Ai
                 {
                     // Until min is reached, the non-null variant is used so each pick yields a
                     // card. After that, a null pick ends the loop.
-                    cardChoice = GetBestCardToMoveFromArchivesToHQ(gameState, remainingOptions, null, false);
+                    cardChoice = GetBestCardToMoveFromArchivesToHQ(gameState, remainingOptions, serverUnderThreat, false);
                 }
                 else
                 {
-                    cardChoice = GetBestCardToMoveFromArchivesToHQOrNull(gameState, remainingOptions);
+                    cardChoice = GetBestCardToMoveFromArchivesToHQOrNull(gameState, remainingOptions, serverUnderThreat);
                 }
 
                 if (cardChoice != null)
