@@ -364,7 +364,7 @@ public class AiStrategyTests
     }
 
     [Fact]
-    public void CorpHintsMoveACardFromArchivesToAThreatenedHqHoldingAnAgenda()
+    public void CorpHintsChooseTheArchivedCardsToMove()
     {
         var gs = NewMatch(2, PlayerSide.Corporation, "Hostile Takeover", "Ice Wall").GameState;
         var hints = new CorpStrategy(mDb, gs).HACK_GetCardStrategyHints();
@@ -373,5 +373,8 @@ public class AiStrategyTests
 
         Assert.Same(iceWall[0], hints.GetBestCardToMoveFromArchivesToHQOrNull(gs, iceWall, gs.HQ));
         Assert.Equal(iceWall, hints.GetBestCardsToMoveFromArchivesToHQ(gs, iceWall, 0, 1, gs.HQ));
+        // Only the agenda has a strong reason to go on top of R&D.
+        var agenda = gs.RnD.Deck.First(c => c.Info.Type == CardType.Agenda);
+        Assert.Equal(new[] { agenda }, hints.GetBestCardsToMoveFromArchivesToRnD(gs, iceWall.Append(agenda).ToList(), 0, 2, true));
     }
 }

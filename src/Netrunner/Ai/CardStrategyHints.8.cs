@@ -58,7 +58,7 @@ namespace Netrunner.Ai
             {
                 bestCards.Add(maybeBestCardOnTopOfArchives);
                 remainingCardOptions.Remove(maybeBestCardOnTopOfArchives);
-                maybeBestCardOnTopOfArchives = GetBestCardToMoveFromArchivesToRnDOrNull(gameState, remainingCardOptions);
+                maybeBestCardOnTopOfArchives = GetBestCardToMoveFromArchivesToRnDOrNull(gameState, remainingCardOptions, onlyTheBest);
             }
 
             return bestCards;
