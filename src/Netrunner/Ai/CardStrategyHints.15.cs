@@ -559,7 +559,7 @@ public partial class CardStrategyHints
 					DamageRecord damageRecord = session.GameState.TurnHistory.LastOfTypeOrNull<DamageRecord>();
 					// No damage record, or a count other than one trashed card, leaves nothing to
 					// compare, so the current session is kept.
-					if (damageRecord == null || damageRecord.CardsTrashed.Count != 1 || damageRecord.CardsTrashed[0].Info.Cost % 2 == keptParity)
+					if (damageRecord == null || damageRecord.CardsTrashed.Count != 1 || damageRecord.CardsTrashed[0].Info.Cost % 2 != keptParity)
 					{
 						break;
 					}
