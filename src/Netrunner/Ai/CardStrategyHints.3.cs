@@ -289,7 +289,7 @@ namespace Netrunner.Ai
             int free = gameState.GetTotalFreeMemory();
             if (cardToInstall != null)
             {
-                gameState.GetAvailableMemoryForProgram(cardToInstall);
+                free = gameState.GetAvailableMemoryForProgram(cardToInstall);
             }
             // Each active card adds its own effective-memory modifier to the real free memory.
             // Cards in the ignore list are skipped, so a caller can ask what memory would be like
