@@ -377,4 +377,12 @@ public class AiStrategyTests
         var agenda = gs.RnD.Deck.First(c => c.Info.Type == CardType.Agenda);
         Assert.Equal(new[] { agenda }, hints.GetBestCardsToMoveFromArchivesToRnD(gs, iceWall.Append(agenda).ToList(), 0, 2, true));
     }
+
+    [Fact]
+    public void RunnerHintsCountTheFreeMemoryOnce()
+    {
+        var gs = NewMatch(1).GameState;
+
+        Assert.Equal(gs.GetTotalFreeMemory(), new RunnerStrategy(mDb, gs).GetCardStrategyHints().GetAvailableMemory(gs));
+    }
 }

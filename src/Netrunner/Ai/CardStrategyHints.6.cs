@@ -508,7 +508,7 @@ namespace Netrunner.Ai
             }
             int effectiveFreeMemory = GetEffectiveFreeMemoryForCard(gameState, cardToInstall, cardsToIgnoreModificationFrom);
             //add memory of any programs which are not useful anymore
-            return gameState.GetTotalFreeMemory() + mult + effectiveFreeMemory;
+            return mult + effectiveFreeMemory;
         }
 
         public bool IsMemoryExceededByInstall(CGameState gameState, CardInstance card)
