@@ -84,7 +84,7 @@ namespace Netrunner.Ai {
                 if (data is PredictedActionsHintData)
                 {
                     AvailableActionModel actionForCost = data.AvailableActionModels
-                        .FirstOrDefault(a => a.Card1Id == ci.InstanceID);
+                        .FirstOrDefault(a => a.Card1Id == ci.InstanceID && a.Type == PlayerActionType.Rez);
                     c2 = actionForCost is null ? 0 : actionForCost.CreditCostModifier;
                 }
                 else
@@ -215,7 +215,7 @@ namespace Netrunner.Ai {
 
                 // If we're in here, this is real action available from the supplied action
                 return data.AvailableActionModels
-                    .First(a => a.Card1Id == bestCard.InstanceID);
+                    .First(a => a.Card1Id == bestCard.InstanceID && a.Type == PlayerActionType.Rez);
             }
 
             if (nullHandling != Null.Exclude) return data.AvailableActionModels.FirstOrDefault();
