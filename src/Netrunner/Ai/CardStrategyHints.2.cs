@@ -381,8 +381,8 @@ namespace Netrunner.Ai {
 
             var retCards = new List<CardInstance>();
 
-            // A min of zero or less returns an empty list before the size check.
-            if (min < 1)
+            // A max of zero or less returns an empty list before the size check.
+            if (max < 1)
             {
                 return retCards;
             }

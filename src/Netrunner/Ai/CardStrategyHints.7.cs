@@ -591,7 +591,7 @@ namespace Netrunner.Ai
             }
             
             if (!allowNull)
-                return optionCards[0]; // Fall back on highest priority if we couldn't advance any cards
+                return priorityOptions[0]; // Fall back on highest priority if we couldn't advance any cards
 
             return null;
         }
