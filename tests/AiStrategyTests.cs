@@ -342,4 +342,94 @@ public class AiStrategyTests
         Assert.Equal(4, Assert.IsType<ChooseCardsResponse>(Answer(runner, session)).ChosenCards.Count);
         Assert.Contains(first, gs.Grip);
     }
+
+    [Fact]
+    public void MadaniHostingNothingResolvesItsInstallAbilityWithoutAHostedProgram()
+    {
+        var session = NewMatch(1, PlayerSide.Runner, "Madani");
+        var gs = session.GameState;
+        var hints = new RunnerStrategy(mDb, gs).GetCardStrategyHints();
+        CorpTurnWithIceOnHq(session);
+        Take(session, PlayerActionType.InstallRunner);
+        var actions = Assert.IsType<AvailableActionsRequest>(session.GetCurrentRequest()).Actions;
+        var ability = new AbilityInvocationData(gs, session.TimingEngine) { SourceCard = gs.Rig.Single() };
+
+        // With no pass offered, the hint names no action.
+        Assert.Null(hints.GetBestAvailableActionModelsOrNull(new AvailableActionsForAbilityHintData(gs, CardStrategyHints.GenerateAvailableActionTuplesForState(gs, actions), ability), CardStrategyHints.For.ResolvingAbilityAction));
+    }
+
+    [Fact]
+    public void AbilityCardChoicesPickFromTheOfferedCards()
+    {
+        var session = NewMatch(1, PlayerSide.Runner, "Sure Gamble");
+        var gs = session.GameState;
+        var hints = new CorpStrategy(mDb, gs).HACK_GetCardStrategyHints();
+        Func<string, List<CardInstance>, List<CardInstance>> choose = (source, cards) => hints.GetBestCardInstancesOrNull(new CardChoiceForAbilityHintData(gs, cards,
+            new AbilityInvocationData(gs, session.TimingEngine) { SourceCard = new CardInstance(gs, mDb.GetCardInfoFromName(source), -1) }));
+
+        // The grip holds no console, fracter, killer or AI, so Anoetic Void chooses none.
+        Assert.Empty(choose("Anoetic Void", gs.Grip));
+        // An agenda is the best card to move from Archives to HQ.
+        var agenda = gs.AllCardInstances.First(c => c.Info.Type == CardType.Agenda);
+        var operation = gs.AllCardInstances.First(c => c.Info.Type == CardType.Operation);
+        Assert.Equal(new[] { agenda }, choose("Maglectric Rapid (748 Mod)", new List<CardInstance> { operation, agenda }));
+    }
+
+    [Fact]
+    public void CorpHintsWeighRezzingAnIceOfNoServer()
+    {
+        // As a free ice install is weighed outside a run, where the run server is null.
+        var gs = NewMatch(1).GameState;
+        new CorpStrategy(mDb, gs).HACK_GetCardStrategyHints().IsIceWorthRezzing(gs, gs.HQ.Hand.First(c => c.IsIce), null);
+    }
+
+    [Fact]
+    public void CorpHintsResolveTheBestSubroutineOnTheCardThatHoldsIt()
+    {
+        var session = NewMatch(1);
+        var gs = session.GameState;
+        var shadow = gs.AllCardInstances.First(c => c.Info.Title == "Shadow");
+        var iceWall = gs.AllCardInstances.First(c => c.Info.Title == "Ice Wall");
+        // Shadow gains credits and traces for a tag; Ice Wall's one subroutine ends the run.
+        var request = new SelectSubroutinesRequest { Cards = { shadow.InstanceID, iceWall.InstanceID }, OptionsPerCard = { new List<int> { 0, 1 }, new List<int> { 0 } }, Minimum = 1, Maximum = 1 };
+
+        var response = new CorpStrategy(mDb, gs).HACK_GetCardStrategyHints().GetBestSubroutineToResolve(gs, null, request);
+        Assert.Equal((iceWall.InstanceID, 0), (response.ChosenCards.Single(), response.ChosenIndices.Single()));
+    }
+
+    [Fact]
+    public void TheBestHintedActionIsOneThatNoHintExcludes()
+    {
+        var session = NewMatch(1);
+        var gs = session.GameState;
+        var hints = new CorpStrategy(mDb, gs).HACK_GetCardStrategyHints();
+        var actions = new List<AvailableActionModel> { Offered(session, PlayerActionType.ClickForCredit), Offered(session, PlayerActionType.ClickToDraw) };
+        hints.AddHintFunction(CardStrategyHints.For.DefensiveAction, data => new List<HintResult> { new HintResult { AvailableActionModels = actions } });
+        hints.AddHintFunction(CardStrategyHints.For.Exclude, data => new List<HintResult> { new HintResult { AvailableActionModels = actions.Take(1).ToList() } });
+
+        Assert.Same(actions[1], hints.GetBestAvailableActionModelOrNull(new AvailableActionsHintData(gs, actions), CardStrategyHints.For.DefensiveAction));
+    }
+
+    [Fact]
+    public void CorpHintsChooseTheArchivedCardsToMove()
+    {
+        var gs = NewMatch(2, PlayerSide.Corporation, "Hostile Takeover", "Ice Wall").GameState;
+        var hints = new CorpStrategy(mDb, gs).HACK_GetCardStrategyHints();
+        var iceWall = new List<CardInstance> { gs.RnD.Deck.First(c => c.Info.Title == "Ice Wall") };
+        Assert.Contains(gs.HQ.Hand, c => c.Info.Type == CardType.Agenda);
+
+        Assert.Same(iceWall[0], hints.GetBestCardToMoveFromArchivesToHQOrNull(gs, iceWall, gs.HQ));
+        Assert.Equal(iceWall, hints.GetBestCardsToMoveFromArchivesToHQ(gs, iceWall, 0, 1, gs.HQ));
+        // Only the agenda has a strong reason to go on top of R&D.
+        var agenda = gs.RnD.Deck.First(c => c.Info.Type == CardType.Agenda);
+        Assert.Equal(new[] { agenda }, hints.GetBestCardsToMoveFromArchivesToRnD(gs, iceWall.Append(agenda).ToList(), 0, 2, true));
+    }
+
+    [Fact]
+    public void RunnerHintsCountTheFreeMemoryOnce()
+    {
+        var gs = NewMatch(1).GameState;
+
+        Assert.Equal(gs.GetTotalFreeMemory(), new RunnerStrategy(mDb, gs).GetCardStrategyHints().GetAvailableMemory(gs));
+    }
 }
