@@ -368,10 +368,11 @@ namespace Netrunner.Ai
 
             // Subroutine texts of all offered cards are joined into one list, and missing cards
             // contribute none, so the chosen index is relative to this combined list.
-            var allSubTexts = subs.Cards
-                .SelectMany(cardId => gameState.GetInstanceFromId(cardId)?.GetFinalSubroutineTextList()
+            var subTextsPerCard = subs.Cards
+                .Select(cardId => gameState.GetInstanceFromId(cardId)?.GetFinalSubroutineTextList()
                                        ?? new List<string>())
                 .ToList();
+            var allSubTexts = subTextsPerCard.SelectMany(texts => texts).ToList();
             int bestIdx = StrategySubroutineSelector.ChooseBestSubroutineIndex(
                 gameState, allSubTexts,
                 StrategySubroutineSelector.EtrCertainty.Undefined,
@@ -379,8 +380,10 @@ namespace Netrunner.Ai
             // A selector result is taken back to the card that holds it, as an index into that
             // card's own subroutines.
             int cardIdx = 0;
-            for (int count; bestIdx >= (count = gameState.GetInstanceFromId(subs.Cards[cardIdx])?.GetFinalSubroutineTextList().Count ?? 0); cardIdx++)
-                bestIdx -= count;
+            while (bestIdx >= subTextsPerCard[cardIdx].Count) {
+                bestIdx -= subTextsPerCard[cardIdx].Count;
+                cardIdx++;
+            }
 
             // With no selector result, the first allowed option of the first card is used. If none
             // exists the index stays negative and is still returned.
