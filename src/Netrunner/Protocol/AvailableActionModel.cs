@@ -118,20 +118,20 @@ namespace Netrunner.Protocol
         /// <summary>
         /// The casts to object compare references and keep this operator from calling itself.
         /// </summary>
-        public static bool operator ==(AvailableActionModel person1, AvailableActionModel person2)
+        public static bool operator ==(AvailableActionModel a, AvailableActionModel b)
         {
-            if ((object)person1 == null)
-                return (object)person2 == null;
+            if ((object)a == null)
+                return (object)b == null;
 
-            return person1.Equals(person2);
+            return a.Equals(b);
         }
 
-        public static bool operator !=(AvailableActionModel person1, AvailableActionModel person2)
+        public static bool operator !=(AvailableActionModel a, AvailableActionModel b)
         {
-            if ((object)person1 == null)
-                return (object)person2 != null;
+            if ((object)a == null)
+                return (object)b != null;
 
-            return !person1.Equals(person2);
+            return !a.Equals(b);
         }
     }
 }
