@@ -19,11 +19,11 @@ namespace Netrunner.Protocol
             Asserts.NotNull(req);
 
             // Single throws unless the request offers exactly one card.
-            int server = req.Cards.Single();
+            int cardId = req.Cards.Single();
 
             var resp = new SelectSubroutinesResponse();
             // For example, one card id 42 and subIndices [0, 2] give ChosenCards [42, 42].
-            resp.ChosenCards = Enumerable.Repeat(server, subIndices.Count).ToList();
+            resp.ChosenCards = Enumerable.Repeat(cardId, subIndices.Count).ToList();
             resp.ChosenIndices = subIndices.ToList();
 
             return resp;
