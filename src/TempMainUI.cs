@@ -48,7 +48,7 @@ public class TempMainUI : MonoBehaviour
         
         // Area uses WidthPercent for its width but a fixed 0.55 for height, so changing
         // HeightPercent has no effect here.
-        Rect Area = new Rect(Screen.width*(1.0f-WidthPercent), 0, Screen.width*WidthPercent, Screen.height*0.55f);
+        Rect area = new Rect(Screen.width*(1.0f-WidthPercent), 0, Screen.width*WidthPercent, Screen.height*0.55f);
 
         int baseLink = mGameState.RunnerBaseLink;
         int usedRunnerMemory = mGameState.UsedRunnerMemory;
@@ -56,7 +56,7 @@ public class TempMainUI : MonoBehaviour
         int maxRunnerMemory = mGameState.MaxRunnerMemory;
         int coreDamage = mGameState.CoreDamage;
 
-        int nonArchivesDeck = mGameState.Grip.Count;
+        int gripCount = mGameState.Grip.Count;
         int runnerCreds = mGameState.RunnerCredits;
         int runnerClicks = mGameState.RunnerRemainingClicks;
         int badPublicity = mGameState.BadPublicity;
@@ -68,7 +68,7 @@ public class TempMainUI : MonoBehaviour
         // sees the HQ hand count.
         string miscText = "";
         if(mViewSide==PlayerSide.Corporation){
-            miscText += $"Cards:{nonArchivesDeck}  ";
+            miscText += $"Cards:{gripCount}  ";
         }
         if(mViewSide==PlayerSide.Runner){
             miscText += $"Cards:{hqHand}  ";
@@ -85,10 +85,10 @@ public class TempMainUI : MonoBehaviour
             GUI.Label(footerRect, miscText);
         }
         GUI.Label(subHeaderRect, mGameState.WaitPlayer == mViewSide ? GetSubheader() : GetWaitMessage());
-        GUI.Window(0, Area, GameLogFunc, "Game Log");
+        GUI.Window(0, area, GameLogFunc, "Game Log");
         if (mGameState.RunServer != null)
         {
-            GUI.Window(1, new Rect(Area.x - Area.width, 0, Area.width, Area.height), RunWindowFunc, "Run");
+            GUI.Window(1, new Rect(area.x - area.width, 0, area.width, area.height), RunWindowFunc, "Run");
         }
     }
 
@@ -246,11 +246,11 @@ public class TempMainUI : MonoBehaviour
     /// Kept across frames because BeginScrollView returns the updated position that must be fed
     /// back next frame.
     /// </summary>
-    private Vector2 _gameLogScrollPos;
+    private Vector2 mGameLogScrollPos;
 
     void GameLogFunc(int windowID)
     {
-        _gameLogScrollPos = GUILayout.BeginScrollView(_gameLogScrollPos);
+        mGameLogScrollPos = GUILayout.BeginScrollView(mGameLogScrollPos);
         foreach (var message in mGameLogMessages)
         {
             GUILayout.Label(message);
@@ -265,6 +265,6 @@ public class TempMainUI : MonoBehaviour
     {
         mGameLogMessages.AddRange(gameLogEvents);
         // scroll to the bottom whenever we get new log messages
-        _gameLogScrollPos.y = Single.PositiveInfinity;
+        mGameLogScrollPos.y = Single.PositiveInfinity;
     }
 }
