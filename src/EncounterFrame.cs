@@ -12,12 +12,12 @@ public class EncounterFrame : MonoBehaviour
     {
         // Sin(t*2) cycles every pi seconds, so value swings between 0.5 and 0.7: green when
         // IsSafe, otherwise red.
-        var a = Mathf.Sin(Time.time * 2) * 0.5f + 0.5f;
+        var pulse = Mathf.Sin(Time.time * 2) * 0.5f + 0.5f;
 
         var baseColor = 0.5f;
         var amplitude = 0.2f;
 
-        var value = baseColor + a * amplitude;
+        var value = baseColor + pulse * amplitude;
 
         var c = new Color
         {
