@@ -123,23 +123,23 @@ namespace Netrunner.Ai {
     /// first card of each title is kept.
     /// </summary>
     private List<CardInstance> GetCardsWorthKeeping(List<CardInstance> cards) {
-      var remainingConsoles = new List<Subtype>() { Subtype.Console, Subtype.Fracter, Subtype.Decoder, Subtype.Killer };
+      var subtypesNotYetAvailable = new List<Subtype>() { Subtype.Console, Subtype.Fracter, Subtype.Decoder, Subtype.Killer };
 
-      List<CardInstance> existingConsoles =
+      List<CardInstance> availableCards =
         mGameState.GetInstalledRunnerCards()
         .Concat(mCardStrategyHints.GetCardsThatCouldBeProvidedOnDemand(mGameState))
         .ToList();
-      foreach (CardInstance card in existingConsoles) {
+      foreach (CardInstance card in availableCards) {
         List<Subtype> cardSubtypes = card.GetFinalSubtypes();
         // Iterates backwards, so RemoveAt does not skip the next element.
-        for (int i = remainingConsoles.Count - 1; i > -1; i--) {
-          if (cardSubtypes.Contains(remainingConsoles[i])) {
-            remainingConsoles.RemoveAt(i);
+        for (int i = subtypesNotYetAvailable.Count - 1; i > -1; i--) {
+          if (cardSubtypes.Contains(subtypesNotYetAvailable[i])) {
+            subtypesNotYetAvailable.RemoveAt(i);
           }
         }
       }
 
-      int inHandCompatibilityNormal = CardStrategyHints.GetEssentialBreakerSubtypesNotInGripOrExclusions(mGameState, existingConsoles, null).Count;
+      int essentialBreakerSubtypesMissing = CardStrategyHints.GetEssentialBreakerSubtypesNotInGripOrExclusions(mGameState, availableCards, null).Count;
 
       List<CardInstance> cardsWorthKeeping = new List<CardInstance>();
       foreach (CardInstance card in cards) {
@@ -148,10 +148,10 @@ namespace Netrunner.Ai {
           cardWorthKeeping = mCardStrategyHints.IsCardUsefulFor(mGameState, card, CardStrategyHints.For.WorthKeeping);
 
           List<Subtype> subtypes = card.GetFinalSubtypes();
-          if (remainingConsoles.Any(a => subtypes.Contains(a))) {
+          if (subtypesNotYetAvailable.Any(a => subtypes.Contains(a))) {
             cardWorthKeeping = true;
           }
-          if (inHandCompatibilityNormal > 0) {
+          if (essentialBreakerSubtypesMissing > 0) {
             if (subtypes.Contains(Subtype.AI) || subtypes.Contains(Subtype.Trojan)) {
               cardWorthKeeping = true;
             }
