@@ -609,10 +609,10 @@ namespace Netrunner.Ai
 
             // A hint override replaces the normal submission and returns the session to continue
             // from. That session may differ from the one passed in.
-            var bestResponse = mCardStrategyHints.GetFirstSessionResponseOverrideOrNull(session, resp);
-            if (bestResponse != null)
+            var responseOverride = mCardStrategyHints.GetFirstSessionResponseOverrideOrNull(session, resp);
+            if (responseOverride != null)
             {
-                return bestResponse(session, resp);
+                return responseOverride(session, resp);
             }
             else
             {

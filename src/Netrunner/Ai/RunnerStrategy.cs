@@ -382,7 +382,7 @@ namespace Netrunner.Ai {
             bestServerPathValue = rp.MCSTNodes[^1].Value;
           }
 
-          RunPath unassistedRP = new(mGameState);
+          RunPath assistedRP = new(mGameState);
           double assistedRunPathValue = 0;
           AvailableActionModel? bestAssist = null;
 
@@ -455,9 +455,9 @@ namespace Netrunner.Ai {
               mCardStrategyHints.RunnerPathCache.Remove(bestServerToRun.InstanceID);
               mCardStrategyHints.ExpiredRunnerPathCaches.RemoveAll(instanceId => instanceId == bestServerToRun.InstanceID);
               RunPath assistRp = PredictAndCalculateRun(bestServerToRun, bestAssist, new RunCalculatorFlags(allowJackOut: false, allowDamage: mCardStrategyHints.RunnerCachedCardsInHandWorthKeeping.Count == 0, allowPreventSteal: false, allowPreventTrash: false), mCardStrategyHints.ServerList[bestServerToRun].RequiredFinalActionType);
-              unassistedRP = assistRp;
-              if (unassistedRP.MCSTNodes.Count > 0) {
-                assistedRunPathValue = unassistedRP.MCSTNodes[^1].Value;
+              assistedRP = assistRp;
+              if (assistedRP.MCSTNodes.Count > 0) {
+                assistedRunPathValue = assistedRP.MCSTNodes[^1].Value;
               }
             }
           }
@@ -468,7 +468,7 @@ namespace Netrunner.Ai {
           }
           else if (assistedRunPathValue > bestServerPathValue * 1.1) {
             mCardStrategyHints.ServerList[bestServerToRun].BestAction = bestAssist!;
-            cachedRunPathToAdopt = unassistedRP;
+            cachedRunPathToAdopt = assistedRP;
           }
           else {
             mCardStrategyHints.RunnerPathCache[bestServerToRun.InstanceID] = rp;
@@ -1418,7 +1418,7 @@ namespace Netrunner.Ai {
           debugMessage += $"Corp has got {corpCreds} cred{(iceCostModifier != 0 ? " and total rez cost is modified by " + iceCostModifier : "")}. ";
           List<Subtype> subtypes = new List<Subtype>();
           int costTally = 0;
-          int sidecosts = 0;
+          int advancementTally = 0;
           foreach (CardInstance cc in allUnknownIce) {
             var costsForIce = new List<int>();
 
@@ -1437,16 +1437,16 @@ namespace Netrunner.Ai {
               costsForIce.Sort();
               costTally += costsForIce[costsForIce.Count / 2];
             }
-            sidecosts += cc.AdvancementTokens;
+            advancementTally += cc.AdvancementTokens;
           }
 
           // This is the rez money the Corp can actually bring to bear, capped by the tallied costs
           // and never negative. It is split evenly across the unknown ice. For example, with 12
           // credits, 0 modifier and a tally of 9, the result is 9; split over 3 ice, that is 3
           // each.
-          int ourCredsLessModifications = Math.Clamp(corpCreds - iceCostModifier, 0, costTally);
-          int averageCostPerIce = ourCredsLessModifications / allUnknownIce.Count;
-          int averageAdvancementPerIce = sidecosts / allUnknownIce.Count;
+          int corpCredsLessModifications = Math.Clamp(corpCreds - iceCostModifier, 0, costTally);
+          int averageCostPerIce = corpCredsLessModifications / allUnknownIce.Count;
+          int averageAdvancementPerIce = advancementTally / allUnknownIce.Count;
           // This is a heuristic break cost per unknown ice. For example, an average cost of 3 and
           // an average advancement of 1 give ceil(0.6 × (3 + 1.8 + 1)) = ceil(3.48) = 4.
           int breakWidth = (int)Math.Ceiling(0.6 * (averageCostPerIce + 1.8 * averageAdvancementPerIce + 1));
@@ -1458,7 +1458,7 @@ namespace Netrunner.Ai {
           bool concerningSubtype = false;
           // If the Corp cannot pay to rez anything, the unknown ice is treated as free to pass.
           // breakWidth is set to 0 and no subtype is flagged.
-          if (ourCredsLessModifications > 0) {
+          if (corpCredsLessModifications > 0) {
             concerningBarrier = subtypes.Contains(Subtype.Barrier);
             concerningCodGate = subtypes.Contains(Subtype.CodeGate);
             concerningSentry = subtypes.Contains(Subtype.Sentry);
@@ -1799,17 +1799,17 @@ namespace Netrunner.Ai {
                 boostsStrength = Regex.IsMatch(chosenAbility.DescriptionString, @"\+\d+ strength");
                 lowersStrength = Regex.IsMatch(chosenAbility.DescriptionString, @"\-\d+ strength");
               }
-              bool allSubsBroken = gameState.HACK_GetTimingEngine().GetBrokenSubroutines().Any(isBroken => isBroken);
+              bool anySubBroken = gameState.HACK_GetTimingEngine().GetBrokenSubroutines().Any(isBroken => isBroken);
               // Strength changes are pruned once the breaker already meets the ice's strength, or
               // once any subroutine is broken.
               if (boostsStrength || lowersStrength) {
-                if (allSubsBroken || breakerCard.GetFinalStrength() >= ice.GetFinalStrength()) {
+                if (anySubBroken || breakerCard.GetFinalStrength() >= ice.GetFinalStrength()) {
                   return false;
                 }
               }
               // Before any subroutine is broken, a different card's earlier strength boost in this
               // encounter rules this activation out, so boosting two breakers is not explored.
-              if (!allSubsBroken) {
+              if (!anySubBroken) {
                 var reverseTurnHistory = gameState.TurnHistory.OfType<HistoricalRecord>();
                 reverseTurnHistory.Reverse();
                 foreach (HistoricalRecord record in reverseTurnHistory) {
@@ -2016,34 +2016,34 @@ namespace Netrunner.Ai {
               else {
                 // Only the first HQ card's type probabilities are read, and 4 times its agenda
                 // probability becomes the potential.
-                var hqInstanceIdToProbability = mAiKnowledgeStream.GetCardTypeProbabilities(mGameState.HQ.Hand[0]);
-                if (hqInstanceIdToProbability.ContainsKey(CardType.Agenda)) {
-                  thisServerPotential = 4 * hqInstanceIdToProbability[CardType.Agenda];
+                var hqCardTypeToProbability = mAiKnowledgeStream.GetCardTypeProbabilities(mGameState.HQ.Hand[0]);
+                if (hqCardTypeToProbability.ContainsKey(CardType.Agenda)) {
+                  thisServerPotential = 4 * hqCardTypeToProbability[CardType.Agenda];
                 }
               }
             }
           }
           else if (serverToCheck is RemoteServer serverR) {
             List<double> cardValues = new List<double>();
-            var possibleCardTypes = new List<CardInstance>();
+            var possibleCards = new List<CardInstance>();
             foreach (CardInstance ci in serverR.Root) {
               // The potential is the mean value over the distinct non-upgrade identities the root
               // cards could be. Assets are scored by hostility or by credit value. When no agenda
               // is possible, reaching the server counts only if the card is trashed.
               foreach (CardInstance pc in mAiKnowledgeStream.GetPossibleCards(ci, mGameState).Keys) {
-                if (pc.Info.Type != CardType.Upgrade && !possibleCardTypes.Contains(pc)) {
-                  possibleCardTypes.Add(pc);
+                if (pc.Info.Type != CardType.Upgrade && !possibleCards.Contains(pc)) {
+                  possibleCards.Add(pc);
                 }
               }
             }
-            if (possibleCardTypes.Count > 0) {
-              foreach (CardInstance ci in possibleCardTypes) {
+            if (possibleCards.Count > 0) {
+              foreach (CardInstance ci in possibleCards) {
                 double expectedAccessValue = 0;
                 if (ci.Info.Type == CardType.Agenda) {
                   expectedAccessValue = ci.GetFinalAgendaPoints() + 1;
                 }
                 else if (ci.Info.Type == CardType.Asset) {
-                  if (!possibleCardTypes.Any(c => c.Info.Type == CardType.Agenda)) {
+                  if (!possibleCards.Any(c => c.Info.Type == CardType.Agenda)) {
                     requiredFinalActionType = PlayerActionType.BasicAccessTrash;
                   }
                   if (ci.GetFinalSubtypes().Contains(Subtype.Hostile)) {
