@@ -222,8 +222,7 @@ namespace Netrunner.Ai {
 
       List<int> cardIdsInHandWorthKeeping = mCardStrategyHints.RunnerCachedCardsInHandWorthKeeping.Select(cihwk => cihwk.InstanceID).ToList();
 
-      int x = mCardStrategyHints.RunnerCachedCardsInHandWorthKeeping.Count;
-      Log($"{x} [{string.Join(", ", mCardStrategyHints.RunnerCachedCardsInHandWorthKeeping)}]");
+      Log($"{mCardStrategyHints.RunnerCachedCardsInHandWorthKeeping.Count} [{string.Join(", ", mCardStrategyHints.RunnerCachedCardsInHandWorthKeeping)}]");
 
       mLogicContext = "Checking trigger or pass priority (card hint)";
       if (actionTypesExceptWasteful.Count == 2 && actionTypesExceptWasteful.Contains(PlayerActionType.SelectTrigger) && actionTypesExceptWasteful.Contains(PlayerActionType.PassPriority)) {
@@ -454,8 +453,7 @@ namespace Netrunner.Ai {
               Log($"Clearing any existing cached path for {bestServerToRun}");
               mCardStrategyHints.RunnerPathCache.Remove(bestServerToRun.InstanceID);
               mCardStrategyHints.ExpiredRunnerPathCaches.RemoveAll(instanceId => instanceId == bestServerToRun.InstanceID);
-              RunPath assistRp = PredictAndCalculateRun(bestServerToRun, bestAssist, new RunCalculatorFlags(allowJackOut: false, allowDamage: mCardStrategyHints.RunnerCachedCardsInHandWorthKeeping.Count == 0, allowPreventSteal: false, allowPreventTrash: false), mCardStrategyHints.ServerList[bestServerToRun].RequiredFinalActionType);
-              assistedRP = assistRp;
+              assistedRP = PredictAndCalculateRun(bestServerToRun, bestAssist, new RunCalculatorFlags(allowJackOut: false, allowDamage: mCardStrategyHints.RunnerCachedCardsInHandWorthKeeping.Count == 0, allowPreventSteal: false, allowPreventTrash: false), mCardStrategyHints.ServerList[bestServerToRun].RequiredFinalActionType);
               if (assistedRP.MCSTNodes.Count > 0) {
                 assistedRunPathValue = assistedRP.MCSTNodes[^1].Value;
               }
@@ -599,8 +597,7 @@ namespace Netrunner.Ai {
             // On a tie with basic draw, an install is still preferred, presumably for its lasting
             // effect.
             if (bestDrawEconomy.Value > basicDrawBenefit || (bestDrawEconomy.Action.Type == PlayerActionType.InstallRunner && bestDrawEconomy.Value == basicDrawBenefit)) {
-              AvailableActionModel bestAction = bestDrawEconomy.Action;
-              rankedResponses.Add(new AvailableActionsResponse { ChosenAction = bestAction });
+              rankedResponses.Add(new AvailableActionsResponse { ChosenAction = bestDrawEconomy.Action });
             }
           }
 
@@ -939,8 +936,7 @@ namespace Netrunner.Ai {
           legalCards = legalCards.Where(ci => scnr.ProhibitedCardNames == null || !scnr.ProhibitedCardNames.Contains(ci.Title));
         }
         List<string> legalCardNames = legalCards.Select(ci => ci.Title).Distinct().ToList();
-        string name = legalCardNames.RandomEntry();
-        return new SelectCardNameResponse { Name = name };
+        return new SelectCardNameResponse { Name = legalCardNames.RandomEntry() };
       }
 
       throw new Exception($"Didn't handle {req}");
@@ -1348,8 +1344,7 @@ namespace Netrunner.Ai {
         // per-card modifiers below count.
         if (!cardsPossiblyAccessed.Any(c => !cardStrategyHints.IsCardKnownToRunner(c))) {
           if (!cardsPossiblyAccessed.Any(c => c.Info.Type == CardType.Agenda)) {
-            int cost = cardStrategyHints.GetMaxTrashCreditCostThatCouldBeAccessed(session.GameState, server);
-            requiredExtraCreditsAtBreach = cost;
+            requiredExtraCreditsAtBreach = cardStrategyHints.GetMaxTrashCreditCostThatCouldBeAccessed(session.GameState, server);
           }
         }
 
