@@ -829,11 +829,11 @@ namespace Netrunner.Ai {
         return new JackOutOrContinueDecisionResponse { Choice = JackOutDecision.Continue };
       }
 
-      if (req is NumericDecisionRequest adrq) {
+      if (req is NumericDecisionRequest ndr) {
         if (rulesStateMachine is ExecutionContext context) {
           AbilityInvocationData? abilityInvocationData = context.AbilityActivation?.Data;
           if (abilityInvocationData != null) {
-            int choice = mCardStrategyHints.GetBestCardAbilityNumericChoice(mGameState, abilityInvocationData, adrq.Minimum, adrq.Maximum, adrq.MaxRunnerLinkIfTracing);
+            int choice = mCardStrategyHints.GetBestCardAbilityNumericChoice(mGameState, abilityInvocationData, ndr.Minimum, ndr.Maximum, ndr.MaxRunnerLinkIfTracing);
             if (choice > -1) {
               Log("Choosing based on card hint");
               return new NumericDecisionResponse { Value = choice };
@@ -842,8 +842,8 @@ namespace Netrunner.Ai {
         }
 
         if (mGameState.TraceState == TraceState.RunnerDeclare) {
-          Log($"Deciding trace spend up to a maximum of {adrq.Maximum} (Strength: {mGameState.TraceBaseStrength + mGameState.TraceCorpBoost}, Link: {mGameState.GetTotalBaseLink()})");
-          if (adrq.Minimum != 0) {
+          Log($"Deciding trace spend up to a maximum of {ndr.Maximum} (Strength: {mGameState.TraceBaseStrength + mGameState.TraceCorpBoost}, Link: {mGameState.GetTotalBaseLink()})");
+          if (ndr.Minimum != 0) {
             throw new NotImplementedException("Need to handle zero minimum Runner trace spend");
           }
           // This is the amount needed to match the trace. Small gaps of 2 or less are paid. Larger
@@ -851,7 +851,7 @@ namespace Netrunner.Ai {
           // session, played forward by passing, ends with a Corp win.
           int traceOverage = mGameState.TraceBaseStrength + mGameState.TraceCorpBoost - mGameState.GetTotalBaseLink();
           if (traceOverage > 0) {
-            if (traceOverage > adrq.Maximum) {
+            if (traceOverage > ndr.Maximum) {
               Log("Even spending max credits still wouldn't prevent trace success, might as well save the credits");
               return new NumericDecisionResponse { Value = 0 };
             }
@@ -884,7 +884,7 @@ namespace Netrunner.Ai {
         }
 
         Log("NumericDecisionRequest unhandled, choosing at random");
-        return new NumericDecisionResponse { Value = CapriceRandomExtensions.mRng.Next(adrq.Minimum, adrq.Maximum + 1) };
+        return new NumericDecisionResponse { Value = CapriceRandomExtensions.mRng.Next(ndr.Minimum, ndr.Maximum + 1) };
       }
 
       if (req is SelectServerRequest selectServerRequest) {
