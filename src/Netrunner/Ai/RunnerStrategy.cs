@@ -123,23 +123,23 @@ namespace Netrunner.Ai {
     /// first card of each title is kept.
     /// </summary>
     private List<CardInstance> GetCardsWorthKeeping(List<CardInstance> cards) {
-      var remainingConsoles = new List<Subtype>() { Subtype.Console, Subtype.Fracter, Subtype.Decoder, Subtype.Killer };
+      var subtypesNotYetAvailable = new List<Subtype>() { Subtype.Console, Subtype.Fracter, Subtype.Decoder, Subtype.Killer };
 
-      List<CardInstance> existingConsoles =
+      List<CardInstance> availableCards =
         mGameState.GetInstalledRunnerCards()
         .Concat(mCardStrategyHints.GetCardsThatCouldBeProvidedOnDemand(mGameState))
         .ToList();
-      foreach (CardInstance card in existingConsoles) {
+      foreach (CardInstance card in availableCards) {
         List<Subtype> cardSubtypes = card.GetFinalSubtypes();
         // Iterates backwards, so RemoveAt does not skip the next element.
-        for (int i = remainingConsoles.Count - 1; i > -1; i--) {
-          if (cardSubtypes.Contains(remainingConsoles[i])) {
-            remainingConsoles.RemoveAt(i);
+        for (int i = subtypesNotYetAvailable.Count - 1; i > -1; i--) {
+          if (cardSubtypes.Contains(subtypesNotYetAvailable[i])) {
+            subtypesNotYetAvailable.RemoveAt(i);
           }
         }
       }
 
-      int inHandCompatibilityNormal = CardStrategyHints.GetEssentialBreakerSubtypesNotInGripOrExclusions(mGameState, existingConsoles, null).Count;
+      int essentialBreakerSubtypesMissing = CardStrategyHints.GetEssentialBreakerSubtypesNotInGripOrExclusions(mGameState, availableCards, null).Count;
 
       List<CardInstance> cardsWorthKeeping = new List<CardInstance>();
       foreach (CardInstance card in cards) {
@@ -148,10 +148,10 @@ namespace Netrunner.Ai {
           cardWorthKeeping = mCardStrategyHints.IsCardUsefulFor(mGameState, card, CardStrategyHints.For.WorthKeeping);
 
           List<Subtype> subtypes = card.GetFinalSubtypes();
-          if (remainingConsoles.Any(a => subtypes.Contains(a))) {
+          if (subtypesNotYetAvailable.Any(a => subtypes.Contains(a))) {
             cardWorthKeeping = true;
           }
-          if (inHandCompatibilityNormal > 0) {
+          if (essentialBreakerSubtypesMissing > 0) {
             if (subtypes.Contains(Subtype.AI) || subtypes.Contains(Subtype.Trojan)) {
               cardWorthKeeping = true;
             }
@@ -222,8 +222,7 @@ namespace Netrunner.Ai {
 
       List<int> cardIdsInHandWorthKeeping = mCardStrategyHints.RunnerCachedCardsInHandWorthKeeping.Select(cihwk => cihwk.InstanceID).ToList();
 
-      int x = mCardStrategyHints.RunnerCachedCardsInHandWorthKeeping.Count;
-      Log($"{x} [{string.Join(", ", mCardStrategyHints.RunnerCachedCardsInHandWorthKeeping)}]");
+      Log($"{mCardStrategyHints.RunnerCachedCardsInHandWorthKeeping.Count} [{string.Join(", ", mCardStrategyHints.RunnerCachedCardsInHandWorthKeeping)}]");
 
       mLogicContext = "Checking trigger or pass priority (card hint)";
       if (actionTypesExceptWasteful.Count == 2 && actionTypesExceptWasteful.Contains(PlayerActionType.SelectTrigger) && actionTypesExceptWasteful.Contains(PlayerActionType.PassPriority)) {
@@ -382,7 +381,7 @@ namespace Netrunner.Ai {
             bestServerPathValue = rp.MCSTNodes[^1].Value;
           }
 
-          RunPath unassistedRP = new(mGameState);
+          RunPath assistedRP = new(mGameState);
           double assistedRunPathValue = 0;
           AvailableActionModel? bestAssist = null;
 
@@ -454,10 +453,9 @@ namespace Netrunner.Ai {
               Log($"Clearing any existing cached path for {bestServerToRun}");
               mCardStrategyHints.RunnerPathCache.Remove(bestServerToRun.InstanceID);
               mCardStrategyHints.ExpiredRunnerPathCaches.RemoveAll(instanceId => instanceId == bestServerToRun.InstanceID);
-              RunPath assistRp = PredictAndCalculateRun(bestServerToRun, bestAssist, new RunCalculatorFlags(allowJackOut: false, allowDamage: mCardStrategyHints.RunnerCachedCardsInHandWorthKeeping.Count == 0, allowPreventSteal: false, allowPreventTrash: false), mCardStrategyHints.ServerList[bestServerToRun].RequiredFinalActionType);
-              unassistedRP = assistRp;
-              if (unassistedRP.MCSTNodes.Count > 0) {
-                assistedRunPathValue = unassistedRP.MCSTNodes[^1].Value;
+              assistedRP = PredictAndCalculateRun(bestServerToRun, bestAssist, new RunCalculatorFlags(allowJackOut: false, allowDamage: mCardStrategyHints.RunnerCachedCardsInHandWorthKeeping.Count == 0, allowPreventSteal: false, allowPreventTrash: false), mCardStrategyHints.ServerList[bestServerToRun].RequiredFinalActionType);
+              if (assistedRP.MCSTNodes.Count > 0) {
+                assistedRunPathValue = assistedRP.MCSTNodes[^1].Value;
               }
             }
           }
@@ -468,7 +466,7 @@ namespace Netrunner.Ai {
           }
           else if (assistedRunPathValue > bestServerPathValue * 1.1) {
             mCardStrategyHints.ServerList[bestServerToRun].BestAction = bestAssist!;
-            cachedRunPathToAdopt = unassistedRP;
+            cachedRunPathToAdopt = assistedRP;
           }
           else {
             mCardStrategyHints.RunnerPathCache[bestServerToRun.InstanceID] = rp;
@@ -599,8 +597,7 @@ namespace Netrunner.Ai {
             // On a tie with basic draw, an install is still preferred, presumably for its lasting
             // effect.
             if (bestDrawEconomy.Value > basicDrawBenefit || (bestDrawEconomy.Action.Type == PlayerActionType.InstallRunner && bestDrawEconomy.Value == basicDrawBenefit)) {
-              AvailableActionModel bestAction = bestDrawEconomy.Action;
-              rankedResponses.Add(new AvailableActionsResponse { ChosenAction = bestAction });
+              rankedResponses.Add(new AvailableActionsResponse { ChosenAction = bestDrawEconomy.Action });
             }
           }
 
@@ -832,11 +829,11 @@ namespace Netrunner.Ai {
         return new JackOutOrContinueDecisionResponse { Choice = JackOutDecision.Continue };
       }
 
-      if (req is NumericDecisionRequest adrq) {
+      if (req is NumericDecisionRequest ndr) {
         if (rulesStateMachine is ExecutionContext context) {
           AbilityInvocationData? abilityInvocationData = context.AbilityActivation?.Data;
           if (abilityInvocationData != null) {
-            int choice = mCardStrategyHints.GetBestCardAbilityNumericChoice(mGameState, abilityInvocationData, adrq.Minimum, adrq.Maximum, adrq.MaxRunnerLinkIfTracing);
+            int choice = mCardStrategyHints.GetBestCardAbilityNumericChoice(mGameState, abilityInvocationData, ndr.Minimum, ndr.Maximum, ndr.MaxRunnerLinkIfTracing);
             if (choice > -1) {
               Log("Choosing based on card hint");
               return new NumericDecisionResponse { Value = choice };
@@ -845,8 +842,8 @@ namespace Netrunner.Ai {
         }
 
         if (mGameState.TraceState == TraceState.RunnerDeclare) {
-          Log($"Deciding trace spend up to a maximum of {adrq.Maximum} (Strength: {mGameState.TraceBaseStrength + mGameState.TraceCorpBoost}, Link: {mGameState.GetTotalBaseLink()})");
-          if (adrq.Minimum != 0) {
+          Log($"Deciding trace spend up to a maximum of {ndr.Maximum} (Strength: {mGameState.TraceBaseStrength + mGameState.TraceCorpBoost}, Link: {mGameState.GetTotalBaseLink()})");
+          if (ndr.Minimum != 0) {
             throw new NotImplementedException("Need to handle zero minimum Runner trace spend");
           }
           // This is the amount needed to match the trace. Small gaps of 2 or less are paid. Larger
@@ -854,7 +851,7 @@ namespace Netrunner.Ai {
           // session, played forward by passing, ends with a Corp win.
           int traceOverage = mGameState.TraceBaseStrength + mGameState.TraceCorpBoost - mGameState.GetTotalBaseLink();
           if (traceOverage > 0) {
-            if (traceOverage > adrq.Maximum) {
+            if (traceOverage > ndr.Maximum) {
               Log("Even spending max credits still wouldn't prevent trace success, might as well save the credits");
               return new NumericDecisionResponse { Value = 0 };
             }
@@ -887,7 +884,7 @@ namespace Netrunner.Ai {
         }
 
         Log("NumericDecisionRequest unhandled, choosing at random");
-        return new NumericDecisionResponse { Value = CapriceRandomExtensions.mRng.Next(adrq.Minimum, adrq.Maximum + 1) };
+        return new NumericDecisionResponse { Value = CapriceRandomExtensions.mRng.Next(ndr.Minimum, ndr.Maximum + 1) };
       }
 
       if (req is SelectServerRequest selectServerRequest) {
@@ -939,8 +936,7 @@ namespace Netrunner.Ai {
           legalCards = legalCards.Where(ci => scnr.ProhibitedCardNames == null || !scnr.ProhibitedCardNames.Contains(ci.Title));
         }
         List<string> legalCardNames = legalCards.Select(ci => ci.Title).Distinct().ToList();
-        string name = legalCardNames.RandomEntry();
-        return new SelectCardNameResponse { Name = name };
+        return new SelectCardNameResponse { Name = legalCardNames.RandomEntry() };
       }
 
       throw new Exception($"Didn't handle {req}");
@@ -1348,8 +1344,7 @@ namespace Netrunner.Ai {
         // per-card modifiers below count.
         if (!cardsPossiblyAccessed.Any(c => !cardStrategyHints.IsCardKnownToRunner(c))) {
           if (!cardsPossiblyAccessed.Any(c => c.Info.Type == CardType.Agenda)) {
-            int cost = cardStrategyHints.GetMaxTrashCreditCostThatCouldBeAccessed(session.GameState, server);
-            requiredExtraCreditsAtBreach = cost;
+            requiredExtraCreditsAtBreach = cardStrategyHints.GetMaxTrashCreditCostThatCouldBeAccessed(session.GameState, server);
           }
         }
 
@@ -1418,7 +1413,7 @@ namespace Netrunner.Ai {
           debugMessage += $"Corp has got {corpCreds} cred{(iceCostModifier != 0 ? " and total rez cost is modified by " + iceCostModifier : "")}. ";
           List<Subtype> subtypes = new List<Subtype>();
           int costTally = 0;
-          int sidecosts = 0;
+          int advancementTally = 0;
           foreach (CardInstance cc in allUnknownIce) {
             var costsForIce = new List<int>();
 
@@ -1437,16 +1432,16 @@ namespace Netrunner.Ai {
               costsForIce.Sort();
               costTally += costsForIce[costsForIce.Count / 2];
             }
-            sidecosts += cc.AdvancementTokens;
+            advancementTally += cc.AdvancementTokens;
           }
 
           // This is the rez money the Corp can actually bring to bear, capped by the tallied costs
           // and never negative. It is split evenly across the unknown ice. For example, with 12
           // credits, 0 modifier and a tally of 9, the result is 9; split over 3 ice, that is 3
           // each.
-          int ourCredsLessModifications = Math.Clamp(corpCreds - iceCostModifier, 0, costTally);
-          int averageCostPerIce = ourCredsLessModifications / allUnknownIce.Count;
-          int averageAdvancementPerIce = sidecosts / allUnknownIce.Count;
+          int corpCredsLessModifications = Math.Clamp(corpCreds - iceCostModifier, 0, costTally);
+          int averageCostPerIce = corpCredsLessModifications / allUnknownIce.Count;
+          int averageAdvancementPerIce = advancementTally / allUnknownIce.Count;
           // This is a heuristic break cost per unknown ice. For example, an average cost of 3 and
           // an average advancement of 1 give ceil(0.6 × (3 + 1.8 + 1)) = ceil(3.48) = 4.
           int breakWidth = (int)Math.Ceiling(0.6 * (averageCostPerIce + 1.8 * averageAdvancementPerIce + 1));
@@ -1458,7 +1453,7 @@ namespace Netrunner.Ai {
           bool concerningSubtype = false;
           // If the Corp cannot pay to rez anything, the unknown ice is treated as free to pass.
           // breakWidth is set to 0 and no subtype is flagged.
-          if (ourCredsLessModifications > 0) {
+          if (corpCredsLessModifications > 0) {
             concerningBarrier = subtypes.Contains(Subtype.Barrier);
             concerningCodGate = subtypes.Contains(Subtype.CodeGate);
             concerningSentry = subtypes.Contains(Subtype.Sentry);
@@ -1799,17 +1794,17 @@ namespace Netrunner.Ai {
                 boostsStrength = Regex.IsMatch(chosenAbility.DescriptionString, @"\+\d+ strength");
                 lowersStrength = Regex.IsMatch(chosenAbility.DescriptionString, @"\-\d+ strength");
               }
-              bool allSubsBroken = gameState.HACK_GetTimingEngine().GetBrokenSubroutines().Any(isBroken => isBroken);
+              bool anySubBroken = gameState.HACK_GetTimingEngine().GetBrokenSubroutines().Any(isBroken => isBroken);
               // Strength changes are pruned once the breaker already meets the ice's strength, or
               // once any subroutine is broken.
               if (boostsStrength || lowersStrength) {
-                if (allSubsBroken || breakerCard.GetFinalStrength() >= ice.GetFinalStrength()) {
+                if (anySubBroken || breakerCard.GetFinalStrength() >= ice.GetFinalStrength()) {
                   return false;
                 }
               }
               // Before any subroutine is broken, a different card's earlier strength boost in this
               // encounter rules this activation out, so boosting two breakers is not explored.
-              if (!allSubsBroken) {
+              if (!anySubBroken) {
                 var reverseTurnHistory = gameState.TurnHistory.OfType<HistoricalRecord>();
                 reverseTurnHistory.Reverse();
                 foreach (HistoricalRecord record in reverseTurnHistory) {
@@ -2016,34 +2011,34 @@ namespace Netrunner.Ai {
               else {
                 // Only the first HQ card's type probabilities are read, and 4 times its agenda
                 // probability becomes the potential.
-                var hqInstanceIdToProbability = mAiKnowledgeStream.GetCardTypeProbabilities(mGameState.HQ.Hand[0]);
-                if (hqInstanceIdToProbability.ContainsKey(CardType.Agenda)) {
-                  thisServerPotential = 4 * hqInstanceIdToProbability[CardType.Agenda];
+                var hqCardTypeToProbability = mAiKnowledgeStream.GetCardTypeProbabilities(mGameState.HQ.Hand[0]);
+                if (hqCardTypeToProbability.ContainsKey(CardType.Agenda)) {
+                  thisServerPotential = 4 * hqCardTypeToProbability[CardType.Agenda];
                 }
               }
             }
           }
           else if (serverToCheck is RemoteServer serverR) {
             List<double> cardValues = new List<double>();
-            var possibleCardTypes = new List<CardInstance>();
+            var possibleCards = new List<CardInstance>();
             foreach (CardInstance ci in serverR.Root) {
               // The potential is the mean value over the distinct non-upgrade identities the root
               // cards could be. Assets are scored by hostility or by credit value. When no agenda
               // is possible, reaching the server counts only if the card is trashed.
               foreach (CardInstance pc in mAiKnowledgeStream.GetPossibleCards(ci, mGameState).Keys) {
-                if (pc.Info.Type != CardType.Upgrade && !possibleCardTypes.Contains(pc)) {
-                  possibleCardTypes.Add(pc);
+                if (pc.Info.Type != CardType.Upgrade && !possibleCards.Contains(pc)) {
+                  possibleCards.Add(pc);
                 }
               }
             }
-            if (possibleCardTypes.Count > 0) {
-              foreach (CardInstance ci in possibleCardTypes) {
+            if (possibleCards.Count > 0) {
+              foreach (CardInstance ci in possibleCards) {
                 double expectedAccessValue = 0;
                 if (ci.Info.Type == CardType.Agenda) {
                   expectedAccessValue = ci.GetFinalAgendaPoints() + 1;
                 }
                 else if (ci.Info.Type == CardType.Asset) {
-                  if (!possibleCardTypes.Any(c => c.Info.Type == CardType.Agenda)) {
+                  if (!possibleCards.Any(c => c.Info.Type == CardType.Agenda)) {
                     requiredFinalActionType = PlayerActionType.BasicAccessTrash;
                   }
                   if (ci.GetFinalSubtypes().Contains(Subtype.Hostile)) {
