@@ -128,11 +128,11 @@ namespace Netrunner.Ai
 
             var uniqueTypes = econOptions.Select(action => action.Type).Distinct().ToList();
 
-            var drawAction = mCardStrategyHints.GetBestCreditEconomyActionOrNull(mGameState, econOptions);
-            if(drawAction != null)
+            var creditAction = mCardStrategyHints.GetBestCreditEconomyActionOrNull(mGameState, econOptions);
+            if(creditAction != null)
             {
-                Log(drawAction.GetAvailableActionString(mGameState) + " might be good credit economy");
-                return drawAction;
+                Log(creditAction.GetAvailableActionString(mGameState) + " might be good credit economy");
+                return creditAction;
             }
 
             // A non-negative value means the hand is at or below its maximum size, so drawing does
@@ -408,8 +408,8 @@ namespace Netrunner.Ai
                 }
 
                 mLogicContext = "Checking for ability to activate";
-                var uniqueActivateOptions = legalOptions.Where(lo => lo.Type == PlayerActionType.Activate);
-                foreach (var option in uniqueActivateOptions)
+                var activateOptions = legalOptions.Where(lo => lo.Type == PlayerActionType.Activate);
+                foreach (var option in activateOptions)
                 {
                     if (!mCardStrategyHints.IsActionExcluded(mGameState, legalOptions, option, new List<CardStrategyHints.For>()))
                     {
@@ -607,9 +607,9 @@ namespace Netrunner.Ai
                         // Only the installed agenda or hostile card closest to its advancement
                         // limit may be advanced, so the search does not spread tokens across
                         // several cards.
-                        int? approachedCardsId = actions.Where(aam => aam.Type == PlayerActionType.Advance && aam.Card1Id != -1).Select(aam => gameState.GetInstanceFromId(aam.Card1Id)).Where(c => (c.Info.Type == CardType.Agenda || c.GetFinalSubtypes().Contains(Subtype.Hostile)) && GetAdvancementStillRequired(c) > 0).OrderBy(c => GetAdvancementStillRequired(c)).FirstOrDefault()?.InstanceID;
+                        int? closestToLimitCardId = actions.Where(aam => aam.Type == PlayerActionType.Advance && aam.Card1Id != -1).Select(aam => gameState.GetInstanceFromId(aam.Card1Id)).Where(c => (c.Info.Type == CardType.Agenda || c.GetFinalSubtypes().Contains(Subtype.Hostile)) && GetAdvancementStillRequired(c) > 0).OrderBy(c => GetAdvancementStillRequired(c)).FirstOrDefault()?.InstanceID;
 
-                        return approvedId == approachedCardsId;
+                        return approvedId == closestToLimitCardId;
                     }
                     if (action.Type == PlayerActionType.Activate)
                     {
@@ -706,9 +706,9 @@ namespace Netrunner.Ai
                 var run = searchTree.GetBestActions(mGameState.HACK_GetGameSession());
                 if (run.MCSTNodes.Count > 0)
                 {
-                    var menu = run.MCSTNodes;
+                    var nodes = run.MCSTNodes;
                     // The search result is used only if the last node reached a success state.
-                    if (menu[menu.Count - 1].Succeeded)
+                    if (nodes[nodes.Count - 1].Succeeded)
                     {
                         Log("Best action for score/trash/kill combo this turn is " + MonteCarloSearchTree.GetResponseAsString(run.MCSTNodes[0].Response, mGameState.HACK_GetGameSession(), run.MCSTNodes[0].DecidingPlayer));
                         return run.MCSTNodes[0].Response;
@@ -721,14 +721,14 @@ namespace Netrunner.Ai
                 mLogicContext = "Considering purge action";
                 if (uniqueTypes.Contains(PlayerActionType.Purge))
                 {
-                    int maxSuccesses = 10;
-                    int minSuccesses = 2;
+                    int maxVirusThreshold = 10;
+                    int minVirusThreshold = 2;
                     foreach (CardInstance card in mGameState.GetInstalledRunnerCards())
                     {
                         // The threshold is random in the range 2 to 10 inclusive, so a card's
                         // virus count triggers a purge with varying likelihood.
-                        int successes = CapriceRandomExtensions.RandomInclusive(minSuccesses, maxSuccesses);
-                        if (card.VirusCounters > successes)
+                        int virusThreshold = CapriceRandomExtensions.RandomInclusive(minVirusThreshold, maxVirusThreshold);
+                        if (card.VirusCounters > virusThreshold)
                         {
                             return new AvailableActionsResponse() { ChosenAction = legalOptions.First(option => option.Type == PlayerActionType.Purge) };
                         }
@@ -1011,8 +1011,8 @@ namespace Netrunner.Ai
                         var session = mGameState.HACK_GetGameSession().CreateCopy();
                         // The copied state should also be in the same state, we can assume all the submitted responses took
                         session.SubmitResponse(new NumericDecisionResponse { Value = needed });
-                        NumericDecisionRequest nr2 = session.GetCurrentRequest() as NumericDecisionRequest;
-                        session.SubmitResponse(new NumericDecisionResponse { Value = nr2.Maximum }); ;
+                        NumericDecisionRequest runnerTraceRequest = session.GetCurrentRequest() as NumericDecisionRequest;
+                        session.SubmitResponse(new NumericDecisionResponse { Value = runnerTraceRequest.Maximum }); ;
 
                         while(session.GetCurrentRequest() is AvailableActionsRequest actionsRequest && actionsRequest.Actions.Any(a => a.Type == PlayerActionType.PassPriority))
                         {
@@ -1082,8 +1082,8 @@ namespace Netrunner.Ai
                         numberToUse -= amountToUse;
                     } else
                     {
-                        CreditSource source2 = cssRequest.LegalSources.FirstOrDefault(src => src.Type == CreditSourceType.Pool);
-                        int amountToUse = Math.Min(numberToUse, source2.Amount);
+                        CreditSource poolSource = cssRequest.LegalSources.FirstOrDefault(src => src.Type == CreditSourceType.Pool);
+                        int amountToUse = Math.Min(numberToUse, poolSource.Amount);
                         CreditSource newSource = new CreditSource();
                         newSource.Amount = amountToUse;
                         newSource.Type = CreditSourceType.Pool;
@@ -1171,9 +1171,9 @@ namespace Netrunner.Ai
             if (response is AvailableActionsResponse actionsResponse)
             {
                 AvailableActionsResponse originalResponse = actionsResponse;
-                if(req is AvailableActionsRequest oppRequest)
+                if(req is AvailableActionsRequest actionsRequest)
                 {
-                    List<AvailableActionModel> oppNow = oppRequest.Actions.Where(aam => aam.Type != PlayerActionType.Wish).ToList();
+                    List<AvailableActionModel> legalOptions = actionsRequest.Actions.Where(aam => aam.Type != PlayerActionType.Wish).ToList();
                     prettyResponse = actionsResponse.ChosenAction.GetAvailableActionString(mGameState);
 
                     // The chosen install or play is offered to a hint that may put a different
@@ -1181,7 +1181,7 @@ namespace Netrunner.Ai
                     // replacement.
                     if (actionsResponse.ChosenAction.Type == PlayerActionType.InstallCorp)
                     {
-                        var alternativeAM = mCardStrategyHints.GetBestActionInsteadOfInstall(mGameState, oppNow, new List<AvailableActionModel> { originalResponse.ChosenAction });
+                        var alternativeAM = mCardStrategyHints.GetBestActionInsteadOfInstall(mGameState, legalOptions, new List<AvailableActionModel> { originalResponse.ChosenAction });
                         if (alternativeAM != null)
                         {
                             actionsResponse = new AvailableActionsResponse() { ChosenAction = alternativeAM };
@@ -1189,7 +1189,7 @@ namespace Netrunner.Ai
                     }
                     if(actionsResponse.ChosenAction.Type == PlayerActionType.PlayEventOrOp)
                     {
-                        var alternativeAM = mCardStrategyHints.GetBestActionInsteadOfPlay(mGameState, oppNow, new List<AvailableActionModel> { actionsResponse.ChosenAction });
+                        var alternativeAM = mCardStrategyHints.GetBestActionInsteadOfPlay(mGameState, legalOptions, new List<AvailableActionModel> { actionsResponse.ChosenAction });
                         if (alternativeAM != null)
                         {
                             actionsResponse = new AvailableActionsResponse() { ChosenAction = alternativeAM };
@@ -1224,15 +1224,15 @@ namespace Netrunner.Ai
             {
                 prettyResponse = "Choose " + numericResponse.Value;
             }
-            else if (response is SelectSubroutinesResponse subRequest && req is SelectSubroutinesRequest subRequest2)
+            else if (response is SelectSubroutinesResponse subroutinesResponse && req is SelectSubroutinesRequest subroutinesRequest)
             {
                 List<string> prettySubs = new List<string>();
-                for (int i = 0; i < subRequest.ChosenIndices.Count; i++)
+                for (int i = 0; i < subroutinesResponse.ChosenIndices.Count; i++)
                 {
                     // ChosenCards and ChosenIndices are read as parallel lists, so entry i picks
                     // subroutine ChosenIndices[i] on card ChosenCards[i].
-                    CardInstance card = mGameState.GetInstanceFromId(subRequest.ChosenCards[i]);
-                    prettySubs.Add(card.GetFinalSubroutineTextList()[subRequest.ChosenIndices[i]] + " on " + card.Info.Title);
+                    CardInstance card = mGameState.GetInstanceFromId(subroutinesResponse.ChosenCards[i]);
+                    prettySubs.Add(card.GetFinalSubroutineTextList()[subroutinesResponse.ChosenIndices[i]] + " on " + card.Info.Title);
                 }
                 prettyResponse = "Choose " + String.Join(", ", prettySubs);
             }
