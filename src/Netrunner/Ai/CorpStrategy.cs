@@ -16,7 +16,7 @@ namespace Netrunner.Ai
         private readonly List<string> mRecentLog;
         private readonly AiKnowledgeStream mAiKnowledgeStream;
         private string mLogicContext;
-        private readonly Action<int, float> ProgressFunc;
+        private readonly Action<int, float> mProgressFunc;
 
         public DecisionResponse LastResponse;
         public List<AvailableActionModel> ActionQueue;
@@ -67,7 +67,7 @@ namespace Netrunner.Ai
             mArchivedLog = new List<List<string>>();
             mRecentLog = new List<string>();
             mLogicContext = "";
-            ProgressFunc = onAiProgress;
+            mProgressFunc = onAiProgress;
             ActionQueue = new List<AvailableActionModel>();
             // The knowledge stream is shared through the game session, so a new strategy on the
             // same session reuses the existing one instead of replacing it.
@@ -249,7 +249,7 @@ namespace Netrunner.Ai
             }
 
             var simulator = new MonteCarloSearchTree(PlayerSide.Corporation, mCardDatabase, mCardStrategyHints, 100, 10, checkSuccess, checkTerminal, calculateValue, MonteCarloSearchTree.LogMode.Concise);
-            simulator.ProgressFunc = ProgressFunc;
+            simulator.ProgressFunc = mProgressFunc;
             simulator.RequireValidRootAction = false;
             // Passing priority is removed from the candidates, so the search always proposes some
             // other action.
@@ -342,7 +342,7 @@ namespace Netrunner.Ai
                     Log("No card-specific response defined");
                     // Eventually, there will be cards where hard-coding the response makes sense. For now though...use the generic simulation.
                     // Note this will cause increased short-future simulation usage for cards like Dedicated Response Team (while Funhouse Inadaptability Standard wouldn't be great since you couldn't see your actions, the current implementation only looks for resolve subroutines). Isn't necessarily a problem due to cache limiting repeated calculation.
-                    var simulatedDecision = mCardStrategyHints.GetBestGeneralDecisionUntilPassPriority(PlayerSide.Corporation, mGameState, ProgressFunc);
+                    var simulatedDecision = mCardStrategyHints.GetBestGeneralDecisionUntilPassPriority(PlayerSide.Corporation, mGameState, mProgressFunc);
                     if (simulatedDecision != null)
                     {
                         Log("Deciding based on short-future simulation");
@@ -660,7 +660,7 @@ namespace Netrunner.Ai
                 }
 
                 var searchTree = new MonteCarloSearchTree(PlayerSide.Corporation, mCardDatabase, mCardStrategyHints, 400, 100, checkSuccess, checkTerminal, calculateValue, MonteCarloSearchTree.LogMode.Concise);
-                searchTree.ProgressFunc = ProgressFunc;
+                searchTree.ProgressFunc = mProgressFunc;
                 searchTree.ValidAction = validAction;
                 searchTree.ValidCards = (gameState, cardIds, reason) =>
                 {
@@ -829,7 +829,7 @@ namespace Netrunner.Ai
                 {
                     // At this point we're just down to spending clicks if we didn't pass priority
                     mLogicContext = "Uncertain, general best decision until pass priority";
-                    var simulatedDecision = mCardStrategyHints.GetBestGeneralDecisionUntilPassPriority(PlayerSide.Corporation, mGameState, ProgressFunc);
+                    var simulatedDecision = mCardStrategyHints.GetBestGeneralDecisionUntilPassPriority(PlayerSide.Corporation, mGameState, mProgressFunc);
                     if (simulatedDecision != null)
                     {
                         return simulatedDecision;
