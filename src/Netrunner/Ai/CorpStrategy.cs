@@ -1120,8 +1120,7 @@ namespace Netrunner.Ai
             }
             // Moves the previous decision's log lines into the archive before this decision
             // starts, so each archived entry holds the reasoning for a single response.
-            var newLog = mRecentLog.ToList();
-            mArchivedLog.Add(newLog);
+            mArchivedLog.Add(mRecentLog.ToList());
             mRecentLog.Clear();
 
             // Clears the cached server-to-protect entries for both keys so they are worked out
