@@ -1012,7 +1012,7 @@ namespace Netrunner.Ai
                         // The copied state should also be in the same state, we can assume all the submitted responses took
                         session.SubmitResponse(new NumericDecisionResponse { Value = needed });
                         NumericDecisionRequest runnerTraceRequest = session.GetCurrentRequest() as NumericDecisionRequest;
-                        session.SubmitResponse(new NumericDecisionResponse { Value = runnerTraceRequest.Maximum }); ;
+                        session.SubmitResponse(new NumericDecisionResponse { Value = runnerTraceRequest.Maximum });
 
                         while(session.GetCurrentRequest() is AvailableActionsRequest actionsRequest && actionsRequest.Actions.Any(a => a.Type == PlayerActionType.PassPriority))
                         {
