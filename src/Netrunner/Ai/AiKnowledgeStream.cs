@@ -61,13 +61,13 @@ namespace Netrunner.Ai
             return zone;
         }
 
-        private void SetStartingZoneData(CardInstanceZoneType cardInstanceZoneType, Server server, int num)
+        private void SetStartingZoneData(CardInstanceZoneType cardInstanceZoneType, Server server, int slotCount)
         {
             // Every title copy starts equally likely in every slot, e.g. with 40 copies in total
             // each copy entry starts at 0.025 before normalizing.
             float initialValue = 1f / mAllCardTitles.Count;
             List<Entries> entries = GetZone(cardInstanceZoneType, server, ZoneRestriction.Unrestricted).Data;
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < slotCount; i++)
             {
                 Entries slotEntries = new Entries();
                 foreach (string cardTitle in mAllCardTitles)
