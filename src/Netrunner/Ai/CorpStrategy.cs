@@ -1074,14 +1074,14 @@ namespace Netrunner.Ai
                         CreditSource newSource = new CreditSource();
                         newSource.Amount = amountToUse;
                         newSource.CardId = source.CardId;
-                        // No Card source with credits is left, so the rest comes from the pool in
-                        // one step; the assert expects the pool to cover it, otherwise the loop
-                        // would not end.
                         newSource.Type = source.Type;
                         resp.ChosenSources.Add(newSource);
                         numberToUse -= amountToUse;
                     } else
                     {
+                        // No Card source with credits is left, so the rest comes from the pool in
+                        // one step; the assert expects the pool to cover it, otherwise the loop
+                        // would not end.
                         CreditSource poolSource = cssRequest.LegalSources.FirstOrDefault(src => src.Type == CreditSourceType.Pool);
                         int amountToUse = Math.Min(numberToUse, poolSource.Amount);
                         CreditSource newSource = new CreditSource();
