@@ -347,7 +347,7 @@ namespace Netrunner.Ai
             if (hintResults.Count > 1)
                 throw new NotImplementedException("No way to handle multiple hints when single value expected");
             if (hintResults.Count == 1)
-                result = (bool)hintResults[0].BooleanValue;
+                result = hintResults[0].BooleanValue;
             else
                 result = IsProbablyCompatibleBreakerForIce(gameState, breakerCard, iceCard, checkingPlayer);
             // The pair is removed only on the normal path. An exception from a hint would leave it

@@ -196,7 +196,7 @@ namespace Netrunner.Ai
                 {
                     // A null server is logged as "new remote"; the object cast lets ?? mix a
                     // server with a string.
-                    logFunc?.Invoke($"Maybe ice protecting {((Server)protectingServer) ?? (object) "new remote"}");
+                    logFunc?.Invoke($"Maybe ice protecting {protectingServer ?? (object) "new remote"}");
                     toReturn = toReturn.Concat(finalIceOptions).ToList();
                 }
                 else

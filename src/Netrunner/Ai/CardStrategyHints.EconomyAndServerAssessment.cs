@@ -336,7 +336,7 @@ namespace Netrunner.Ai
 
             int creditsInPool = gameState.GetBaseCreditPoolForPlayer(playerSide);
             int cardsInHand = playerSide == PlayerSide.Corporation ? gameState.HQ.Hand.Count : gameState.Grip.Count;
-            int actionLimit = (int)gameState.GetRemainingClicks(playerSide);
+            int actionLimit = gameState.GetRemainingClicks(playerSide);
 
             logFunc?.Invoke($"Running a search to try to get at least {targetCardsInHand} cards in hand (from {cardsInHand}), {targetCreditsInPool} credits in pool (from {creditsInPool}) and {targetClicks} clicks remaining (from {actionLimit}), without making a run or cheating");
             // Ids are captured before the search, so cards drawn during simulation are never
@@ -348,7 +348,7 @@ namespace Netrunner.Ai
                 (session, decision) => {
                     int newCreditsInPool = session.GameState.GetBaseCreditPoolForPlayer(playerSide);
                     int newCardsInHand = playerSide == PlayerSide.Corporation ? session.GameState.HQ.Hand.Count : session.GameState.Grip.Count;
-                    int newActionLimit = (int)session.GameState.GetRemainingClicks(playerSide);
+                    int newActionLimit = session.GameState.GetRemainingClicks(playerSide);
                     return (newCreditsInPool >= targetCreditsInPool && newCardsInHand >= targetCardsInHand && newActionLimit >= targetClicks);
                 },
                 (session, decision) => {
@@ -367,7 +367,7 @@ namespace Netrunner.Ai
 
                     int newCreditsInPool = session.GameState.GetBaseCreditPoolForPlayer(playerSide);
                     int newCardsInHand = playerSide == PlayerSide.Corporation ? session.GameState.HQ.Hand.Count : session.GameState.Grip.Count;
-                    int newActionLimit = (int)session.GameState.GetRemainingClicks(playerSide);
+                    int newActionLimit = session.GameState.GetRemainingClicks(playerSide);
                     int newRigCount = playerSide == PlayerSide.Corporation ? session.GameState.GetInstalledCorpCards().Count : session.GameState.GetInstalledRunnerCards().Count;
                     // Scoring favours credits most, then installed cards, clicks left and hand
                     // size, so ties among successful lines lean toward resources kept.
