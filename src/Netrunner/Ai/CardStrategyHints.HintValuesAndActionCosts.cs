@@ -129,8 +129,7 @@ namespace Netrunner.Ai
             foreach (var card in gameState.ActiveCardInstances)
             {
                 CardSpecificHintData data = new CardSpecificHintData(gameState, card);
-                var current = GetSingleCardInstancesList(data, For.CardsOnDemand);
-                result.AddRange(current);
+                result.AddRange(GetSingleCardInstancesList(data, For.CardsOnDemand));
             }
             return result;
         }

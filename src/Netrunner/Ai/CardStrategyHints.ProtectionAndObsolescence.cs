@@ -181,8 +181,7 @@ namespace Netrunner.Ai
         {
             // A card that is useful for the Obsolete hint is reported as obsolete right away,
             // before any checks based on its zone.
-            bool useful = IsCardUsefulFor(gameState, card, For.Obsolete);
-            if(useful)
+            if(IsCardUsefulFor(gameState, card, For.Obsolete))
                 return true;
             // A Trojan is obsolete once its host is known to have lost all abilities.
             if (card.GetFinalSubtypes().Contains(Subtype.Trojan) && card.HostParent != null && IsKnownDisablerOfHostChildren(card.HostParent))
@@ -518,8 +517,7 @@ namespace Netrunner.Ai
             // them.
             if (memoryCost < 1)
                 return false;
-            bool result = memoryCost > GetAvailableMemory(gameState, card);
-            return result;
+            return memoryCost > GetAvailableMemory(gameState, card);
         }
 
         

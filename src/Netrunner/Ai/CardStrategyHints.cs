@@ -87,8 +87,7 @@ namespace Netrunner.Ai
             {
                 foreach (var func in funcs)
                 {
-                    var fhr = func(cardStrategyHintData);
-                    hintResults.AddRange(fhr);
+                    hintResults.AddRange(func(cardStrategyHintData));
                 }
             }
             return hintResults;
@@ -154,8 +153,7 @@ namespace Netrunner.Ai
             {
                 return null;
             }
-            var finalValue = new ActionValue(highestResult.AvailableActionModels.First(), highestResult.DoubleValue);
-            return finalValue;
+            return new ActionValue(highestResult.AvailableActionModels.First(), highestResult.DoubleValue);
         }
 
         public List<CardInstance> GetGripPriorities(CGameState gameState, List<CardInstance> cardsInHandWorthKeeping = null)
