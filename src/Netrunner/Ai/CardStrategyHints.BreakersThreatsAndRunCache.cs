@@ -558,7 +558,7 @@ namespace Netrunner.Ai
             }
 
             // A run counts as possible only if the plan's last node has a value of at least 0.1.
-            return RunnerPathCache.ContainsKey(serverId) && RunnerPathCache[serverId].MCSTNodes.Count > 0 && RunnerPathCache[serverId].MCSTNodes[^1].Value >= 0.1;
+            return RunnerPathCache.ContainsKey(serverId) && RunnerPathCache[serverId].MCSTNodes.Count > 0 && RunnerPathCache[serverId].MCSTNodes[^1].Value >= RunnerStrategy.RUN_PATH_VALUE_THRESHOLD;
         }
 
         public static bool HasServerBeenSuccessfullyRunThisTurn(CGameState gameState, Server server)
