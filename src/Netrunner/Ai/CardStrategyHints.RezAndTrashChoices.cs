@@ -27,7 +27,7 @@ namespace Netrunner.Ai {
             var unacceptableIce = new List<CardInstance>();
             foreach (var actionTuple in data.AvailableActionTuples)
             {
-                AvailableActionModel activeServerAction = actionTuple.Item1;
+                AvailableActionModel actionModel = actionTuple.Item1;
                 AvailableAction availableAction = actionTuple.Item2;
                 if (availableAction.Type != PlayerActionType.Rez)
                 {
@@ -40,13 +40,13 @@ namespace Netrunner.Ai {
                     continue;
                 }
 
-                var conditionalDataWhenProtectingServer = new List<For>();
+                var noPurposes = new List<For>();
 
                 var isExcluded = IsActionExcluded(
                     gameState,
                     data.AvailableActionModels,
-                    activeServerAction,
-                    conditionalDataWhenProtectingServer);
+                    actionModel,
+                    noPurposes);
                 (isExcluded ? unacceptableIce : acceptableIce).Add(rezzableIce);
 
                 if (availableAction.IgnoreAllCosts) allowRezPayForIgnoringAllCosts = true;
@@ -74,25 +74,25 @@ namespace Netrunner.Ai {
             var encountered = gameState.GetEncounteredIce();
             var encServer = encountered is null ? null : gameState.GetServerByCardInstance(encountered);
 
-            List<RankableICEToRez> RankableIce = acceptableIce.Select(ci =>
+            List<RankableICEToRez> rankableIceList = acceptableIce.Select(ci =>
             {
-                int c1 = gameState.GetRezCost(ci).Credits;
+                int baseRezCost = gameState.GetRezCost(ci).Credits;
 
                 // Only predicted actions carry a credit modifier to add to the rez cost. For all
                 // other data the modifier is treated as 0.
-                int c2;
+                int costModifier;
                 if (data is PredictedActionsHintData)
                 {
                     AvailableActionModel actionForCost = data.AvailableActionModels
                         .FirstOrDefault(a => a.Card1Id == ci.InstanceID && a.Type == PlayerActionType.Rez);
-                    c2 = actionForCost is null ? 0 : actionForCost.CreditCostModifier;
+                    costModifier = actionForCost is null ? 0 : actionForCost.CreditCostModifier;
                 }
                 else
                 {
-                    c2 = 0;
+                    costModifier = 0;
                 }
 
-                int cost = c1 + c2;
+                int cost = baseRezCost + costModifier;
 
                 var serverContentsValue = GetServerContentsValue(gameState, gameState.GetServerByCardInstance(ci));
                 var subroutineScores = ci.GetFinalSubroutineTextList().Select(s => StrategySubroutineSelector.GetAggregateSubroutineScore(gameState, s)).ToList();
@@ -151,13 +151,13 @@ namespace Netrunner.Ai {
             if (allowRezPayForIgnoringAllCosts)
             {
                 // We're in a No Wasted Clicks type situation. Find something at least somewhat reasonable.
-                bestIceToRez = RankableIce
+                bestIceToRez = rankableIceList
                     .Where(x => x.Expensive || x.KnownToRunner)
                     .OrderByDescending(x => x.Value);
             }
             else
             {
-                var affordableIceToRez = RankableIce.Where(i =>
+                var affordableIceToRez = rankableIceList.Where(i =>
                 {
                     var costs = gameState.GetRezCost(i.Card);
                     // Keep the other rez costs but replace credits with the modified cost, so the
@@ -174,7 +174,7 @@ namespace Netrunner.Ai {
 
                 if (nullHandling == Null.Exclude)
                 {
-                    int xb = affordableIceToRez.Count;
+                    int countBeforeFilter = affordableIceToRez.Count;
                     // Without a synergy only inner ICE survive. With a synergy, a synergy match is
                     // also kept.
                     if (synergy == null)
@@ -189,7 +189,7 @@ namespace Netrunner.Ai {
                             .Where(i => i.IsInner || i.SynergyMatch)
                             .ToList();
                     }
-                    int xa = affordableIceToRez.Count;
+                    int countAfterFilter = affordableIceToRez.Count;
                     if (!affordableIceToRez.Any())
                     {
                         if (nullHandling != Null.Exclude) return data.AvailableActionModels.FirstOrDefault();
