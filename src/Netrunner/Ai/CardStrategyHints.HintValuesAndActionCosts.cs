@@ -67,12 +67,12 @@ namespace Netrunner.Ai
                 // memory freed. Example: with 2 MU still owed and useful cards (cost 3, 2 MU),
                 // (cost 1, 1 MU) and (cost 1, 1 MU), the two cost-1 cards win because together
                 // they cost 2 against 3.
-                var test = Utilities.GetPowerSet(usefulCards).Select(combination => combination.ToList()).Where(combination => combination.Sum(card => card.memory) >= muToFree)
+                var cheapestCombination = Utilities.GetPowerSet(usefulCards).Select(combination => combination.ToList()).Where(combination => combination.Sum(card => card.memory) >= muToFree)
                     .OrderBy(combination => combination.Sum(card => card.cost))
                     .ThenBy(combination => combination.Count)
                     .ThenByDescending(combination => combination.Sum(card => card.memory))
                     .FirstOrDefault();
-                uselessCards = uselessCards.Concat(test.ToArray()).ToArray();
+                uselessCards = uselessCards.Concat(cheapestCombination.ToArray()).ToArray();
             }
 
             // Cards are turned back into instances in the order they were chosen: obsolete cards
@@ -394,7 +394,7 @@ namespace Netrunner.Ai
                 {
                     return For.CreditEconomyAction;
                 }
-                int startingCredits = gameState.HQ.Hand.Count;
+                int cardsInHQ = gameState.HQ.Hand.Count;
                 // Credits win when the hand would end the turn over its limit. This happens when
                 // the current excess plus the net cards gained exceeds the clicks left after
                 // paying clickCost. Example: excess 1, advantage 2 and 2 clicks left with
@@ -402,7 +402,7 @@ namespace Netrunner.Ai
                 if (handExcess + cardAdvantage > remainingClicks - clickCost) { return CardStrategyHints.For.CreditEconomyAction; }
                 // Credits also win when the credit pool falls short of the hand size plus the
                 // action's net credit-over-card gain.
-                if (currentCredits < startingCredits + (baseGainAmount - cardAdvantage)) { return For.CreditEconomyAction; }
+                if (currentCredits < cardsInHQ + (baseGainAmount - cardAdvantage)) { return For.CreditEconomyAction; }
                 return For.CardEconomy;
             }
             // For the Runner, credits, remaining clicks and the net gain are compared with 11 plus
