@@ -316,13 +316,13 @@ namespace Netrunner.Ai
             // Check if breaking this ice's subroutines is somehow prohibited
             // Note that our approach here is to assume a subroutine will be successfully prevented during usage
             // To get more complex results would probably require an unreasonably difficult implementation
-            var ice_subroutines = iceCard.GetFinalSubroutines();
-            var state_effects = gameState.GetStateEffects();
-            foreach (Ability sub in ice_subroutines)
+            var iceSubroutines = iceCard.GetFinalSubroutines();
+            var stateEffects = gameState.GetStateEffects();
+            foreach (Ability sub in iceSubroutines)
             {
                 // If any state effect forbids breaking any one subroutine, the whole pairing
                 // counts as incompatible.
-                if (state_effects.Any(effect => effect.ProhibitSubroutineBreak(iceCard, breakerCard, sub)))
+                if (stateEffects.Any(effect => effect.ProhibitSubroutineBreak(iceCard, breakerCard, sub)))
                 {
                     return false;
                 }
@@ -341,8 +341,8 @@ namespace Netrunner.Ai
             }
 
             CheckingCompatibility.Add(currentlyChecking);
-            var engine = new IcebreakerIceHintData(gameState, breakerCard, iceCard);
-            var hintResults = GetHintResults(engine, CardStrategyHints.For.CompatibleIcebreaker);
+            var hintData = new IcebreakerIceHintData(gameState, breakerCard, iceCard);
+            var hintResults = GetHintResults(hintData, CardStrategyHints.For.CompatibleIcebreaker);
             // At most one compatibility hint is allowed. With none, the subtype heuristic decides.
             if (hintResults.Count > 1)
                 throw new NotImplementedException("No way to handle multiple hints when single value expected");
@@ -410,7 +410,7 @@ namespace Netrunner.Ai
         /// * 0 - 1 (scaled) If Runner expects an Icebreaker
         /// </para>
         /// </summary>
-        public double GetIceThreatScore(CGameState gameState, CardInstance iceCard, List<CardInstance> icebreakersToIgnore = null, bool asssumeInfiniteCorpCredits = false)
+        public double GetIceThreatScore(CGameState gameState, CardInstance iceCard, List<CardInstance> icebreakersToIgnore = null, bool assumeInfiniteCorpCredits = false)
         {
             // Unknown ice starts with a guessed threat of 3. For known ice, the printed cost is
             // used instead.
@@ -423,7 +423,7 @@ namespace Netrunner.Ai
                 threatScore = iceCard.Info.Cost;
 
                 // Known unrezzed ice the Corp cannot pay to rez is no threat at all.
-                if (!asssumeInfiniteCorpCredits && !iceCard.IsRezzed && !gameState.CanPayCosts(iceCard, gameState.GetRezCost(iceCard), SpendingType.Rez, PlayerSide.Corporation))
+                if (!assumeInfiniteCorpCredits && !iceCard.IsRezzed && !gameState.CanPayCosts(iceCard, gameState.GetRezCost(iceCard), SpendingType.Rez, PlayerSide.Corporation))
                 {
                     return 0;
                 }
@@ -435,7 +435,7 @@ namespace Netrunner.Ai
                     threatScore *= 0.2;
                 }               
             }
-            else if (!asssumeInfiniteCorpCredits)
+            else if (!assumeInfiniteCorpCredits)
             {
                 double corpCredits = gameState.GetBaseCreditPoolForPlayer(PlayerSide.Corporation);
                 // Unknown unrezzed ice is capped at what the Corp can spend. For example, with 2
