@@ -400,13 +400,13 @@ namespace Netrunner.Ai
                 return 0;
             if (ignoreCards == null)
                 ignoreCards = new List<CardInstance>();
-            int maxHighValueTargets = 0;
+            int highValueTargetCount = 0;
             foreach(var card in server.GetCardsInServerOrRoot())
             {
                 if (IsHighValueTarget(gameState, card) && !ignoreCards.Contains(card))
-                    maxHighValueTargets++;
+                    highValueTargetCount++;
             }
-            return maxHighValueTargets;
+            return highValueTargetCount;
         }
 
         public int GetCountHighValueTargetsInHand(CGameState gameState, List<CardInstance> ignoreCards = null)
@@ -449,10 +449,10 @@ namespace Netrunner.Ai
 
         public double GetServerCurrentProtectionValue(CGameState gameState, Server initialServer)
         {
-            double ice_protection = 0;
+            double protection = 0;
             if (initialServer != null)
             {
-                ice_protection += GetIceAndRootProtection(gameState,initialServer);
+                protection += GetIceAndRootProtection(gameState,initialServer);
                 //Hard-coded utility for multiple runs (how annoyed the runner gets at the server)
                 double runPenalty = 0;
                 if(initialServer.Ice.Count>0)
@@ -460,9 +460,9 @@ namespace Netrunner.Ai
                 else
                     runPenalty = mStrategyStateCache.GetSuccessfulRunsWithInitialServer(initialServer);
                 if(runPenalty>0)
-                    ice_protection -= Math.Sqrt(runPenalty);
+                    protection -= Math.Sqrt(runPenalty);
             }
-            return ice_protection;
+            return protection;
         }
         public static bool IsCardInstalledWithSubType(CGameState gameState, Subtype subtype)
         {
@@ -495,19 +495,19 @@ namespace Netrunner.Ai
         {
             if (cardsToIgnoreModificationFrom == null)
                 cardsToIgnoreModificationFrom = new List<CardInstance>();
-            int mult = 0;
+            int obsoleteProgramMemory = 0;
             foreach (CardInstance card in gameState.InstalledPrograms())
             {
                 if (IsCardObsolete(gameState, card))
                 {
                     // Memory used by obsolete programs is counted as free, since those programs
                     // could be trashed to make room.
-                    mult += card.GetFinalMemoryCost();
+                    obsoleteProgramMemory += card.GetFinalMemoryCost();
                 }
             }
             int effectiveFreeMemory = GetEffectiveFreeMemoryForCard(gameState, cardToInstall, cardsToIgnoreModificationFrom);
             //add memory of any programs which are not useful anymore
-            return mult + effectiveFreeMemory;
+            return obsoleteProgramMemory + effectiveFreeMemory;
         }
 
         public bool IsMemoryExceededByInstall(CGameState gameState, CardInstance card)
