@@ -132,7 +132,7 @@ namespace Netrunner.Ai
             AvailableActionModel latentExtraCardValueAction = null; // the value added by the best extra card access
 
             double latentRunAccessValue = 0.5; // 0.0 if no extra, 0.5 if sharing 50% of runs, 1.0 if every run
-            double highestValue = 0.0; // main latent run access granter asset
+            double installedAccessValue = 0.0; // main latent run access granter asset
 
             // apply continuous access gainers (e.g. quads in archives, exoskeleton on HQ)
             // assume every run has it
@@ -140,17 +140,17 @@ namespace Netrunner.Ai
             {
                 // Sums the extra-access values of every installed card. The total is truncated to
                 // int before it is used as an access count below.
-                highestValue += GetAdditionalRunAccessInstalledValue(gameState, actions, card, serverToCheck);
+                installedAccessValue += GetAdditionalRunAccessInstalledValue(gameState, actions, card, serverToCheck);
             }
             // Baseline extra accesses from installed cards alone. The granter and the final tally
             // are both measured against it.
-            double currentCount = GetCountExtraCardsThatWouldBeAccessed(gameState, serverToCheck, (int)highestValue); // for thresholds (e.g. inject TFC)
+            double currentCount = GetCountExtraCardsThatWouldBeAccessed(gameState, serverToCheck, (int)installedAccessValue); // for thresholds (e.g. inject TFC)
 
             // check if some card like elevenouse or telework model could help
             ActionValue runGranter = GetBestAdditionalRunAccess(gameState, actions, serverToCheck);
             if (runGranter != null && runGranter.Action != null && gameState.GetInstanceFromId(runGranter.Action.Card1Id) != null)
             {
-                double totalValue = highestValue + runGranter.Value;
+                double totalValue = installedAccessValue + runGranter.Value;
                 double accessedCount = GetCountExtraCardsThatWouldBeAccessed(gameState, serverToCheck, (int)totalValue);
                 // Only the extra cards the granter adds beyond the baseline count. Example:
                 // baseline 1, with granter 3, gives actualGrantValue 2, weighted to 1.0 at 0.5.
@@ -728,7 +728,7 @@ namespace Netrunner.Ai
 
         public static CardInstance GetBestIceToLeaveUnrezzedForAmbush(CGameState gameState, Server server, Action<string> logFunc = null)
         {
-            CardInstance bestValue = null;
+            CardInstance bestIce = null;
             // Only applies to the server under the current run, when the Corp has under 6 credits
             // and the server is an ambush server. Otherwise the result is null.
             if (server == gameState.HACK_GetTimingEngine().GetRunServer() && gameState.GetBaseCreditPoolForPlayer(PlayerSide.Corporation) < 6 && CorpStrategy.IsAmbushServer(server))
@@ -743,15 +743,15 @@ namespace Netrunner.Ai
                             // highest rez cost is kept. Ties keep the first found.
                             if (subroutine.Contains("nd the run"))
                             {
-                                if (bestValue == null)
+                                if (bestIce == null)
                                 {
-                                    bestValue = ice;
+                                    bestIce = ice;
                                 }
                                 else
                                 {
-                                    if (gameState.GetRezCost(ice).Credits > gameState.GetRezCost(bestValue).Credits)
+                                    if (gameState.GetRezCost(ice).Credits > gameState.GetRezCost(bestIce).Credits)
                                     {
-                                        bestValue = ice;
+                                        bestIce = ice;
                                     }
                                 }
                             }
@@ -760,8 +760,8 @@ namespace Netrunner.Ai
                 }
             }
 
-            logFunc?.Invoke("Best ice to leave unrezzed for ambush is: " + bestValue?.Info.Title);
-            return bestValue;
+            logFunc?.Invoke("Best ice to leave unrezzed for ambush is: " + bestIce?.Info.Title);
+            return bestIce;
         }
 
         // always considers whether another server is ordered last to determine whether this server is unrezzed
