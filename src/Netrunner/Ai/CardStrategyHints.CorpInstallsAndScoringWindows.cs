@@ -215,15 +215,15 @@ namespace Netrunner.Ai
 
         public List<RemoteServer> GetScoringServers(CGameState gameState, List<RemoteServer> emptyProtectedRemotes)
         {
-            List<RemoteServer> scoringServer = new List<RemoteServer>();
+            List<RemoteServer> scoringServers = new List<RemoteServer>();
             foreach (RemoteServer emptyProtectedRemote in emptyProtectedRemotes)
             {
                 if (IsScoringServer(gameState, emptyProtectedRemote))
                 {
-                    scoringServer.Add(emptyProtectedRemote);
+                    scoringServers.Add(emptyProtectedRemote);
                 }
             }
-            return scoringServer;
+            return scoringServers;
         }
 
         // return is negative if it is a scoring window value
@@ -234,11 +234,11 @@ namespace Netrunner.Ai
 
             // Need to see if the archives is a backdoor!
             double archivesProtectionValue = GetServerCurrentProtectionValue(gameState, gameState.Archives);
-            double chanceArchievesIsBackdoorToHQ = GetChanceArchivesIsBackdoorToHQ(gameState);
+            double chanceArchivesIsBackdoorToHQ = GetChanceArchivesIsBackdoorToHQ(gameState);
             // HQ's protection is replaced by Archives' when Archives is weaker than HQ weighted by
             // the backdoor chance. For example, chance 0.5, HQ 6 and Archives 2 gives 2 < 3, so 2
             // is used.
-            if (archivesProtectionValue < chanceArchievesIsBackdoorToHQ * hqProtectionValue) // The archives is a backdoor (weighted)
+            if (archivesProtectionValue < chanceArchivesIsBackdoorToHQ * hqProtectionValue) // The archives is a backdoor (weighted)
             {
                 hqProtectionValue = archivesProtectionValue;
             }
