@@ -143,10 +143,10 @@ namespace Netrunner.Ai
                 {
                     // The null-conditional drops actions whose Card1Id does not resolve to a card
                     // instance. Without it, actions with no card would throw here.
-                    var serverActions = availableActionHintData.AvailableActionModels.Where(option =>
+                    var cardActions = availableActionHintData.AvailableActionModels.Where(option =>
                         availableActionHintData.GameState.GetInstanceFromId(option.Card1Id)?.Info.Title == mCardName).ToList();
 
-                    foreach (var option in serverActions)
+                    foreach (var option in cardActions)
                     {
                         // The server is looked up from option.ServerId, so valueFunc sees the
                         // server that this particular install or rez would affect.
@@ -285,10 +285,10 @@ namespace Netrunner.Ai
                     {
                         throw new Exception("IsBetterActionForPurposeIf was called with no response to replace?");
                     }
-                    var serverActions = availableActionsRankedActionsHintData.AvailableActionModels.Where(option =>
+                    var cardActions = availableActionsRankedActionsHintData.AvailableActionModels.Where(option =>
                         availableActionsRankedActionsHintData.GameState.GetInstanceFromId(option.Card1Id)?.Info.Title == mCardName).ToList();
 
-                    foreach (var option in serverActions)
+                    foreach (var option in cardActions)
                     {
                         // Each candidate action of this card gets the full ranking, so valueFunc
                         // can compare it with the current best choices.
@@ -329,16 +329,16 @@ namespace Netrunner.Ai
                 var results = new List<HintResult>();
                 if (data is AvailableActionsServerHintData availableActionServerHintData)
                 {
-                    var cardsInstallActions = availableActionServerHintData.AvailableActionModels.Where(option =>
+                    var cardActions = availableActionServerHintData.AvailableActionModels.Where(option =>
                         availableActionServerHintData.GameState.GetInstanceFromId(option.Card1Id)?.Info.Title == mCardName).ToList();
 
                     // Only the install actions are collected here. The wasteful-install check
                     // needs every install option for this card, not just the one being scored.
-                    var allCardInstallActions = cardsInstallActions.Where(aam =>
+                    var allCardInstallActions = cardActions.Where(aam =>
                             aam.Type == PlayerActionType.InstallCorp
                             || aam.Type == PlayerActionType.InstallRunner).ToList();
 
-                    foreach (var option in cardsInstallActions)
+                    foreach (var option in cardActions)
                     {
                         var cardHintData = new CardSpecificAvailableActionsServerHintData(availableActionServerHintData.GameState,
                             availableActionServerHintData.AvailableActionModels,
@@ -465,10 +465,10 @@ namespace Netrunner.Ai
                 var results = new List<HintResult>();
                 if (data is AvailableActionsHintData availableActionHintData)
                 {
-                    var serverActions = availableActionHintData.AvailableActionModels.Where(option =>
+                    var cardActions = availableActionHintData.AvailableActionModels.Where(option =>
                         availableActionHintData.GameState.GetInstanceFromId(option.Card1Id)?.Info.Title == mCardName).ToList();
 
-                    foreach (var option in serverActions)
+                    foreach (var option in cardActions)
                     {
                         var cardHintData = new CardSpecificHintData(availableActionHintData.GameState, data.GameState.GetInstanceFromId(option.Card1Id));
                         var baseScore = 0;
@@ -626,10 +626,10 @@ namespace Netrunner.Ai
                 var results = new List<HintResult>();
                 if (data is AvailableActionsHintData availableActionHintData)
                 {
-                    var serverActions = availableActionHintData.AvailableActionModels.Where(option =>
+                    var cardActions = availableActionHintData.AvailableActionModels.Where(option =>
                         availableActionHintData.GameState.GetInstanceFromId(option.Card1Id)?.Info.Title == mCardName).ToList();
 
-                    foreach (var option in serverActions)
+                    foreach (var option in cardActions)
                     {
                         var cardHintData = new CardSpecificHintData(availableActionHintData.GameState, data.GameState.GetInstanceFromId(option.Card1Id));
                         var baseScore = 0;
@@ -734,7 +734,7 @@ namespace Netrunner.Ai
 
         public CardStrategyHint ProvidesCardEconomy(int amount, CardStrategyHints.Timing timing)
         {
-            return ProvidesCardEconomy(CardSpecificHintData => amount, timing);
+            return ProvidesCardEconomy(cardData => amount, timing);
         }
 
         /// <summary>
@@ -1131,7 +1131,7 @@ namespace Netrunner.Ai
                         // These are the actions the ability would offer at resolution, checked by
                         // LegalActions for the player who would resolve them.
                         var availableActions = instruction.ResolutionTimeActionsFunc(trigger.Data).ToList();
-                        var serverActions = availableActions.SelectMany(aa => LegalActions.ProcessProposedAction(
+                        var predictedActions = availableActions.SelectMany(aa => LegalActions.ProcessProposedAction(
                                     instruction.ResolutionTimeActionsPlayer,
                                     aa,
                                     trigger.Data.GameState
@@ -1139,7 +1139,7 @@ namespace Netrunner.Ai
 
                         var cardHintData = new PredictedActionsHintData(
                             availableActionHintData.GameState,
-                            serverActions,
+                            predictedActions,
                             availableActionHintData.ForPurposes);
 
                         // func sees the predicted actions before the trigger is chosen, so it can
