@@ -812,12 +812,12 @@ namespace Netrunner.Ai
                 foreach (var server in otherServers)
                 {
                     // server distribution is taken into account here as the ice is highly unlikely to have perfect protection value for those cases
-                    int valueOfCentralServer = GetServerValue(gameState, server);
+                    int valueOfOtherServer = GetServerValue(gameState, server);
                     foreach (var ice in server.Ice)
                     {
                         if (!ice.IsRezzed)
                         {
-                            unrezzedCards.Add(new CardComparisonData(ice, server, gameState.GetRezCost(ice), valueOfCentralServer));
+                            unrezzedCards.Add(new CardComparisonData(ice, server, gameState.GetRezCost(ice), valueOfOtherServer));
                         }
                     }
                 }

@@ -149,10 +149,10 @@ namespace Netrunner.Ai
             foreach (var card in gameState.AllCardInstances)
             {
                 CardSpecificHintData data = new CardSpecificHintData(gameState, card);
-                var c = GetSingleDoubleValue(data, For.BackdoorIntoHQFromArchives, 0.0);
-                if (c > chance)
+                var cardChance = GetSingleDoubleValue(data, For.BackdoorIntoHQFromArchives, 0.0);
+                if (cardChance > chance)
                 {
-                    chance = c;
+                    chance = cardChance;
                 }
                 // No card can beat a certainty, so the scan stops at the first card reaching 1.0.
                 // The result is the highest chance any single card gives; chances are not combined

@@ -540,10 +540,10 @@ namespace Netrunner.Ai
 
         public static List<Subtype> GetEssentialBreakerSubtypesNotInGripOrExclusions(CGameState gameState, List<CardInstance> exclusionCards, List<Subtype> overrideBreakerTypes = null)
         {
-            var deckAndExcl = new List<CardInstance>();
-            deckAndExcl.AddRange(gameState.Grip);
-            deckAndExcl.AddRange(exclusionCards);
-            return GetEssentialBreakerSubtypesNotInList(deckAndExcl, overrideBreakerTypes);
+            var gripAndExclusions = new List<CardInstance>();
+            gripAndExclusions.AddRange(gameState.Grip);
+            gripAndExclusions.AddRange(exclusionCards);
+            return GetEssentialBreakerSubtypesNotInList(gripAndExclusions, overrideBreakerTypes);
         }
 
         public CardInstance GetBestIcebreakerFromListNotInGripOrInstalled(CGameState gameState, List<CardInstance> listCards)

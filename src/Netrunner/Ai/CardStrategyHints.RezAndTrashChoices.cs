@@ -236,8 +236,8 @@ namespace Netrunner.Ai {
 
                 // The first Runner card, active or in the grip, that gives a reason to trash the
                 // target settles the answer.
-                bool asReasonToTrash = GetSingleBoolValue(analysisData, CardStrategyHints.For.ReasonToTrash, false);
-                if (asReasonToTrash)
+                bool hasReasonToTrash = GetSingleBoolValue(analysisData, CardStrategyHints.For.ReasonToTrash, false);
+                if (hasReasonToTrash)
                 {
                     return true;
                 }
