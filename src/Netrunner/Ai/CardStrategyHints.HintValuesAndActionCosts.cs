@@ -49,7 +49,7 @@ namespace Netrunner.Ai
                 if (muToFree >= 1 && IsCardObsolete(gameState, instance))
                 {
                     // muToFree can go negative when an obsolete card frees more than is left to
-                    // free. The check at 57 then skips the search entirely.
+                    // free. The check below then skips the search entirely.
                     muToFree -= memory;
                     uselessCards = uselessCards.Append(card).ToArray();
                 }
