@@ -99,8 +99,8 @@ namespace Netrunner.Ai {
                 var score = subroutineScores.Sum(s => s.Item1);
                 var matchingEtrs = subroutineScores.Count(s => synergy == null || synergy.AcceptableEtrs.Contains(s.Item2));
 
-                bool isInner = false;;
-                if ((ci.IsInstalled()))
+                bool isInner = false;
+                if (ci.IsInstalled())
                 {
                     // IsInner holds only when both this ICE and the encountered ICE protect the
                     // same server, and this ICE sits at a lower index than the encountered one.
@@ -358,7 +358,7 @@ namespace Netrunner.Ai {
             {
                 // When a non-null answer is required and nothing was picked, take the first card
                 // of the original list.
-                return ret = cardInstances[0];
+                return cardInstances[0];
             }
 
             return ret;
