@@ -101,8 +101,7 @@ namespace Netrunner.Ai
             }
             // Hints are taken in registration order here with no score sorting, so the first
             // registered override wins.
-            var highestResult = foundAnyResults.First();
-            return highestResult.SessionResponseOverride;
+            return foundAnyResults.First().SessionResponseOverride;
         }
 
         public HintResult GetBestAvailableActionModelsHintResultOrNull(AvailableActionsHintData availableActionsHintData, For forPurpose) {
@@ -138,8 +137,7 @@ namespace Netrunner.Ai
 
         public List<AvailableActionModel> GetBestAvailableActionModelsOrNull(AvailableActionsHintData availableActionsHintData, For forPurpose)
         {
-            var highestResult = GetBestAvailableActionModelsHintResultOrNull(availableActionsHintData, forPurpose);
-            return highestResult?.AvailableActionModels;
+            return GetBestAvailableActionModelsHintResultOrNull(availableActionsHintData, forPurpose)?.AvailableActionModels;
         }
         public AvailableActionModel GetBestAvailableActionModelOrNull(AvailableActionsHintData availableActionsHintData, For forPurpose)
         {
