@@ -87,8 +87,7 @@ namespace Netrunner.Ai
             {
                 foreach (var func in funcs)
                 {
-                    var fhr = func(cardStrategyHintData);
-                    hintResults.AddRange(fhr);
+                    hintResults.AddRange(func(cardStrategyHintData));
                 }
             }
             return hintResults;
@@ -102,8 +101,7 @@ namespace Netrunner.Ai
             }
             // Hints are taken in registration order here with no score sorting, so the first
             // registered override wins.
-            var highestResult = foundAnyResults.First();
-            return highestResult.SessionResponseOverride;
+            return foundAnyResults.First().SessionResponseOverride;
         }
 
         public HintResult GetBestAvailableActionModelsHintResultOrNull(AvailableActionsHintData availableActionsHintData, For forPurpose) {
@@ -139,8 +137,7 @@ namespace Netrunner.Ai
 
         public List<AvailableActionModel> GetBestAvailableActionModelsOrNull(AvailableActionsHintData availableActionsHintData, For forPurpose)
         {
-            var highestResult = GetBestAvailableActionModelsHintResultOrNull(availableActionsHintData, forPurpose);
-            return highestResult?.AvailableActionModels;
+            return GetBestAvailableActionModelsHintResultOrNull(availableActionsHintData, forPurpose)?.AvailableActionModels;
         }
         public AvailableActionModel GetBestAvailableActionModelOrNull(AvailableActionsHintData availableActionsHintData, For forPurpose)
         {
@@ -154,8 +151,7 @@ namespace Netrunner.Ai
             {
                 return null;
             }
-            var finalValue = new ActionValue(highestResult.AvailableActionModels.First(), highestResult.DoubleValue);
-            return finalValue;
+            return new ActionValue(highestResult.AvailableActionModels.First(), highestResult.DoubleValue);
         }
 
         public List<CardInstance> GetGripPriorities(CGameState gameState, List<CardInstance> cardsInHandWorthKeeping = null)

@@ -132,7 +132,7 @@ namespace Netrunner.Ai
             AvailableActionModel latentExtraCardValueAction = null; // the value added by the best extra card access
 
             double latentRunAccessValue = 0.5; // 0.0 if no extra, 0.5 if sharing 50% of runs, 1.0 if every run
-            double highestValue = 0.0; // main latent run access granter asset
+            double installedAccessValue = 0.0; // main latent run access granter asset
 
             // apply continuous access gainers (e.g. quads in archives, exoskeleton on HQ)
             // assume every run has it
@@ -140,17 +140,17 @@ namespace Netrunner.Ai
             {
                 // Sums the extra-access values of every installed card. The total is truncated to
                 // int before it is used as an access count below.
-                highestValue += GetAdditionalRunAccessInstalledValue(gameState, actions, card, serverToCheck);
+                installedAccessValue += GetAdditionalRunAccessInstalledValue(gameState, actions, card, serverToCheck);
             }
             // Baseline extra accesses from installed cards alone. The granter and the final tally
             // are both measured against it.
-            double currentCount = GetCountExtraCardsThatWouldBeAccessed(gameState, serverToCheck, (int)highestValue); // for thresholds (e.g. inject TFC)
+            double currentCount = GetCountExtraCardsThatWouldBeAccessed(gameState, serverToCheck, (int)installedAccessValue); // for thresholds (e.g. inject TFC)
 
             // check if some card like elevenouse or telework model could help
             ActionValue runGranter = GetBestAdditionalRunAccess(gameState, actions, serverToCheck);
             if (runGranter != null && runGranter.Action != null && gameState.GetInstanceFromId(runGranter.Action.Card1Id) != null)
             {
-                double totalValue = highestValue + runGranter.Value;
+                double totalValue = installedAccessValue + runGranter.Value;
                 double accessedCount = GetCountExtraCardsThatWouldBeAccessed(gameState, serverToCheck, (int)totalValue);
                 // Only the extra cards the granter adds beyond the baseline count. Example:
                 // baseline 1, with granter 3, gives actualGrantValue 2, weighted to 1.0 at 0.5.
@@ -336,7 +336,7 @@ namespace Netrunner.Ai
 
             int creditsInPool = gameState.GetBaseCreditPoolForPlayer(playerSide);
             int cardsInHand = playerSide == PlayerSide.Corporation ? gameState.HQ.Hand.Count : gameState.Grip.Count;
-            int actionLimit = (int)gameState.GetRemainingClicks(playerSide);
+            int actionLimit = gameState.GetRemainingClicks(playerSide);
 
             logFunc?.Invoke($"Running a search to try to get at least {targetCardsInHand} cards in hand (from {cardsInHand}), {targetCreditsInPool} credits in pool (from {creditsInPool}) and {targetClicks} clicks remaining (from {actionLimit}), without making a run or cheating");
             // Ids are captured before the search, so cards drawn during simulation are never
@@ -348,7 +348,7 @@ namespace Netrunner.Ai
                 (session, decision) => {
                     int newCreditsInPool = session.GameState.GetBaseCreditPoolForPlayer(playerSide);
                     int newCardsInHand = playerSide == PlayerSide.Corporation ? session.GameState.HQ.Hand.Count : session.GameState.Grip.Count;
-                    int newActionLimit = (int)session.GameState.GetRemainingClicks(playerSide);
+                    int newActionLimit = session.GameState.GetRemainingClicks(playerSide);
                     return (newCreditsInPool >= targetCreditsInPool && newCardsInHand >= targetCardsInHand && newActionLimit >= targetClicks);
                 },
                 (session, decision) => {
@@ -367,7 +367,7 @@ namespace Netrunner.Ai
 
                     int newCreditsInPool = session.GameState.GetBaseCreditPoolForPlayer(playerSide);
                     int newCardsInHand = playerSide == PlayerSide.Corporation ? session.GameState.HQ.Hand.Count : session.GameState.Grip.Count;
-                    int newActionLimit = (int)session.GameState.GetRemainingClicks(playerSide);
+                    int newActionLimit = session.GameState.GetRemainingClicks(playerSide);
                     int newRigCount = playerSide == PlayerSide.Corporation ? session.GameState.GetInstalledCorpCards().Count : session.GameState.GetInstalledRunnerCards().Count;
                     // Scoring favours credits most, then installed cards, clicks left and hand
                     // size, so ties among successful lines lean toward resources kept.
@@ -728,7 +728,7 @@ namespace Netrunner.Ai
 
         public static CardInstance GetBestIceToLeaveUnrezzedForAmbush(CGameState gameState, Server server, Action<string> logFunc = null)
         {
-            CardInstance bestValue = null;
+            CardInstance bestIce = null;
             // Only applies to the server under the current run, when the Corp has under 6 credits
             // and the server is an ambush server. Otherwise the result is null.
             if (server == gameState.HACK_GetTimingEngine().GetRunServer() && gameState.GetBaseCreditPoolForPlayer(PlayerSide.Corporation) < 6 && CorpStrategy.IsAmbushServer(server))
@@ -743,15 +743,15 @@ namespace Netrunner.Ai
                             // highest rez cost is kept. Ties keep the first found.
                             if (subroutine.Contains("nd the run"))
                             {
-                                if (bestValue == null)
+                                if (bestIce == null)
                                 {
-                                    bestValue = ice;
+                                    bestIce = ice;
                                 }
                                 else
                                 {
-                                    if (gameState.GetRezCost(ice).Credits > gameState.GetRezCost(bestValue).Credits)
+                                    if (gameState.GetRezCost(ice).Credits > gameState.GetRezCost(bestIce).Credits)
                                     {
-                                        bestValue = ice;
+                                        bestIce = ice;
                                     }
                                 }
                             }
@@ -760,8 +760,8 @@ namespace Netrunner.Ai
                 }
             }
 
-            logFunc?.Invoke("Best ice to leave unrezzed for ambush is: " + bestValue?.Info.Title);
-            return bestValue;
+            logFunc?.Invoke("Best ice to leave unrezzed for ambush is: " + bestIce?.Info.Title);
+            return bestIce;
         }
 
         // always considers whether another server is ordered last to determine whether this server is unrezzed
@@ -812,12 +812,12 @@ namespace Netrunner.Ai
                 foreach (var server in otherServers)
                 {
                     // server distribution is taken into account here as the ice is highly unlikely to have perfect protection value for those cases
-                    int valueOfCentralServer = GetServerValue(gameState, server);
+                    int valueOfOtherServer = GetServerValue(gameState, server);
                     foreach (var ice in server.Ice)
                     {
                         if (!ice.IsRezzed)
                         {
-                            unrezzedCards.Add(new CardComparisonData(ice, server, gameState.GetRezCost(ice), valueOfCentralServer));
+                            unrezzedCards.Add(new CardComparisonData(ice, server, gameState.GetRezCost(ice), valueOfOtherServer));
                         }
                     }
                 }

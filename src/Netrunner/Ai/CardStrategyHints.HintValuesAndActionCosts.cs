@@ -49,7 +49,7 @@ namespace Netrunner.Ai
                 if (muToFree >= 1 && IsCardObsolete(gameState, instance))
                 {
                     // muToFree can go negative when an obsolete card frees more than is left to
-                    // free. The check at 57 then skips the search entirely.
+                    // free. The check below then skips the search entirely.
                     muToFree -= memory;
                     uselessCards = uselessCards.Append(card).ToArray();
                 }
@@ -67,12 +67,12 @@ namespace Netrunner.Ai
                 // memory freed. Example: with 2 MU still owed and useful cards (cost 3, 2 MU),
                 // (cost 1, 1 MU) and (cost 1, 1 MU), the two cost-1 cards win because together
                 // they cost 2 against 3.
-                var test = Utilities.GetPowerSet(usefulCards).Select(combination => combination.ToList()).Where(combination => combination.Sum(card => card.memory) >= muToFree)
+                var cheapestCombination = Utilities.GetPowerSet(usefulCards).Select(combination => combination.ToList()).Where(combination => combination.Sum(card => card.memory) >= muToFree)
                     .OrderBy(combination => combination.Sum(card => card.cost))
                     .ThenBy(combination => combination.Count)
                     .ThenByDescending(combination => combination.Sum(card => card.memory))
                     .FirstOrDefault();
-                uselessCards = uselessCards.Concat(test.ToArray()).ToArray();
+                uselessCards = uselessCards.Concat(cheapestCombination.ToArray()).ToArray();
             }
 
             // Cards are turned back into instances in the order they were chosen: obsolete cards
@@ -129,8 +129,7 @@ namespace Netrunner.Ai
             foreach (var card in gameState.ActiveCardInstances)
             {
                 CardSpecificHintData data = new CardSpecificHintData(gameState, card);
-                var current = GetSingleCardInstancesList(data, For.CardsOnDemand);
-                result.AddRange(current);
+                result.AddRange(GetSingleCardInstancesList(data, For.CardsOnDemand));
             }
             return result;
         }
@@ -150,10 +149,10 @@ namespace Netrunner.Ai
             foreach (var card in gameState.AllCardInstances)
             {
                 CardSpecificHintData data = new CardSpecificHintData(gameState, card);
-                var c = GetSingleDoubleValue(data, For.BackdoorIntoHQFromArchives, 0.0);
-                if (c > chance)
+                var cardChance = GetSingleDoubleValue(data, For.BackdoorIntoHQFromArchives, 0.0);
+                if (cardChance > chance)
                 {
-                    chance = c;
+                    chance = cardChance;
                 }
                 // No card can beat a certainty, so the scan stops at the first card reaching 1.0.
                 // The result is the highest chance any single card gives; chances are not combined
@@ -395,7 +394,7 @@ namespace Netrunner.Ai
                 {
                     return For.CreditEconomyAction;
                 }
-                int startingCredits = gameState.HQ.Hand.Count;
+                int cardsInHQ = gameState.HQ.Hand.Count;
                 // Credits win when the hand would end the turn over its limit. This happens when
                 // the current excess plus the net cards gained exceeds the clicks left after
                 // paying clickCost. Example: excess 1, advantage 2 and 2 clicks left with
@@ -403,7 +402,7 @@ namespace Netrunner.Ai
                 if (handExcess + cardAdvantage > remainingClicks - clickCost) { return CardStrategyHints.For.CreditEconomyAction; }
                 // Credits also win when the credit pool falls short of the hand size plus the
                 // action's net credit-over-card gain.
-                if (currentCredits < startingCredits + (baseGainAmount - cardAdvantage)) { return For.CreditEconomyAction; }
+                if (currentCredits < cardsInHQ + (baseGainAmount - cardAdvantage)) { return For.CreditEconomyAction; }
                 return For.CardEconomy;
             }
             // For the Runner, credits, remaining clicks and the net gain are compared with 11 plus
