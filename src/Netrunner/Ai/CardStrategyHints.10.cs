@@ -120,7 +120,7 @@ namespace Netrunner.Ai {
 					.AvoidInstallLastClick()
 					.ProvidesAdditionalRunAccess(mHintRules.RnDWeightWithPowerCounters, Timing.Installed)
 					.SelectTriggerOrPassPriority(DevadattaDroneTriggerPriority)
-					.IsObsoleteIf(cal);
+					.IsObsoleteIf(IsDevadattaDroneObsolete);
 			AddCardStrategyHint("Principia").OnlyInstallOneCopy().AvoidInstallLastClick();
 			AddCardStrategyHint("\"Knickknack\" O'Brian")
 					.IsWorthKeepingIf(mHintRules.NeedsCardDraw)

@@ -107,8 +107,8 @@ namespace Netrunner.Ai
 
             // Triggers only when a pair of ice to swap is found, and picks that pair.
             AddCardStrategyHint("Tāo Salonga: Telepresence Magician")
-                .SelectTriggerOrPassPriority(caa)
-                .ChooseCards(cab);
+                .SelectTriggerOrPassPriority(TaoSalongaTriggerPriority)
+                .ChooseCards(ChooseTaoSalongaCards);
 
             AddCardStrategyHint("Creative Commission")
                 .ProvidesCreditEconomy(5, Timing.PlayEventOrOp)
@@ -150,7 +150,7 @@ namespace Netrunner.Ai
 
             AddCardStrategyHint("Jailbreak")
                 .OnlyPlayIf(HasCurrentRunServerSet)
-                .ProvidesAdditionalRunAccess(caj, Timing.PlayEventOrOp);
+                .ProvidesAdditionalRunAccess(JailbreakRunAccess, Timing.PlayEventOrOp);
 
             AddCardStrategyHint("Overclock")
                 .OnlyPlayIf(HasCurrentRunServerSet)
@@ -164,7 +164,7 @@ namespace Netrunner.Ai
                 .OnlyInstallIf(HasNextRunServerSet)
                 .IncreasesMaxHandSize(1);
 
-            AddCardStrategyHint("Mayfly").OnlyInstallOneCopy().AvoidInstallLastClick().OnlyActivateIf(can);
+            AddCardStrategyHint("Mayfly").OnlyInstallOneCopy().AvoidInstallLastClick().OnlyActivateIf(ShouldActivateMayfly);
 
             AddCardStrategyHint("Smartware Distributor")
                 .ProvidesCreditEconomy(1, Timing.StartOfTurn, Uses.HostedCredits)
@@ -192,14 +192,14 @@ namespace Netrunner.Ai
             AddCardStrategyHint("Ansel 1.0")
                 .IsCompatibleBreakerIf(ice => ice != null && ice.IceCard.GetFinalSubtypes().Contains(Subtype.CodeGate))
                 .ChooseCard(data => data.CardInstances.OrderBy(i => IsCardKnownToRunner(i) ? 0 : 1).First())
-                .ChooseResolutionTimeAction(cas);
+                .ChooseResolutionTimeAction(ChooseInstallFromArchivesThenHQOrPass);
 
             // Installs from Archives first, then from HQ, and breaks the install subroutine first
             // only while the Corporation could install and rez ice with it.
             AddCardStrategyHint("Brân 1.0")
                 .IsCompatibleBreakerIf(ice => ice != null && ice.IceCard.GetFinalSubtypes().Contains(Subtype.Barrier))
-                .ChooseResolutionTimeAction(cas)
-                .PrioritiseSubsToBreak(cav);
+                .ChooseResolutionTimeAction(ChooseInstallFromArchivesThenHQOrPass)
+                .PrioritiseSubsToBreak(PrioritiseBranSubsToBreak);
 
             AddCardStrategyHint("Seamless Launch")
                 .CanUseIf(For.FastAdvanceNow, HasCorpCardWorthOverAdvancing)
@@ -207,13 +207,13 @@ namespace Netrunner.Ai
             // Exactly two cards are shuffled from HQ back into R&D.
             AddCardStrategyHint("Sprint")
                 .ProvidesCardEconomy(3, Timing.PlayEventOrOp)
-                .ChooseCards(cax);
+                .ChooseCards(ChooseSprintCards);
 
             // Rezzes only when the server being approached holds an agenda. Defence counts only
             // while a run is approaching the server.
             AddCardStrategyHint("Manegarm Skunkworks")
                 .ProvidesDefence(data => IsApproachingServer(data.GameState, data.Server) ? 5 : 0)
-                .OnlyInstallIf(cay)
+                .OnlyInstallIf(ShouldInstallManegarmSkunkworks)
                 .OnlyRezIf(mHintRules.IsApproachingServerWithAgenda);
 
             AddCardStrategyHint("Longevity Serum")
@@ -300,7 +300,7 @@ namespace Netrunner.Ai
             // another copy, and rezzes on approach to its own server.
             AddCardStrategyHint("AMAZE Amusements")
                 .ProvidesDefence(data => data.Server is RemoteServer ? 3 : 0)
-                .OnlyInstallIf(cbk)
+                .OnlyInstallIf(ShouldInstallAmazeAmusements)
                 .OnlyRezIf(mHintRules.IsApproachingThisCardServer);
 
             AddCardStrategyHint("Above the Law").ChooseCard(data => data.CardInstances.OrderBy(ci => IsCardKnownToRunner(ci) ? 0 : 1).First());
@@ -309,7 +309,7 @@ namespace Netrunner.Ai
                 .LimitAdvancementTo(mHintRules.ReturnThree)
                 .CanUse(For.OverAdvance)
                 .CanUse(For.WinCondition)
-                .OnlyRezIf(cbn)
+                .OnlyRezIf(ShouldRezClearinghouse)
                 .SelectTriggerOrPassPriority(data => PlayerActionType.SelectTrigger);
 
             AddCardStrategyHint("Ballista")
@@ -332,7 +332,7 @@ namespace Netrunner.Ai
                 .ProvidesAbilityUseValue(0.05)
                 .ChooseCard(data => data.CardInstances.OrderBy(ci => IsCardKnownToRunner(ci) ? 0 : 1).First());
             AddCardStrategyHint("Send a Message")
-                .ChooseResolutionTimeAction(cbs);
+                .ChooseResolutionTimeAction(ChooseSendAMessageResolutionAction);
             // Passes priority while this card's server is being approached; otherwise it selects
             // the trigger.
             AddCardStrategyHint("Superconducting Hub")
@@ -341,7 +341,7 @@ namespace Netrunner.Ai
             AddCardStrategyHint("Regolith Mining License")
                 .OnlyRezIf(mHintRules.IsForCreditEconomy)
                 .ProvidesCreditEconomy(3, Timing.ClickAbility, Uses.HostedCredits, 15)
-                .OnlyInstallIf(cbt)
+                .OnlyInstallIf(ShouldInstallRegolithMiningLicense)
                 .OnlyInstallOneCopy();
 
             AddCardStrategyHint("Palisade")

@@ -59,15 +59,15 @@ public partial class CardStrategyHints
         return (object)data.AvailableAction.Card2 == GetHighestThreatScoreIce(data.GameState, 4, data.GameState.GetInstalledCorpCards().Where(c => c.IsIce && IsKnownDisablerOfHostChildren(c)).ToList());
     }
 
-    private PlayerActionType caa(CardSpecificAvailableActionsHintData data)
+    private PlayerActionType TaoSalongaTriggerPriority(CardSpecificAvailableActionsHintData data)
     {
         // Selects the trigger only when a full poor/good pair is available; otherwise passes.
-        return cac(data).Count == 2 ? PlayerActionType.SelectTrigger : PlayerActionType.PassPriority;
+        return GetTaoSalongaIcePair(data).Count == 2 ? PlayerActionType.SelectTrigger : PlayerActionType.PassPriority;
     }
 
-    private List<CardInstance> cab(CardChoiceForAbilityHintData data)
+    private List<CardInstance> ChooseTaoSalongaCards(CardChoiceForAbilityHintData data)
     {
-        return cac(data);
+        return GetTaoSalongaIcePair(data);
     }
 
     /// <summary>
@@ -75,7 +75,7 @@ public partial class CardStrategyHints
     /// the lowest-threat ICE in a different server. Returns an empty list when either cannot be
     /// found, so callers get either two cards or none.
     /// </summary>
-    private List<CardInstance> cac(CardStrategyHintData data)
+    private List<CardInstance> GetTaoSalongaIcePair(CardStrategyHintData data)
     {
         var flag = false;
         CardInstance goodIce = null;
@@ -190,7 +190,7 @@ public partial class CardStrategyHints
         return IsRunnerCreditPoolLow(data.GameState);
     }
 
-    private double caj(CardSpecificAvailableActionsServerHintData data)
+    private double JailbreakRunAccess(CardSpecificAvailableActionsServerHintData data)
     {
         return (data.Server is HQ || data.Server is RnD) && IsServerProtectionKnown(data.Server) ? 1.0 : 0.0;
     }
@@ -200,7 +200,7 @@ public partial class CardStrategyHints
         return IsRunnerCreditPoolLow(data.GameState);
     }
 
-    private bool cal(CardSpecificHintData data)
+    private bool IsDevadattaDroneObsolete(CardSpecificHintData data)
     {
         return GetAvailableMemory(data.GameState, data.ThisCard) <= 1;
     }
@@ -210,7 +210,7 @@ public partial class CardStrategyHints
         return GetAvailableMemory(data.GameState, data.ThisCard) <= 2 || IsClicklessAction(data.GameState, data.AvailableActionModel);
     }
 
-    private bool can(AvailableActionsActionSpecificForPurposesHintData data)
+    private bool ShouldActivateMayfly(AvailableActionsActionSpecificForPurposesHintData data)
     {
         return IsRunPotentialHigh() || data.GameState.Grip.Any(c => c.Info.Title == "Mayfly") || IsInactionGoingToLoseTheGame(data.GameState, PlayerSide.Runner);
     }
@@ -230,7 +230,7 @@ public partial class CardStrategyHints
         return GetBestTrashChoice(data.GameState, data.CardInstances, PlayerSide.Corporation);
     }
 
-    private AvailableActionModel cas(AvailableActionsHintData data)
+    private AvailableActionModel ChooseInstallFromArchivesThenHQOrPass(AvailableActionsHintData data)
     {
         var a = GetBestInstallCorpFromZoneOrNull(data.GameState, data.AvailableActionModels, CardInstanceZoneType.Archives);
         if (a != null) return a;
@@ -260,7 +260,7 @@ public partial class CardStrategyHints
     /// possibly in Archives or HQ is ICE the Corporation can afford to rez. Every other index keeps
     /// its original order. When that condition does not hold, index 0 is left out altogether.
     /// </summary>
-    private List<int> cav(BreakSubroutinesHintData data)
+    private List<int> PrioritiseBranSubsToBreak(BreakSubroutinesHintData data)
     {
         var list = new List<int>();
         foreach (var si in data.SubroutineIndices)
@@ -308,12 +308,12 @@ public partial class CardStrategyHints
         return data.GameState.GetInstalledCorpCards().Any(card => ((card.Info.Type == CardType.Agenda || card.GetFinalSubtypes().Contains(Subtype.Hostile)) && GetAdvancementLimit(data.GameState, card) - card.AdvancementTokens > 1) || IsCardUsefulFor(data.GameState, card, For.OverAdvance));
     }
 
-    private List<CardInstance> cax(CardChoiceForAbilityHintData data)
+    private List<CardInstance> ChooseSprintCards(CardChoiceForAbilityHintData data)
     {
         return GetBestCardsToMoveFromHQToRnD(data.GameState, data.CardInstances, true, 2, -1);
     }
 
-    private bool cay(AvailableActionsActionSpecificForPurposesHintData data)
+    private bool ShouldInstallManegarmSkunkworks(AvailableActionsActionSpecificForPurposesHintData data)
     {
         return IsScoringServer(data.GameState, data.AvailableAction.Server) && !data.AvailableAction.Server.Root.Any(c => c.Info.Title == "Manegarm Skunkworks");
     }
@@ -377,12 +377,12 @@ public partial class CardStrategyHints
 
     private bool ShouldActivateProprionegation(AvailableActionsActionSpecificForPurposesHintData data)
     {
-        return cbj(data);
+        return IsApproachingServerOrCorpCardEconomyTurn(data);
     }
 
     private bool cbh(AvailableActionsActionSpecificForPurposesHintData data)
     {
-        return cbj(data);
+        return IsApproachingServerOrCorpCardEconomyTurn(data);
     }
 
     private List<CardInstance> cbi(CardChoiceForAbilityHintData data)
@@ -390,14 +390,14 @@ public partial class CardStrategyHints
         return GetBestCardsToMoveFromArchivesToRnD(data.GameState, data.CardInstances, 0, 2);
     }
 
-    private bool cbj(AvailableActionsActionSpecificForPurposesHintData data)
+    private bool IsApproachingServerOrCorpCardEconomyTurn(AvailableActionsActionSpecificForPurposesHintData data)
     {
         // Because && binds tighter than ||, the Archives approach counts only when the discard
         // pile is non-empty, and card economy counts only on the Corporation's turn.
         return IsApproachingServer(data.GameState, data.ThisCard.Server) || IsApproachingServer(data.GameState, data.GameState.RnD) || IsApproachingServer(data.GameState, data.GameState.Archives) && data.GameState.Archives.Discard.Count > 0 || data.ForPurposes.Contains(For.CardEconomy) && GetPlayerTurn(data.GameState) == PlayerSide.Corporation;
     }
 
-    private bool cbk(AvailableActionsActionSpecificForPurposesHintData data)
+    private bool ShouldInstallAmazeAmusements(AvailableActionsActionSpecificForPurposesHintData data)
     {
         // A server qualifies as a scoring server, or when it is non-empty and holds at least as
         // many agendas as non-agendas. It is rejected whenever its root holds that title. The
@@ -415,7 +415,7 @@ public partial class CardStrategyHints
         return data.ThisCard.AdvancementTokens >= GetAdvancementLimit(data.GameState, data.ThisCard);
     }
 
-    private bool cbn(AvailableActionsActionSpecificForPurposesHintData data)
+    private bool ShouldRezClearinghouse(AvailableActionsActionSpecificForPurposesHintData data)
     {
         // Only in the Corp's pre-turn window and only with at least one advancement token. The
         // card must also be at its advancement limit or sit in a weakly protected server.
@@ -442,12 +442,12 @@ public partial class CardStrategyHints
         return GetBestNonAgendaCardToMoveToHQOrNull(data.GameState, data.CardInstances);
     }
 
-    private AvailableActionModel cbs(AvailableActionsHintData data)
+    private AvailableActionModel ChooseSendAMessageResolutionAction(AvailableActionsHintData data)
     {
         return GetBestICEToRez(data);
     }
 
-    private bool cbt(AvailableActionsActionSpecificForPurposesHintData data)
+    private bool ShouldInstallRegolithMiningLicense(AvailableActionsActionSpecificForPurposesHintData data)
     {
         // Any of the three triggers is enough, but a reserved server always blocks the action.
         return (data.ForPurposes.Contains(For.CreditEconomyAction) || !IsSufficientEconomy(data.GameState, PlayerSide.Corporation) || data.ThisCard.Zone == CardInstanceZoneType.Archives) && !IsReservedServer(data.GameState, data.AvailableAction.Server);
