@@ -165,7 +165,7 @@ public partial class CardStrategyHints
         return new List<CardInstance>();
     }
 
-    private bool cad(CardSpecificHintData data)
+    private bool IsRunnerEconomyInsufficient(CardSpecificHintData data)
     {
         return IsRunnerCreditPoolLow(data.GameState);
     }
@@ -175,17 +175,17 @@ public partial class CardStrategyHints
         return data.GameState.Grip.Any(c => c.Info.Type == CardType.Program && c.GetFinalMemoryCost() > data.GameState.GetTotalFreeMemory());
     }
 
-    private AvailableActionModel caf(AvailableActionsHintData data)
+    private AvailableActionModel ChooseRunnerInstallFromGripOrPass(AvailableActionsHintData data)
     {
         return GetBestRunnerInstallOrPassPriority(data.GameState, data.AvailableActionModels, GetGripPriorities(data.GameState));
     }
 
-    private bool cag(CardSpecificHintData data)
+    private bool IsCachedRnDRunPossible(CardSpecificHintData data)
     {
         return IsCachedRunPossibleForServer(data.GameState, data.GameState.RnD);
     }
 
-    private bool cah(CardSpecificHintData data)
+    private bool IsRunnerLowOnCredits(CardSpecificHintData data)
     {
         return IsRunnerCreditPoolLow(data.GameState);
     }
@@ -195,7 +195,7 @@ public partial class CardStrategyHints
         return (data.Server is HQ || data.Server is RnD) && IsServerProtectionKnown(data.Server) ? 1.0 : 0.0;
     }
 
-    private bool cak(CardSpecificHintData data)
+    private bool IsRunnerShortOfCredits(CardSpecificHintData data)
     {
         return IsRunnerCreditPoolLow(data.GameState);
     }
@@ -220,12 +220,12 @@ public partial class CardStrategyHints
         return GetBestCardToMoveFromArchivesToHQ(data.GameState, data.CardInstances);
     }
 
-    private bool cap(IcebreakerIceHintData data)
+    private bool IsKnownIceItsOwnBreaker(IcebreakerIceHintData data)
     {
         return IsCardKnownToRunner(data.IceCard) && (object)data.IcebreakerCard == data.IceCard;
     }
 
-    private CardInstance caq(CardChoiceForAbilityHintData data)
+    private CardInstance ChooseCorpTrashChoice(CardChoiceForAbilityHintData data)
     {
         return GetBestTrashChoice(data.GameState, data.CardInstances, PlayerSide.Corporation);
     }
@@ -241,12 +241,12 @@ public partial class CardStrategyHints
         return data.AvailableActionModels.First(aam => aam.Type == PlayerActionType.PassPriority);
     }
 
-    private bool cat(IcebreakerIceHintData data)
+    private bool IsBreakerTheKnownIceItself(IcebreakerIceHintData data)
     {
         return IsCardKnownToRunner(data.IceCard) && (object)data.IcebreakerCard == data.IceCard;
     }
 
-    private AvailableActionModel cau(AvailableActionsHintData data)
+    private AvailableActionModel ChooseArchivesOrHQInstallElsePass(AvailableActionsHintData data)
     {
         var a = GetBestInstallCorpFromZoneOrNull(data.GameState, data.AvailableActionModels, CardInstanceZoneType.Archives);
         if (a != null) return a;
@@ -335,12 +335,12 @@ public partial class CardStrategyHints
         return new List<CardInstance>();
     }
 
-    private bool cba(CardSpecificHintData data)
+    private bool DoesRunnerKnowThisCard(CardSpecificHintData data)
     {
         return IsCardKnownToRunner(data.ThisCard);
     }
 
-    private CardInstance cbb(CardChoiceForAbilityHintData data)
+    private CardInstance ChooseCardTheCorpTrashes(CardChoiceForAbilityHintData data)
     {
         return GetBestTrashChoice(data.GameState, data.CardInstances, trashingPlayer: PlayerSide.Corporation);
     }
@@ -350,13 +350,13 @@ public partial class CardStrategyHints
         return IsApproachingServer(data.GameState, data.ThisCard.Server) && IsServerCriticalToDefend(data.GameState, data.ThisCard.Server);
     }
 
-    private List<CardInstance> cbd(CardChoiceForAbilityHintData data)
+    private List<CardInstance> ChooseLowTrashCostCardsForCorpToTrash(CardChoiceForAbilityHintData data)
     {
         var withinTrashCost = data.CardInstances.Where(c => c.Info.TrashCost <= 2).ToList();
         return GetBestTrashChoices(data.GameState, withinTrashCost, PlayerSide.Corporation, Math.Min(1, withinTrashCost.Count));
     }
 
-    internal static bool cbe(CGameState gameState, CardInstance ThisCard)
+    internal static bool IsInAmbushFreeSharedServerWithHQNonAgendas(CGameState gameState, CardInstance ThisCard)
     {
         // Uninstalled cards never qualify. Otherwise the server must have no Ambush in its root,
         // must hold another card, and HQ must have at least two non-agendas.
@@ -380,12 +380,12 @@ public partial class CardStrategyHints
         return IsApproachingServerOrCorpCardEconomyTurn(data);
     }
 
-    private bool cbh(AvailableActionsActionSpecificForPurposesHintData data)
+    private bool ShouldActivateOnApproachOrCardEconomy(AvailableActionsActionSpecificForPurposesHintData data)
     {
         return IsApproachingServerOrCorpCardEconomyTurn(data);
     }
 
-    private List<CardInstance> cbi(CardChoiceForAbilityHintData data)
+    private List<CardInstance> ChooseUpToTwoArchivesCardsForRnD(CardChoiceForAbilityHintData data)
     {
         return GetBestCardsToMoveFromArchivesToRnD(data.GameState, data.CardInstances, 0, 2);
     }
@@ -405,12 +405,12 @@ public partial class CardStrategyHints
         return (IsScoringServer(data.GameState, data.AvailableAction.Server) || data.AvailableAction.Server != null && data.AvailableAction.Server.GetCardsInServerOrRoot().Count > 0 && data.AvailableAction.Server.GetCardsInServerOrRoot().Count(c => c.Info.Type == CardType.Agenda) >= data.AvailableAction.Server.GetCardsInServerOrRoot().Count(c => c.Info.Type != CardType.Agenda)) && !data.AvailableAction.Server.Root.Any(c => c.Info.Title == "AMAZE Amusements");
     }
 
-    private CardInstance cbl(CardChoiceForAbilityHintData data)
+    private CardInstance ChooseBestCardForCorpToTrash(CardChoiceForAbilityHintData data)
     {
         return GetBestTrashChoice(data.GameState, data.CardInstances, PlayerSide.Corporation);
     }
 
-    private bool cbm(CardSpecificHintData data)
+    private bool IsThisCardAtAdvancementLimit(CardSpecificHintData data)
     {
         return data.ThisCard.AdvancementTokens >= GetAdvancementLimit(data.GameState, data.ThisCard);
     }
@@ -422,17 +422,17 @@ public partial class CardStrategyHints
         return data.GameState.HACK_GetTimingEngine().GetTurnState() == TurnState.CorpPreTurnBeginsWindow && data.ThisCard.AdvancementTokens > 0 && (data.ThisCard.AdvancementTokens >= GetAdvancementLimit(data.GameState, data.ThisCard) || IsServerProtectionWeak(data.GameState, data.ThisCard.Server, PlayerSide.Corporation));
     }
 
-    private CardInstance cbo(CardChoiceForAbilityHintData data)
+    private CardInstance PickCorpTrashTarget(CardChoiceForAbilityHintData data)
     {
         return GetBestTrashChoice(data.GameState, data.CardInstances, PlayerSide.Corporation);
     }
 
-    private CardInstance cbp(CardChoiceForAbilityHintData data)
+    private CardInstance PickBestCorpTrashChoice(CardChoiceForAbilityHintData data)
     {
         return GetBestTrashChoice(data.GameState, data.CardInstances, PlayerSide.Corporation);
     }
 
-    private bool cbq(CardSpecificHintData data)
+    private bool HasRnDNonAgendaWorthMovingToHQ(CardSpecificHintData data)
     {
         return GetBestNonAgendaCardToMoveToHQOrNull(data.GameState, data.GameState.RnD.Deck, onlyTheBest: false) != null;
     }
