@@ -356,15 +356,15 @@ public partial class CardStrategyHints
         return GetBestTrashChoices(data.GameState, withinTrashCost, PlayerSide.Corporation, Math.Min(1, withinTrashCost.Count));
     }
 
-    internal static bool IsInAmbushFreeSharedServerWithHQNonAgendas(CGameState gameState, CardInstance ThisCard)
+    internal static bool IsInAmbushFreeSharedServerWithHQNonAgendas(CGameState gameState, CardInstance thisCard)
     {
         // Uninstalled cards never qualify. Otherwise the server must have no Ambush in its root,
         // must hold another card, and HQ must have at least two non-agendas.
-        if (!ThisCard.IsInstalled()) return false;
+        if (!thisCard.IsInstalled()) return false;
 
-        if (!ThisCard.Server.Root.Any(c => c.GetFinalSubtypes().Contains(Subtype.Ambush)))
+        if (!thisCard.Server.Root.Any(c => c.GetFinalSubtypes().Contains(Subtype.Ambush)))
         {
-            if (ThisCard.Server.GetCardsInServerOrRoot().Any(c => c != ThisCard)) return gameState.HQ.Hand.Count(c => c.Info.Type != CardType.Agenda) >= 2;
+            if (thisCard.Server.GetCardsInServerOrRoot().Any(c => c != thisCard)) return gameState.HQ.Hand.Count(c => c.Info.Type != CardType.Agenda) >= 2;
         }
 
         return false;
