@@ -182,7 +182,7 @@ namespace Netrunner.Ai
             // Ordering is Haas-Bioroid first, then neutral, then the rest, and within each group
             // the cheapest first. FirstOrDefault returns null when there are no cards.
             AddCardStrategyHint("Haas-Bioroid: Precision Design")
-                .ChooseCard(card => card.CardInstances.OrderBy(i => i.Info.Faction == Faction.HaasBioroid ? 0 : (i.Info.Faction == Faction.NeutralCorp ? 1 : 2)).ThenBy(i => i.Info.Cost).FirstOrDefault());
+                .ChooseCard(data => data.CardInstances.OrderBy(i => i.Info.Faction == Faction.HaasBioroid ? 0 : (i.Info.Faction == Faction.NeutralCorp ? 1 : 2)).ThenBy(i => i.Info.Cost).FirstOrDefault());
 
             AddCardStrategyHint("Nico Campaign")
                 .OnlyRezIf(mHintRules.IsForCreditEconomy)
@@ -266,13 +266,13 @@ namespace Netrunner.Ai
                 .ChooseSimple(simple =>
                 {
                 // A console scores 0; every other card scores 1.
-                var unhostedOrTruthDetectors = simple.AbilityInvocationData.TargetCard is CardInstance card && card.GetFinalSubtypes().Contains(Subtype.Console)
+                var nonConsoleScore = simple.AbilityInvocationData.TargetCard is CardInstance card && card.GetFinalSubtypes().Contains(Subtype.Console)
                     ? 0
                     : 1;
                 // Known cards add 0 and unknown cards add 2, so the score runs 0–3 and lower is
                 // preferred. For example, a known console scores 0, and an unknown non-console
                 // scores 3.
-                var generallyBetter = (IsCardKnownToRunner(simple.AbilityInvocationData.TargetCard) ? 0 : 2) + unhostedOrTruthDetectors;
+                var generallyBetter = (IsCardKnownToRunner(simple.AbilityInvocationData.TargetCard) ? 0 : 2) + nonConsoleScore;
                 return generallyBetter;
             });
 

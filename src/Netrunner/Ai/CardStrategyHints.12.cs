@@ -11,10 +11,10 @@ namespace Netrunner.Ai
         private CardInstance GetBestCardToLoseAndAllowNull(CGameState gameState, List<CardInstance> cardsToChooseFrom, Null allowNull)
         {
             // Let's try to accommodate some known icebreakers that we are running without the may have been installed/discarded etc
-            var dess = GetEssentialBreakerSubtypesNotInList(gameState.GetInstalledRunnerCards().Concat(gameState.Grip).ToList());
+            var missingSubtypes = GetEssentialBreakerSubtypesNotInList(gameState.GetInstalledRunnerCards().Concat(gameState.Grip).ToList());
             // Only breakers of a missing essential subtype that fit in memory and can be paid for
             // now count as desired.
-            var desiredBreaker = GetBestIcebreakerFromListNotInGripOrInstalled(gameState, cardsToChooseFrom.Where(c => !IsMemoryExceededByInstall(gameState, c) && gameState.CanPayCosts(c, gameState.GetInstallRunnerCardCost(c), SpendingType.Install, PlayerSide.Runner) && c.GetFinalSubtypes().Any(st => dess.Contains(st))).ToList());
+            var desiredBreaker = GetBestIcebreakerFromListNotInGripOrInstalled(gameState, cardsToChooseFrom.Where(c => !IsMemoryExceededByInstall(gameState, c) && gameState.CanPayCosts(c, gameState.GetInstallRunnerCardCost(c), SpendingType.Install, PlayerSide.Runner) && c.GetFinalSubtypes().Any(st => missingSubtypes.Contains(st))).ToList());
             // When null is allowed, the method stops here even without a desired breaker and never
             // falls back to the wider choices below.
             if (desiredBreaker != null || allowNull == Null.Include)
@@ -298,8 +298,8 @@ namespace Netrunner.Ai
                 var madani = data.NewAction.Card1;
                 // Accepts the switch only when the old action's card is among the programs this
                 // Madani would pick from the grip.
-                var installsForbiddenIn = GetCachingActionsForMadaniTakenOverChildren(data.GameState, data.GameState.Grip.Where(c => c.Info.Type == CardType.Program).ToList(), madani);
-                return installsForbiddenIn.Contains(data.OldAction.Card1);
+                var programsMadaniWouldPick = GetCachingActionsForMadaniTakenOverChildren(data.GameState, data.GameState.Grip.Where(c => c.Info.Type == CardType.Program).ToList(), madani);
+                return programsMadaniWouldPick.Contains(data.OldAction.Card1);
             }
             return false;
         }

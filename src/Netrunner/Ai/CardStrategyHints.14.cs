@@ -77,18 +77,18 @@ public partial class CardStrategyHints
     /// </summary>
     private List<CardInstance> GetTaoSalongaIcePair(CardStrategyHintData data)
     {
-        var flag = false;
+        var logChoice = false;
         CardInstance goodIce = null;
         CardInstance poorIce = null;
         var iceList = new List<CardInstance>();
-        var twoOfHost = false;
+        var fromAbilityChoice = false;
         // When the cards come from an ability choice, the candidates are fixed and the first one
         // is the fallback "good" pick, so a pair can still be formed if no candidate is known to
         // the runner.
         if (data is CardChoiceForAbilityHintData chId)
         {
             iceList.AddRange(chId.CardInstances);
-            twoOfHost = true;
+            fromAbilityChoice = true;
             goodIce = iceList[0];
         }
         else
@@ -106,7 +106,7 @@ public partial class CardStrategyHints
             if (IsCardKnownToRunner(ice))
             {
                 score = GetIceComparisonScore(data.GameState, ice);
-                if (flag) Utilities.Log(string.Format("ICS for {0} in {1}: {2}", ice, ice.Server, score));
+                if (logChoice) Utilities.Log(string.Format("ICS for {0} in {1}: {2}", ice, ice.Server, score));
 
                 // Strictly greater, starting from 0.0, so a known ICE scoring zero or less is
                 // never chosen here, and on ties the earliest in the list wins.
@@ -118,7 +118,7 @@ public partial class CardStrategyHints
             }
             else
             {
-                if (flag) Utilities.Log(string.Format("ICS for {0} in {1}: [not known]", ice, ice.Server));
+                if (logChoice) Utilities.Log(string.Format("ICS for {0} in {1}: [not known]", ice, ice.Server));
             }
         }
 
@@ -127,7 +127,7 @@ public partial class CardStrategyHints
             // Seeds the poor pick with the other candidate in the ability case, so a pair exists
             // even if every other candidate shares the good one's server. This assumes at least
             // two candidates; First throws otherwise.
-            if (twoOfHost)
+            if (fromAbilityChoice)
             {
                 poorIce = iceList.First(c => (object)c != goodIce);
             }
@@ -139,18 +139,18 @@ public partial class CardStrategyHints
             iceList = iceList.Where(c => (object)c.Server != goodIce.Server).ToList();
             foreach (var ice in iceList)
             {
-                var iceScore2 = GetIceThreatScore(data.GameState, ice);
+                var candidateThreat = GetIceThreatScore(data.GameState, ice);
                 // Less-or-equal means that among equal threat scores the last one in list order
                 // wins.
-                if (iceScore2 <= iceScore)
+                if (candidateThreat <= iceScore)
                 {
-                    iceScore = iceScore2;
+                    iceScore = candidateThreat;
                     poorIce = ice;
                 }
             }
         }
 
-        if (flag)
+        if (logChoice)
         {
             Utilities.Log("Tao choosing from " + string.Join(", ", data.GameState.GetInstalledCorpCards().Where(c => c.IsIce).ToList().Select(c => c.Info.Title + " (" + c.InstanceID + ") in " + c.Server + ": " + GetIceThreatScore(data.GameState, c)).ToList()));
             Utilities.Log(string.Format("Good: {0}", goodIce));
@@ -267,7 +267,7 @@ public partial class CardStrategyHints
         {
             if (si == 0)
             {
-                var showing = false;
+                var rezzableIcePossible = false;
                 foreach (var ci in data.GameState.Archives.Discard.Concat(data.GameState.HQ.Hand))
                 {
                     foreach (var ci2 in mAiKnowledgeStream.GetPossibleCards(ci, data.GameState).Keys)
@@ -276,12 +276,12 @@ public partial class CardStrategyHints
                         // this, so the check leans towards breaking index 0.
                         if (ci2.Info.Type == CardType.ICE && data.GameState.CanPayCosts(ci2, data.GameState.GetRezCost(ci2), SpendingType.Rez, PlayerSide.Corporation))
                         {
-                            showing = true;
+                            rezzableIcePossible = true;
                             break;
                         }
                     }
 
-                    if (showing)
+                    if (rezzableIcePossible)
                     {
                         // The break on the outer loop stops index 0 being added more than once per
                         // occurrence in SubroutineIndices.
