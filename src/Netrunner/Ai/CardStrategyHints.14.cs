@@ -56,7 +56,7 @@ public partial class CardStrategyHints
 
     private bool ShouldPlayCharmOffensive(AvailableActionsActionSpecificForPurposesHintData data)
     {
-        return (object)data.AvailableAction.Card2 == GetHighestThreatScoreIce(data.GameState, 4, data.GameState.GetInstalledCorpCards().Where(c => c.IsIce && IsKnownDisablerOfHostChildren(c)).ToList());
+        return data.AvailableAction.Card2 == GetHighestThreatScoreIce(data.GameState, 4, data.GameState.GetInstalledCorpCards().Where(c => c.IsIce && IsKnownDisablerOfHostChildren(c)).ToList());
     }
 
     private PlayerActionType TaoSalongaTriggerPriority(CardSpecificAvailableActionsHintData data)
@@ -129,14 +129,14 @@ public partial class CardStrategyHints
             // two candidates; First throws otherwise.
             if (fromAbilityChoice)
             {
-                poorIce = iceList.First(c => (object)c != goodIce);
+                poorIce = iceList.First(c => c != goodIce);
             }
 
             // Now find the lowest one but in a different server.
             iceScore = GetIceThreatScore(data.GameState, goodIce);
             // Reference comparison of servers: ICE protecting the same server as the good pick is
             // excluded.
-            iceList = iceList.Where(c => (object)c.Server != goodIce.Server).ToList();
+            iceList = iceList.Where(c => c.Server != goodIce.Server).ToList();
             foreach (var ice in iceList)
             {
                 var candidateThreat = GetIceThreatScore(data.GameState, ice);
@@ -222,7 +222,7 @@ public partial class CardStrategyHints
 
     private bool IsKnownIceItsOwnBreaker(IcebreakerIceHintData data)
     {
-        return IsCardKnownToRunner(data.IceCard) && (object)data.IcebreakerCard == data.IceCard;
+        return IsCardKnownToRunner(data.IceCard) && data.IcebreakerCard == data.IceCard;
     }
 
     private CardInstance ChooseCorpTrashChoice(CardChoiceForAbilityHintData data)
@@ -243,7 +243,7 @@ public partial class CardStrategyHints
 
     private bool IsBreakerTheKnownIceItself(IcebreakerIceHintData data)
     {
-        return IsCardKnownToRunner(data.IceCard) && (object)data.IcebreakerCard == data.IceCard;
+        return IsCardKnownToRunner(data.IceCard) && data.IcebreakerCard == data.IceCard;
     }
 
     private AvailableActionModel ChooseArchivesOrHQInstallElsePass(AvailableActionsHintData data)
