@@ -232,10 +232,10 @@ public partial class CardStrategyHints
 
     private AvailableActionModel ChooseInstallFromArchivesThenHQOrPass(AvailableActionsHintData data)
     {
-        var a = GetBestInstallCorpFromZoneOrNull(data.GameState, data.AvailableActionModels, CardInstanceZoneType.Archives);
-        if (a != null) return a;
-        var b = GetBestInstallCorpFromZoneOrNull(data.GameState, data.AvailableActionModels, CardInstanceZoneType.HQ);
-        if (b != null) return b;
+        var fromArchives = GetBestInstallCorpFromZoneOrNull(data.GameState, data.AvailableActionModels, CardInstanceZoneType.Archives);
+        if (fromArchives != null) return fromArchives;
+        var fromHQ = GetBestInstallCorpFromZoneOrNull(data.GameState, data.AvailableActionModels, CardInstanceZoneType.HQ);
+        if (fromHQ != null) return fromHQ;
         // Archives installs are preferred over HQ installs. PassPriority must be among the
         // options, or First throws.
         return data.AvailableActionModels.First(aam => aam.Type == PlayerActionType.PassPriority);
@@ -248,10 +248,10 @@ public partial class CardStrategyHints
 
     private AvailableActionModel ChooseArchivesOrHQInstallElsePass(AvailableActionsHintData data)
     {
-        var a = GetBestInstallCorpFromZoneOrNull(data.GameState, data.AvailableActionModels, CardInstanceZoneType.Archives);
-        if (a != null) return a;
-        var b = GetBestInstallCorpFromZoneOrNull(data.GameState, data.AvailableActionModels, CardInstanceZoneType.HQ);
-        if (b != null) return b;
+        var fromArchives = GetBestInstallCorpFromZoneOrNull(data.GameState, data.AvailableActionModels, CardInstanceZoneType.Archives);
+        if (fromArchives != null) return fromArchives;
+        var fromHQ = GetBestInstallCorpFromZoneOrNull(data.GameState, data.AvailableActionModels, CardInstanceZoneType.HQ);
+        if (fromHQ != null) return fromHQ;
         return data.AvailableActionModels.First(aam => aam.Type == PlayerActionType.PassPriority);
     }
 
