@@ -56,18 +56,18 @@ public partial class CardStrategyHints
 
     private bool ShouldPlayCharmOffensive(AvailableActionsActionSpecificForPurposesHintData data)
     {
-        return (object)data.AvailableAction.Card2 == GetHighestThreatScoreIce(data.GameState, 4, data.GameState.GetInstalledCorpCards().Where(c => c.IsIce && IsKnownDisablerOfHostChildren(c)).ToList());
+        return data.AvailableAction.Card2 == GetHighestThreatScoreIce(data.GameState, 4, data.GameState.GetInstalledCorpCards().Where(c => c.IsIce && IsKnownDisablerOfHostChildren(c)).ToList());
     }
 
-    private PlayerActionType caa(CardSpecificAvailableActionsHintData data)
+    private PlayerActionType TaoSalongaTriggerPriority(CardSpecificAvailableActionsHintData data)
     {
         // Selects the trigger only when a full poor/good pair is available; otherwise passes.
-        return cac(data).Count == 2 ? PlayerActionType.SelectTrigger : PlayerActionType.PassPriority;
+        return GetTaoSalongaIcePair(data).Count == 2 ? PlayerActionType.SelectTrigger : PlayerActionType.PassPriority;
     }
 
-    private List<CardInstance> cab(CardChoiceForAbilityHintData data)
+    private List<CardInstance> ChooseTaoSalongaCards(CardChoiceForAbilityHintData data)
     {
-        return cac(data);
+        return GetTaoSalongaIcePair(data);
     }
 
     /// <summary>
@@ -75,20 +75,20 @@ public partial class CardStrategyHints
     /// the lowest-threat ICE in a different server. Returns an empty list when either cannot be
     /// found, so callers get either two cards or none.
     /// </summary>
-    private List<CardInstance> cac(CardStrategyHintData data)
+    private List<CardInstance> GetTaoSalongaIcePair(CardStrategyHintData data)
     {
-        var flag = false;
+        var logChoice = false;
         CardInstance goodIce = null;
         CardInstance poorIce = null;
         var iceList = new List<CardInstance>();
-        var twoOfHost = false;
+        var fromAbilityChoice = false;
         // When the cards come from an ability choice, the candidates are fixed and the first one
         // is the fallback "good" pick, so a pair can still be formed if no candidate is known to
         // the runner.
         if (data is CardChoiceForAbilityHintData chId)
         {
             iceList.AddRange(chId.CardInstances);
-            twoOfHost = true;
+            fromAbilityChoice = true;
             goodIce = iceList[0];
         }
         else
@@ -106,7 +106,7 @@ public partial class CardStrategyHints
             if (IsCardKnownToRunner(ice))
             {
                 score = GetIceComparisonScore(data.GameState, ice);
-                if (flag) Utilities.Log(string.Format("ICS for {0} in {1}: {2}", ice, ice.Server, score));
+                if (logChoice) Utilities.Log(string.Format("ICS for {0} in {1}: {2}", ice, ice.Server, score));
 
                 // Strictly greater, starting from 0.0, so a known ICE scoring zero or less is
                 // never chosen here, and on ties the earliest in the list wins.
@@ -118,7 +118,7 @@ public partial class CardStrategyHints
             }
             else
             {
-                if (flag) Utilities.Log(string.Format("ICS for {0} in {1}: [not known]", ice, ice.Server));
+                if (logChoice) Utilities.Log(string.Format("ICS for {0} in {1}: [not known]", ice, ice.Server));
             }
         }
 
@@ -127,30 +127,30 @@ public partial class CardStrategyHints
             // Seeds the poor pick with the other candidate in the ability case, so a pair exists
             // even if every other candidate shares the good one's server. This assumes at least
             // two candidates; First throws otherwise.
-            if (twoOfHost)
+            if (fromAbilityChoice)
             {
-                poorIce = iceList.First(c => (object)c != goodIce);
+                poorIce = iceList.First(c => c != goodIce);
             }
 
             // Now find the lowest one but in a different server.
             iceScore = GetIceThreatScore(data.GameState, goodIce);
             // Reference comparison of servers: ICE protecting the same server as the good pick is
             // excluded.
-            iceList = iceList.Where(c => (object)c.Server != goodIce.Server).ToList();
+            iceList = iceList.Where(c => c.Server != goodIce.Server).ToList();
             foreach (var ice in iceList)
             {
-                var iceScore2 = GetIceThreatScore(data.GameState, ice);
+                var candidateThreat = GetIceThreatScore(data.GameState, ice);
                 // Less-or-equal means that among equal threat scores the last one in list order
                 // wins.
-                if (iceScore2 <= iceScore)
+                if (candidateThreat <= iceScore)
                 {
-                    iceScore = iceScore2;
+                    iceScore = candidateThreat;
                     poorIce = ice;
                 }
             }
         }
 
-        if (flag)
+        if (logChoice)
         {
             Utilities.Log("Tao choosing from " + string.Join(", ", data.GameState.GetInstalledCorpCards().Where(c => c.IsIce).ToList().Select(c => c.Info.Title + " (" + c.InstanceID + ") in " + c.Server + ": " + GetIceThreatScore(data.GameState, c)).ToList()));
             Utilities.Log(string.Format("Good: {0}", goodIce));
@@ -165,7 +165,7 @@ public partial class CardStrategyHints
         return new List<CardInstance>();
     }
 
-    private bool cad(CardSpecificHintData data)
+    private bool IsRunnerEconomyInsufficient(CardSpecificHintData data)
     {
         return IsRunnerCreditPoolLow(data.GameState);
     }
@@ -175,32 +175,32 @@ public partial class CardStrategyHints
         return data.GameState.Grip.Any(c => c.Info.Type == CardType.Program && c.GetFinalMemoryCost() > data.GameState.GetTotalFreeMemory());
     }
 
-    private AvailableActionModel caf(AvailableActionsHintData data)
+    private AvailableActionModel ChooseRunnerInstallFromGripOrPass(AvailableActionsHintData data)
     {
         return GetBestRunnerInstallOrPassPriority(data.GameState, data.AvailableActionModels, GetGripPriorities(data.GameState));
     }
 
-    private bool cag(CardSpecificHintData data)
+    private bool IsCachedRnDRunPossible(CardSpecificHintData data)
     {
         return IsCachedRunPossibleForServer(data.GameState, data.GameState.RnD);
     }
 
-    private bool cah(CardSpecificHintData data)
+    private bool IsRunnerLowOnCredits(CardSpecificHintData data)
     {
         return IsRunnerCreditPoolLow(data.GameState);
     }
 
-    private double caj(CardSpecificAvailableActionsServerHintData data)
+    private double JailbreakRunAccess(CardSpecificAvailableActionsServerHintData data)
     {
         return (data.Server is HQ || data.Server is RnD) && IsServerProtectionKnown(data.Server) ? 1.0 : 0.0;
     }
 
-    private bool cak(CardSpecificHintData data)
+    private bool IsRunnerShortOfCredits(CardSpecificHintData data)
     {
         return IsRunnerCreditPoolLow(data.GameState);
     }
 
-    private bool cal(CardSpecificHintData data)
+    private bool IsDevadattaDroneObsolete(CardSpecificHintData data)
     {
         return GetAvailableMemory(data.GameState, data.ThisCard) <= 1;
     }
@@ -210,7 +210,7 @@ public partial class CardStrategyHints
         return GetAvailableMemory(data.GameState, data.ThisCard) <= 2 || IsClicklessAction(data.GameState, data.AvailableActionModel);
     }
 
-    private bool can(AvailableActionsActionSpecificForPurposesHintData data)
+    private bool ShouldActivateMayfly(AvailableActionsActionSpecificForPurposesHintData data)
     {
         return IsRunPotentialHigh() || data.GameState.Grip.Any(c => c.Info.Title == "Mayfly") || IsInactionGoingToLoseTheGame(data.GameState, PlayerSide.Runner);
     }
@@ -220,38 +220,38 @@ public partial class CardStrategyHints
         return GetBestCardToMoveFromArchivesToHQ(data.GameState, data.CardInstances);
     }
 
-    private bool cap(IcebreakerIceHintData data)
+    private bool IsKnownIceItsOwnBreaker(IcebreakerIceHintData data)
     {
-        return IsCardKnownToRunner(data.IceCard) && (object)data.IcebreakerCard == data.IceCard;
+        return IsCardKnownToRunner(data.IceCard) && data.IcebreakerCard == data.IceCard;
     }
 
-    private CardInstance caq(CardChoiceForAbilityHintData data)
+    private CardInstance ChooseCorpTrashChoice(CardChoiceForAbilityHintData data)
     {
         return GetBestTrashChoice(data.GameState, data.CardInstances, PlayerSide.Corporation);
     }
 
-    private AvailableActionModel cas(AvailableActionsHintData data)
+    private AvailableActionModel ChooseInstallFromArchivesThenHQOrPass(AvailableActionsHintData data)
     {
-        var a = GetBestInstallCorpFromZoneOrNull(data.GameState, data.AvailableActionModels, CardInstanceZoneType.Archives);
-        if (a != null) return a;
-        var b = GetBestInstallCorpFromZoneOrNull(data.GameState, data.AvailableActionModels, CardInstanceZoneType.HQ);
-        if (b != null) return b;
+        var fromArchives = GetBestInstallCorpFromZoneOrNull(data.GameState, data.AvailableActionModels, CardInstanceZoneType.Archives);
+        if (fromArchives != null) return fromArchives;
+        var fromHQ = GetBestInstallCorpFromZoneOrNull(data.GameState, data.AvailableActionModels, CardInstanceZoneType.HQ);
+        if (fromHQ != null) return fromHQ;
         // Archives installs are preferred over HQ installs. PassPriority must be among the
         // options, or First throws.
         return data.AvailableActionModels.First(aam => aam.Type == PlayerActionType.PassPriority);
     }
 
-    private bool cat(IcebreakerIceHintData data)
+    private bool IsBreakerTheKnownIceItself(IcebreakerIceHintData data)
     {
-        return IsCardKnownToRunner(data.IceCard) && (object)data.IcebreakerCard == data.IceCard;
+        return IsCardKnownToRunner(data.IceCard) && data.IcebreakerCard == data.IceCard;
     }
 
-    private AvailableActionModel cau(AvailableActionsHintData data)
+    private AvailableActionModel ChooseArchivesOrHQInstallElsePass(AvailableActionsHintData data)
     {
-        var a = GetBestInstallCorpFromZoneOrNull(data.GameState, data.AvailableActionModels, CardInstanceZoneType.Archives);
-        if (a != null) return a;
-        var b = GetBestInstallCorpFromZoneOrNull(data.GameState, data.AvailableActionModels, CardInstanceZoneType.HQ);
-        if (b != null) return b;
+        var fromArchives = GetBestInstallCorpFromZoneOrNull(data.GameState, data.AvailableActionModels, CardInstanceZoneType.Archives);
+        if (fromArchives != null) return fromArchives;
+        var fromHQ = GetBestInstallCorpFromZoneOrNull(data.GameState, data.AvailableActionModels, CardInstanceZoneType.HQ);
+        if (fromHQ != null) return fromHQ;
         return data.AvailableActionModels.First(aam => aam.Type == PlayerActionType.PassPriority);
     }
 
@@ -260,14 +260,14 @@ public partial class CardStrategyHints
     /// possibly in Archives or HQ is ICE the Corporation can afford to rez. Every other index keeps
     /// its original order. When that condition does not hold, index 0 is left out altogether.
     /// </summary>
-    private List<int> cav(BreakSubroutinesHintData data)
+    private List<int> PrioritiseBranSubsToBreak(BreakSubroutinesHintData data)
     {
         var list = new List<int>();
         foreach (var si in data.SubroutineIndices)
         {
             if (si == 0)
             {
-                var showing = false;
+                var rezzableIcePossible = false;
                 foreach (var ci in data.GameState.Archives.Discard.Concat(data.GameState.HQ.Hand))
                 {
                     foreach (var ci2 in mAiKnowledgeStream.GetPossibleCards(ci, data.GameState).Keys)
@@ -276,12 +276,12 @@ public partial class CardStrategyHints
                         // this, so the check leans towards breaking index 0.
                         if (ci2.Info.Type == CardType.ICE && data.GameState.CanPayCosts(ci2, data.GameState.GetRezCost(ci2), SpendingType.Rez, PlayerSide.Corporation))
                         {
-                            showing = true;
+                            rezzableIcePossible = true;
                             break;
                         }
                     }
 
-                    if (showing)
+                    if (rezzableIcePossible)
                     {
                         // The break on the outer loop stops index 0 being added more than once per
                         // occurrence in SubroutineIndices.
@@ -308,12 +308,12 @@ public partial class CardStrategyHints
         return data.GameState.GetInstalledCorpCards().Any(card => ((card.Info.Type == CardType.Agenda || card.GetFinalSubtypes().Contains(Subtype.Hostile)) && GetAdvancementLimit(data.GameState, card) - card.AdvancementTokens > 1) || IsCardUsefulFor(data.GameState, card, For.OverAdvance));
     }
 
-    private List<CardInstance> cax(CardChoiceForAbilityHintData data)
+    private List<CardInstance> ChooseSprintCards(CardChoiceForAbilityHintData data)
     {
         return GetBestCardsToMoveFromHQToRnD(data.GameState, data.CardInstances, true, 2, -1);
     }
 
-    private bool cay(AvailableActionsActionSpecificForPurposesHintData data)
+    private bool ShouldInstallManegarmSkunkworks(AvailableActionsActionSpecificForPurposesHintData data)
     {
         return IsScoringServer(data.GameState, data.AvailableAction.Server) && !data.AvailableAction.Server.Root.Any(c => c.Info.Title == "Manegarm Skunkworks");
     }
@@ -335,12 +335,12 @@ public partial class CardStrategyHints
         return new List<CardInstance>();
     }
 
-    private bool cba(CardSpecificHintData data)
+    private bool DoesRunnerKnowThisCard(CardSpecificHintData data)
     {
         return IsCardKnownToRunner(data.ThisCard);
     }
 
-    private CardInstance cbb(CardChoiceForAbilityHintData data)
+    private CardInstance ChooseCardTheCorpTrashes(CardChoiceForAbilityHintData data)
     {
         return GetBestTrashChoice(data.GameState, data.CardInstances, trashingPlayer: PlayerSide.Corporation);
     }
@@ -350,21 +350,21 @@ public partial class CardStrategyHints
         return IsApproachingServer(data.GameState, data.ThisCard.Server) && IsServerCriticalToDefend(data.GameState, data.ThisCard.Server);
     }
 
-    private List<CardInstance> cbd(CardChoiceForAbilityHintData data)
+    private List<CardInstance> ChooseLowTrashCostCardsForCorpToTrash(CardChoiceForAbilityHintData data)
     {
         var withinTrashCost = data.CardInstances.Where(c => c.Info.TrashCost <= 2).ToList();
         return GetBestTrashChoices(data.GameState, withinTrashCost, PlayerSide.Corporation, Math.Min(1, withinTrashCost.Count));
     }
 
-    internal static bool cbe(CGameState gameState, CardInstance ThisCard)
+    internal static bool IsInAmbushFreeSharedServerWithHQNonAgendas(CGameState gameState, CardInstance thisCard)
     {
         // Uninstalled cards never qualify. Otherwise the server must have no Ambush in its root,
         // must hold another card, and HQ must have at least two non-agendas.
-        if (!ThisCard.IsInstalled()) return false;
+        if (!thisCard.IsInstalled()) return false;
 
-        if (!ThisCard.Server.Root.Any(c => c.GetFinalSubtypes().Contains(Subtype.Ambush)))
+        if (!thisCard.Server.Root.Any(c => c.GetFinalSubtypes().Contains(Subtype.Ambush)))
         {
-            if (ThisCard.Server.GetCardsInServerOrRoot().Any(c => c != ThisCard)) return gameState.HQ.Hand.Count(c => c.Info.Type != CardType.Agenda) >= 2;
+            if (thisCard.Server.GetCardsInServerOrRoot().Any(c => c != thisCard)) return gameState.HQ.Hand.Count(c => c.Info.Type != CardType.Agenda) >= 2;
         }
 
         return false;
@@ -377,27 +377,27 @@ public partial class CardStrategyHints
 
     private bool ShouldActivateProprionegation(AvailableActionsActionSpecificForPurposesHintData data)
     {
-        return cbj(data);
+        return IsApproachingServerOrCorpCardEconomyTurn(data);
     }
 
-    private bool cbh(AvailableActionsActionSpecificForPurposesHintData data)
+    private bool ShouldActivateOnApproachOrCardEconomy(AvailableActionsActionSpecificForPurposesHintData data)
     {
-        return cbj(data);
+        return IsApproachingServerOrCorpCardEconomyTurn(data);
     }
 
-    private List<CardInstance> cbi(CardChoiceForAbilityHintData data)
+    private List<CardInstance> ChooseUpToTwoArchivesCardsForRnD(CardChoiceForAbilityHintData data)
     {
         return GetBestCardsToMoveFromArchivesToRnD(data.GameState, data.CardInstances, 0, 2);
     }
 
-    private bool cbj(AvailableActionsActionSpecificForPurposesHintData data)
+    private bool IsApproachingServerOrCorpCardEconomyTurn(AvailableActionsActionSpecificForPurposesHintData data)
     {
         // Because && binds tighter than ||, the Archives approach counts only when the discard
         // pile is non-empty, and card economy counts only on the Corporation's turn.
         return IsApproachingServer(data.GameState, data.ThisCard.Server) || IsApproachingServer(data.GameState, data.GameState.RnD) || IsApproachingServer(data.GameState, data.GameState.Archives) && data.GameState.Archives.Discard.Count > 0 || data.ForPurposes.Contains(For.CardEconomy) && GetPlayerTurn(data.GameState) == PlayerSide.Corporation;
     }
 
-    private bool cbk(AvailableActionsActionSpecificForPurposesHintData data)
+    private bool ShouldInstallAmazeAmusements(AvailableActionsActionSpecificForPurposesHintData data)
     {
         // A server qualifies as a scoring server, or when it is non-empty and holds at least as
         // many agendas as non-agendas. It is rejected whenever its root holds that title. The
@@ -405,34 +405,34 @@ public partial class CardStrategyHints
         return (IsScoringServer(data.GameState, data.AvailableAction.Server) || data.AvailableAction.Server != null && data.AvailableAction.Server.GetCardsInServerOrRoot().Count > 0 && data.AvailableAction.Server.GetCardsInServerOrRoot().Count(c => c.Info.Type == CardType.Agenda) >= data.AvailableAction.Server.GetCardsInServerOrRoot().Count(c => c.Info.Type != CardType.Agenda)) && !data.AvailableAction.Server.Root.Any(c => c.Info.Title == "AMAZE Amusements");
     }
 
-    private CardInstance cbl(CardChoiceForAbilityHintData data)
+    private CardInstance ChooseBestCardForCorpToTrash(CardChoiceForAbilityHintData data)
     {
         return GetBestTrashChoice(data.GameState, data.CardInstances, PlayerSide.Corporation);
     }
 
-    private bool cbm(CardSpecificHintData data)
+    private bool IsThisCardAtAdvancementLimit(CardSpecificHintData data)
     {
         return data.ThisCard.AdvancementTokens >= GetAdvancementLimit(data.GameState, data.ThisCard);
     }
 
-    private bool cbn(AvailableActionsActionSpecificForPurposesHintData data)
+    private bool ShouldRezClearinghouse(AvailableActionsActionSpecificForPurposesHintData data)
     {
         // Only in the Corp's pre-turn window and only with at least one advancement token. The
         // card must also be at its advancement limit or sit in a weakly protected server.
         return data.GameState.HACK_GetTimingEngine().GetTurnState() == TurnState.CorpPreTurnBeginsWindow && data.ThisCard.AdvancementTokens > 0 && (data.ThisCard.AdvancementTokens >= GetAdvancementLimit(data.GameState, data.ThisCard) || IsServerProtectionWeak(data.GameState, data.ThisCard.Server, PlayerSide.Corporation));
     }
 
-    private CardInstance cbo(CardChoiceForAbilityHintData data)
+    private CardInstance PickCorpTrashTarget(CardChoiceForAbilityHintData data)
     {
         return GetBestTrashChoice(data.GameState, data.CardInstances, PlayerSide.Corporation);
     }
 
-    private CardInstance cbp(CardChoiceForAbilityHintData data)
+    private CardInstance PickBestCorpTrashChoice(CardChoiceForAbilityHintData data)
     {
         return GetBestTrashChoice(data.GameState, data.CardInstances, PlayerSide.Corporation);
     }
 
-    private bool cbq(CardSpecificHintData data)
+    private bool HasRnDNonAgendaWorthMovingToHQ(CardSpecificHintData data)
     {
         return GetBestNonAgendaCardToMoveToHQOrNull(data.GameState, data.GameState.RnD.Deck, onlyTheBest: false) != null;
     }
@@ -442,12 +442,12 @@ public partial class CardStrategyHints
         return GetBestNonAgendaCardToMoveToHQOrNull(data.GameState, data.CardInstances);
     }
 
-    private AvailableActionModel cbs(AvailableActionsHintData data)
+    private AvailableActionModel ChooseSendAMessageResolutionAction(AvailableActionsHintData data)
     {
         return GetBestICEToRez(data);
     }
 
-    private bool cbt(AvailableActionsActionSpecificForPurposesHintData data)
+    private bool ShouldInstallRegolithMiningLicense(AvailableActionsActionSpecificForPurposesHintData data)
     {
         // Any of the three triggers is enough, but a reserved server always blocks the action.
         return (data.ForPurposes.Contains(For.CreditEconomyAction) || !IsSufficientEconomy(data.GameState, PlayerSide.Corporation) || data.ThisCard.Zone == CardInstanceZoneType.Archives) && !IsReservedServer(data.GameState, data.AvailableAction.Server);
