@@ -335,12 +335,12 @@ namespace Netrunner.Ai
             var currentlyChecking = (breakerCard, iceCard);
             // The (breaker, ice) pair is kept in a set so that a hint that calls back into this
             // method cannot recurse forever. A re-entrant call returns false.
-            if (CheckingCompatibility.Contains(currentlyChecking))
+            if (mCheckingCompatibility.Contains(currentlyChecking))
             {
                 return false;
             }
 
-            CheckingCompatibility.Add(currentlyChecking);
+            mCheckingCompatibility.Add(currentlyChecking);
             var hintData = new IcebreakerIceHintData(gameState, breakerCard, iceCard);
             var hintResults = GetHintResults(hintData, CardStrategyHints.For.CompatibleIcebreaker);
             // At most one compatibility hint is allowed. With none, the subtype heuristic decides.
@@ -352,7 +352,7 @@ namespace Netrunner.Ai
                 result = IsProbablyCompatibleBreakerForIce(gameState, breakerCard, iceCard, checkingPlayer);
             // The pair is removed only on the normal path. An exception from a hint would leave it
             // in the set, and later checks for that pair would then return false.
-            CheckingCompatibility.Remove(currentlyChecking);
+            mCheckingCompatibility.Remove(currentlyChecking);
 
             return result;
         }
@@ -549,7 +549,7 @@ namespace Netrunner.Ai
                     RunPlanning.Server = server;
                     RunPlanning.IsRunToTax = false;
                     
-                    RunnerPathCache[serverId] = RunnerStrategy.CalculateRun(lastSession, mCardDatabase, this, mAiKnowledgeStream, ProgressFunc, default(RunnerStrategy.RunCalculatorFlags), PlayerActionType.None, (string msg) => { Utilities.Log("  " + msg); });
+                    RunnerPathCache[serverId] = RunnerStrategy.CalculateRun(lastSession, mCardDatabase, this, mAiKnowledgeStream, mProgressFunc, default(RunnerStrategy.RunCalculatorFlags), PlayerActionType.None, (string msg) => { Utilities.Log("  " + msg); });
 
                     RunPlanning.Potential = previousPotential;
                     RunPlanning.Server = previousServer;

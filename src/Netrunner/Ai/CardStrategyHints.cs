@@ -14,7 +14,7 @@ namespace Netrunner.Ai
         private readonly CardDatabase mCardDatabase;
         private readonly AiKnowledgeStream mAiKnowledgeStream;
         private readonly StrategyStateCache mStrategyStateCache;
-        private readonly Action<int, float> ProgressFunc;
+        private readonly Action<int, float> mProgressFunc;
 
         public CardDatabase GetCardDatabase() {
             return mCardDatabase;
@@ -43,7 +43,7 @@ namespace Netrunner.Ai
         public Dictionary<Server, StrategyServerCache> ServerList = new Dictionary<Server, StrategyServerCache>();
 
         public RunPlanning RunPlanning = new RunPlanning();
-        private List<(CardInstance, CardInstance)> CheckingCompatibility = new List<(CardInstance, CardInstance)>();
+        private List<(CardInstance, CardInstance)> mCheckingCompatibility = new List<(CardInstance, CardInstance)>();
 
         public CardStrategyHints(CardDatabase db, IStrategy strategy, AiKnowledgeStream knowledgeStream, StrategyStateCache strategyStateCache, Action<int, float> onAiProgress = null) {
             mCardDatabase = db;
@@ -55,7 +55,7 @@ namespace Netrunner.Ai
             CardStrategyConnector.Setup(this, strategy);
             mAiKnowledgeStream = knowledgeStream;
             mStrategyStateCache = strategyStateCache;
-            ProgressFunc = onAiProgress;
+            mProgressFunc = onAiProgress;
             mHintFunctionLists = new Dictionary<For, List<Func<CardStrategyHintData, List<HintResult>>>>();
 
             AddSystemGatewayHints();

@@ -22,7 +22,7 @@ namespace Netrunner.Ai {
     // mLogicContext - For debugging. Captures the current area of code logic is in for error reporting.
     private string mLogicContext = "";
 
-    private readonly Action<int, float>? ProgressFunc;
+    private readonly Action<int, float>? mProgressFunc;
 
     public DecisionResponse? LastResponse;
 
@@ -72,7 +72,7 @@ namespace Netrunner.Ai {
 
       mStrategyStateCache = new StrategyStateCache();
 
-      ProgressFunc = onAiProgress;
+      mProgressFunc = onAiProgress;
 
       ActionQueue = new List<AvailableActionModel>();
 
@@ -92,7 +92,7 @@ namespace Netrunner.Ai {
         strategy: this,
         knowledgeStream: mAiKnowledgeStream,
         strategyStateCache: mStrategyStateCache,
-        onAiProgress: ProgressFunc
+        onAiProgress: mProgressFunc
       );
 
       if (setGlobalInstance) {
@@ -251,7 +251,7 @@ namespace Netrunner.Ai {
 
       if (actionTypesExceptWasteful.Count == 2 && actionTypesExceptWasteful.Contains(PlayerActionType.SelectTrigger) && actionTypesExceptWasteful.Contains(PlayerActionType.PassPriority)) {
         mLogicContext = "Choosing trigger or pass priority (general)";
-        DecisionResponse? forwardLookResponse = mCardStrategyHints.GetBestGeneralDecisionUntilPassPriority(PlayerSide.Runner, mGameState, ProgressFunc);
+        DecisionResponse? forwardLookResponse = mCardStrategyHints.GetBestGeneralDecisionUntilPassPriority(PlayerSide.Runner, mGameState, mProgressFunc);
         if (forwardLookResponse != null) {
           Log("Deciding based on short-future simulation");
           return new List<AvailableActionsResponse> { forwardLookResponse as AvailableActionsResponse };
@@ -569,7 +569,7 @@ namespace Netrunner.Ai {
           if (cardsToDraw > 0 || creditsToGain > 0) {
             Log("But need to meet starting requirements first.");
             int clicksDedicated = mGameState.GetRemainingClicks(PlayerSide.Runner) - (cardsToDraw + creditsToGain);
-            AvailableActionsResponse? bestDecisionToMeetTargetWithoutRunOrNull = mCardStrategyHints.GetBestDecisionToMeetTargetWithoutRunOrNull(PlayerSide.Runner, mGameState, ProgressFunc, mGameState.GetBaseCreditPoolForPlayer(PlayerSide.Runner) + creditsToGain, mGameState.Grip.Count + cardsToDraw, clicksDedicated, Log);
+            AvailableActionsResponse? bestDecisionToMeetTargetWithoutRunOrNull = mCardStrategyHints.GetBestDecisionToMeetTargetWithoutRunOrNull(PlayerSide.Runner, mGameState, mProgressFunc, mGameState.GetBaseCreditPoolForPlayer(PlayerSide.Runner) + creditsToGain, mGameState.Grip.Count + cardsToDraw, clicksDedicated, Log);
             if (bestDecisionToMeetTargetWithoutRunOrNull != null) {
               rankedResponses.Add(bestDecisionToMeetTargetWithoutRunOrNull);
             }
@@ -1179,7 +1179,7 @@ namespace Netrunner.Ai {
         cardDatabase: mCardDatabase,
         cardStrategyHints: mCardStrategyHints,
         aiKnowledgeStream: mAiKnowledgeStream,
-        progressFunc: ProgressFunc,
+        progressFunc: mProgressFunc,
         runCalculatorFlags: new RunCalculatorFlags(false, true, false, false),
         logFunc: Log
       );
@@ -1201,7 +1201,7 @@ namespace Netrunner.Ai {
         cardDatabase: mCardDatabase,
         cardStrategyHints: mCardStrategyHints,
         aiKnowledgeStream: mAiKnowledgeStream,
-        progressFunc: ProgressFunc,
+        progressFunc: mProgressFunc,
         runCalculatorFlags: new RunCalculatorFlags(true, true, false, false),
         logFunc: Log
       );
@@ -1955,7 +1955,7 @@ namespace Netrunner.Ai {
 
       if (sessionCopy.TimingEngine.GetRunState() != RunState.None) {
         Log($"Checking run predicted after: " + string.Join(", ", responseLog));
-        rp = CalculateRun(sessionCopy, mCardDatabase, mCardStrategyHints, mAiKnowledgeStream, ProgressFunc, runCalculatorFlags, requiredFinalActionType, Log);
+        rp = CalculateRun(sessionCopy, mCardDatabase, mCardStrategyHints, mAiKnowledgeStream, mProgressFunc, runCalculatorFlags, requiredFinalActionType, Log);
       }
 
       return rp;
