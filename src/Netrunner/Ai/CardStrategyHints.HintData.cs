@@ -111,16 +111,10 @@ namespace Netrunner.Ai
             // While scoring uninstall-trigger agenda targets, should they be scored immediately because the attack is
             // done or because we want to be the agenda when it happens
             FastAdvanceNow,
-            /// <summary>
-            /// Counterpart to FastAdvanceNow; it has no comment of its own.
-            /// </summary>
             FastAdvanceLater,
 
             // For cards that aid in ending run or game prematurely
             DamageOperation,
-            /// <summary>
-            /// Grouped with DamageOperation under the comment above.
-            /// </summary>
             TagPunishment,
 
             // Encourages MCTS to evaluate on more session states
@@ -131,10 +125,6 @@ namespace Netrunner.Ai
 
             // For cards that aid scoring agendas besides the default value of the agenda on its own
             TagOperation,
-            /// <summary>
-            /// OverAdvance, WinCondition and ScoringUpgrade are grouped with TagOperation under the
-            /// comment above.
-            /// </summary>
             OverAdvance,
             WinCondition,
             ScoringUpgrade,
